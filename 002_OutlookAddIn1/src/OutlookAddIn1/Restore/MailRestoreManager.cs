@@ -1,0 +1,174 @@
+using Microsoft.Office.Interop.Outlook;
+using OutlookAddIn1.Mail;
+using OutlookAddIn1.MailActions;
+using OutlookAddIn1.Properties;
+using OutlookAddIn1.Utilities;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace OutlookAddIn1.Restore
+{
+    /// <summary>
+    /// Holds pending restores in memory, keyed by transfer id. Nothing survives a restart of the
+    /// add-in.
+    /// </summary>
+    public class MailRestoreManager
+    {
+        private static readonly Dictionary<string, MailRestoreItem> mailRestoreDictionary = new Dictionary<string, MailRestoreItem>();
+
+        public static readonly string IDENTIFIER = "download?id=";
+
+        public static string RestoreFolderName { get; internal set; }
+
+        public static bool IsRestoredAttachmentMailItem(string mailBody)
+        {
+            // Both the download marker and one of the restore labels must be present. The labels
+            // are localized text, so detection depends on the current UI language.
+            return mailBody.Contains(IDENTIFIER) && ( mailBody.Contains("<b>" + Text.mailRestoreRestoredAttachments + ": </b>")
+                || mailBody.Contains("<b>" + Text.mailRestoreInterceptedRestoredAttachments + ": </b>"));
+        }
+
+        public static bool IsRestoredEncryptedMailItem(MailItem mailItem)
+        {
+            return mailItem.HTMLBody.Contains(IDENTIFIER) && mailItem.HTMLBody.Contains("<b>" + Text.mailRestoreSentSubject + ": </b>") && mailItem.Subject.Contains("[Encrypted]");
+        }
+
+        public static void SaveMailItemForRestore(string transferId, CaldeDorMailItem fMailItem, List<string> interceptedAttachments, bool encryptedMessage)
+        {
+            try
+            {
+                EventLogger.LogInfo("Trying to save mailtime with transferID " + transferId + " for restore.", transferId);
+                if (!Directory.Exists(FileLocations.RESTORE_FOLDER))
+                {
+                    Directory.CreateDirectory(FileLocations.RESTORE_FOLDER);
+                }
+                string mailItemCopyPath = FileLocations.FC_TEMP_FOLDER + "CaldeDor_message_copy.msg";
+                // Saves a copy of the message and deletes it again after the snapshot has been
+                // taken.
+                fMailItem.MailItem.SaveAs(mailItemCopyPath, OlSaveAsType.olMSG);
+
+                var attachmentInfoList = new List<AttachmentInfo>();
+                foreach (Attachment attachment in fMailItem.MailItem.Attachments)
+                {
+                    // Files are saved by file name into one shared folder, so two attachments with
+                    // the same name overwrite each other.
+                    string path = FileLocations.RESTORE_FOLDER + attachment.FileName;
+                    attachment.SaveAsFile(path);
+
+                    string cid = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
+                    int flags = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
+                    var attachmentInfo = new AttachmentInfo(path, cid, flags, interceptedAttachments.Contains(attachment.DisplayName), attachment.Size, attachment.DisplayName);
+                    attachmentInfoList.Add(attachmentInfo);
+                }
+                // Add throws on a duplicate transfer id. The catch below then logs it, and the
+                // earlier entry stays.
+                mailRestoreDictionary.Add(transferId, new MailRestoreItem(fMailItem.MailItem.Subject, fMailItem.MailItem.HTMLBody, attachmentInfoList, fMailItem.MailActionManager.MailActions.Contains(MailAction.ENCRYPT)));
+                File.Delete(mailItemCopyPath);
+            }
+            catch (Exception e)
+            {
+                EventLogger.LogError(e.Message + e.StackTrace, transferId);
+            }
+            // Logged even when the save failed and the catch ran.
+            EventLogger.LogDebug("Successfully saved mailitem for restore.", "");
+
+        }
+
+        /// <summary>
+        /// Replaces the sent item with a restored copy. The entry is removed before the copy is
+        /// made, so a failed copy is not retried.
+        /// </summary>
+        public static void Restore(MailItem mailItem, string sentItemRestoreId)
+        {
+            try
+            {
+                EventLogger.LogInfo("Trying to restore: " + sentItemRestoreId, sentItemRestoreId);
+                if (mailRestoreDictionary.ContainsKey(sentItemRestoreId))
+                {
+                    MailRestoreItem mailRestoreItem = GetRestoreItem(sentItemRestoreId);
+                    mailRestoreDictionary.Remove(sentItemRestoreId);
+                    try
+                    {
+                        MailItem mailItemCopy = new MailCopyCreator(mailItem, mailRestoreItem).CreateRestoreCopy();
+                        mailItemCopy.Save();
+                        //Delete original mail item from sent items
+                        mailItem.Delete();
+                        // Releases the COM references so Outlook does not keep the deleted item or
+                        // the copy alive.
+                        Marshal.FinalReleaseComObject(mailItem);
+                        Marshal.FinalReleaseComObject(mailItemCopy);
+                    }
+                    catch (Exception e)
+                    {
+                        EventLogger.LogError("Could not save mail copy as restore: " + e.Message + e.StackTrace, "");
+                    }
+                }
+                // Runs even when no entry matched the id. It empties the whole restore folder,
+                // including files of other pending restores.
+                CleanRestoreFiles();
+                EventLogger.LogDebug("Successfully restored mailItem.", "");
+            }
+            catch (Exception exception)
+            {
+                EventLogger.LogError(exception.StackTrace + exception.Message, sentItemRestoreId);
+            }
+        }
+
+
+        private static void CleanRestoreFiles()
+        {
+            DirectoryInfo restoreFolder = new DirectoryInfo(FileLocations.RESTORE_FOLDER);
+            if (restoreFolder.Exists)
+            {
+                foreach (FileInfo file in restoreFolder.GetFiles())
+                {
+                    file.Delete();
+                    EventLogger.LogInfo("Deleted file: " + file.Name + " from: " + FileLocations.RESTORE_FOLDER, "");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Drops the entry and clears every file in the restore folder, not only the files of this
+        /// transfer.
+        /// </summary>
+        public static void RemoveRestoreItem(string transferId)
+        {
+            try
+            {
+                mailRestoreDictionary.Remove(transferId);
+
+                DirectoryInfo restoreFolder = new DirectoryInfo(FileLocations.RESTORE_FOLDER);
+                if (restoreFolder.Exists)
+                {
+                    foreach (FileInfo file in restoreFolder.GetFiles())
+                    {
+                        file.Delete();
+                    }
+                }            
+            }
+            catch (Exception exception)
+            {
+                EventLogger.LogError(exception.StackTrace + exception.Message, transferId);
+            }
+            EventLogger.LogDebug("Successfully removed restore item.", "");
+
+
+        }
+
+        private static MailRestoreItem GetRestoreItem(string sentItemRestoreId)
+        {
+            if (mailRestoreDictionary.TryGetValue(sentItemRestoreId, out MailRestoreItem mailRestoreItem))
+            {
+                return mailRestoreItem;
+            }
+            // Returns an empty item instead of null. Restore checks ContainsKey first, so this
+            // path is not reached from there.
+            return new MailRestoreItem(new List<AttachmentInfo>());
+        }
+    }
+
+}
