@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Configuration.Install;
 using System.Diagnostics;
 
@@ -6,6 +7,7 @@ namespace CaldeDorLogInstaller
 {
     // This class installs the custom event log for CaldeDor.
 
+    [RunInstaller(true)]
     public class CaldeDorEventLogInstaller : Installer
     {
         private EventLogInstaller myEventLogInstaller;
@@ -17,8 +19,7 @@ namespace CaldeDorLogInstaller
 
             // Set the custom log's attributes
             myEventLogInstaller.Source = "CaldeDor";
-            // The source is bound to its own "CaldeDor" log here, so installer-based setup writes
-            // entries there rather than to Application.
+            // The source is bound to its own "CaldeDor" log.
             myEventLogInstaller.Log = "CaldeDor";
 
             // Add the Event Log installer to the installation
@@ -28,8 +29,7 @@ namespace CaldeDorLogInstaller
         // Ensures the event source exists and writes an initialization entry
         public static void Main()
         {
-            // Constructing the installer only configures it and registers nothing; the source
-            // check below does the actual work.
+            // Constructing the installer only configures it; the source check below creates the source.
             CaldeDorEventLogInstaller installer = new CaldeDorEventLogInstaller();
             WriteEventLogEntry("CaldeDor log source has been initialized");
         }
@@ -41,9 +41,8 @@ namespace CaldeDorLogInstaller
             // Check if the event source exists, create it if it doesn't
             if (!EventLog.SourceExists("CaldeDor"))
             {
-                // A source created here goes to the Application log, not the CaldeDor log used by
-                // the installer.
-                EventLog.CreateEventSource("CaldeDor", "Application");
+                // Created in the same CaldeDor log that the installer declares.
+                EventLog.CreateEventSource("CaldeDor", "CaldeDor");
             }
 
             myLog.Source = "CaldeDor";

@@ -9,12 +9,11 @@ namespace Microsoft.Office.Core
     
     
     /// <summary>
-    /// These are embedded interop types that the runtime matches to Office's own by GUID. The
+    /// These are interop types that the runtime matches to Office's own by GUID. The
     /// GUIDs, DispIds and signatures must stay exactly as Office defines them.
     /// </summary>
     [ComImport()]
     [Guid("000C0395-0000-0000-C000-000000000046")]
-    [TypeIdentifier()]
     public interface IRibbonControl
     {
         /// <summary>
@@ -46,7 +45,6 @@ namespace Microsoft.Office.Core
     
     [ComImport()]
     [Guid("000C0396-0000-0000-C000-000000000046")]
-    [TypeIdentifier()]
     public interface IRibbonExtensibility
     {
         /// <summary>
@@ -66,7 +64,6 @@ namespace Microsoft.Office.Core
     
     [ComImport()]
     [Guid("000C03A7-0000-0000-C000-000000000046")]
-    [TypeIdentifier()]
     public interface IRibbonUI
     {
 

@@ -5,7 +5,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// The Attachments interface.
     /// </summary>
-    [global::System.Runtime.InteropServices.TypeIdentifier]
     [global::System.Runtime.InteropServices.GuidAttribute("0006303C-0000-0000-C000-000000000046")]
     [global::System.Runtime.InteropServices.ComImport()]
     public interface Attachments : IEnumerable

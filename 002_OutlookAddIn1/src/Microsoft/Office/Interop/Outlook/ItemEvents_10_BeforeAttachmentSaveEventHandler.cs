@@ -9,6 +9,5 @@ namespace Microsoft.Office.Interop.Outlook
     /// <param name="Cancel">
     /// The Cancel param in ItemEvents_10_BeforeAttachmentSaveEventHandler.
     /// </param>
-    [global::System.Runtime.InteropServices.TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ItemEvents_10_BeforeAttachmentSaveEventHandler")]
     public delegate void ItemEvents_10_BeforeAttachmentSaveEventHandler([global::System.Runtime.InteropServices.InAttribute()] [global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)] Attachment Attachment, [global::System.Runtime.InteropServices.InAttribute()] [global::System.Runtime.InteropServices.OutAttribute()] ref bool Cancel);
 }

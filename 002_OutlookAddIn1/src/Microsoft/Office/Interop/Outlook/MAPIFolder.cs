@@ -3,7 +3,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// The MAPIFolder interface.
     /// </summary>
-    [global::System.Runtime.InteropServices.TypeIdentifier()]
     [global::System.Runtime.InteropServices.GuidAttribute("00063006-0000-0000-C000-000000000046")]
     [global::System.Runtime.InteropServices.ComImport()]
     public interface MAPIFolder

@@ -3,7 +3,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// The OlBodyFormat Enumeration.
     /// </summary>
-    [global::System.Runtime.InteropServices.TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlBodyFormat")]
     public enum OlBodyFormat
     {
     

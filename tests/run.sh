@@ -1,0 +1,14 @@
+#!/bin/bash
+# Builds the solution and runs every test project under Mono, with a local event log and a display.
+set -e
+cd "$(dirname "$0")/.."
+export MONO_EVENTLOG_TYPE="local:$(mktemp -d)"
+export MONO_IOMAP=all
+if [ -z "$DISPLAY" ]; then
+    Xvfb :98 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+    XVFB_PID=$!
+    trap 'kill $XVFB_PID 2>/dev/null' EXIT
+    export DISPLAY=:98
+fi
+dotnet build CaldeDor.slnx
+dotnet test CaldeDor.slnx --no-build
