@@ -440,7 +440,7 @@ namespace OutlookAddIn1
                     {
                         // Splits on runs of whitespace. Leading or trailing whitespace adds empty
                         // entries, e.g. " a.nl  b.nl " gives "", "a.nl", "b.nl", "".
-                        settings.InternalDomains = Regex.Split(element.InnerText, @"\s+");
+                        settings.InternalDomains = System.Text.RegularExpressions.Regex.Split(element.InnerText, @"\s+");
                     }
                     if (element.Name == "mailText")
                     {

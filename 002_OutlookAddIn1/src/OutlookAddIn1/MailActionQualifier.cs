@@ -3,7 +3,6 @@ namespace OutlookAddIn1 {
     using Microsoft.Office.Interop.Outlook;
     using OutlookAddIn1.Mail;
     using OutlookAddIn1.MailActions;
-    using OutlookAddIn1.MessageDialog;
     using OutlookAddIn1.Restore;
     using OutlookAddIn1.Utilities;
     using System;

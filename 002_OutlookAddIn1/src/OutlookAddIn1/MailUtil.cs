@@ -14,7 +14,7 @@ namespace OutlookAddIn1
     /// </summary>
     internal class MailUtil
     {
-        public static string GetRecipientSMTPAddress(Recipient recipient)
+        public static string GetRecipientSMTPAddress(Microsoft.Office.Interop.Outlook.Recipient recipient)
         {
             // An unresolved recipient returns null rather than throwing; only a null recipient
             // throws.
@@ -209,7 +209,7 @@ namespace OutlookAddIn1
         /// <summary>
         /// Any exception from the check is swallowed and the attachment is treated as not skipped.
         /// </summary>
-        public static bool IsInDefaultSkipList(string htmlBody, Attachment attachment)
+        public static bool IsInDefaultSkipList(string htmlBody, Microsoft.Office.Interop.Outlook.Attachment attachment)
         {
             try
             {
@@ -224,7 +224,7 @@ namespace OutlookAddIn1
             return false;
         }
 
-        public static bool IsInlineImage(string htmlBody, Attachment attachment)
+        public static bool IsInlineImage(string htmlBody, Microsoft.Office.Interop.Outlook.Attachment attachment)
         {
             try
             {

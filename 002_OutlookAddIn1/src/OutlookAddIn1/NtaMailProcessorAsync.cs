@@ -75,6 +75,7 @@ namespace OutlookAddIn1 {
                 var result = await attachmentProcessor.Process();
 
                 if (result.IsSuccess()) {
+                    FMailItem.Sent = true;
                     var explorer = ApplicationManager.Instance.Application.ActiveExplorer();
                     // An inline response in the reading pane is sent through Redemption's
                     // SafeExplorer; otherwise the mail is only saved and its draft removed.
@@ -112,6 +113,7 @@ namespace OutlookAddIn1 {
                 // Runs on every path, success or failure, so the per-mail download settings never
                 // carry over to the next send.
                 FMailItem.DownloadSettings.ResetUserSettings();
+                FMailItem.BusySending = false;
 
                 // This debug line is written from finally, so it is also logged when sending
                 // failed.

@@ -34,7 +34,7 @@ namespace OutlookAddIn1 {
             // it is, so callers must check Enabled themselves.
             if (CaldeDor.PasswordRules.Enabled) {
                 // Regex.IsMatch throws on a null password or an invalid rule pattern.
-                if (Regex.IsMatch(password, rule.Regex)) {
+                if (System.Text.RegularExpressions.Regex.IsMatch(password, rule.Regex)) {
                     valid = true;
                     AddToDictionary(rule.DisplayName, true);
                 }

@@ -2,7 +2,6 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json;
 using OutlookAddIn1.ApplicationManagement;
-using OutlookAddIn1.Cryptography;
 using OutlookAddIn1.Mail;
 using OutlookAddIn1.Observers;
 using OutlookAddIn1.Restore;

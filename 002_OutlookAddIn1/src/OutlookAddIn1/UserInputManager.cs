@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing;
 
-using OutlookAddIn1.Cryptography;
 using OutlookAddIn1.Mail;
 using OutlookAddIn1.MailActions;
 using OutlookAddIn1.Recipient;
@@ -13,7 +12,6 @@ using static OutlookAddIn1.Mail.LanguageManager;
 using static OutlookAddIn1.Properties.Text;
 
 using System.Collections.Generic;
-using OutlookAddIn1.CaldeDorActions;
 
 using System.Linq;
 

@@ -5,9 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Microsoft.Office.Interop.Word;
 using OutlookAddIn1.Utilities;
-using OutlookAddIn1.CaldeDor.Shared;
 using OutlookAddIn1.Settings;
 
 namespace OutlookAddIn1.Dlp

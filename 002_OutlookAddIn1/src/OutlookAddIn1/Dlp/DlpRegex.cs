@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using OutlookAddIn1.Interop;
 
 namespace OutlookAddIn1.Dlp
 {

@@ -7,11 +7,9 @@ using OutlookAddIn1.Regex;
 using Microsoft.Office.Tools.Outlook;
 using System.Threading;
 using System.Globalization;
-using OutlookAddIn1.CaldeDor.Shared;
 using OutlookAddIn1.Mail;
 using OutlookAddIn1.Utilities;
 using OutlookAddIn1.View.DLPErrorDialogs;
-using OutlookAddIn1.Interop;
 using System.Windows.Forms;
 using OutlookAddIn1.Settings;
 using OutlookAddIn1.MailActions;
@@ -57,9 +55,9 @@ namespace OutlookAddIn1.Dlp
         public static void CreateDlpContentRegistry()
         {
             // New threads do not take the UI culture, so it is set here so that messages loaded on
-            // this thread use the configured language.
-            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(Config.Instance.Language);
-            Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo(Config.Instance.Language);
+            // this thread use the configured language, when one is set.
+            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(Config.Instance.Language ?? CultureInfo.CurrentCulture.Name);
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo(Config.Instance.Language ?? CultureInfo.CurrentUICulture.Name);
 
             // Step order matters: the actions come first, then the regexes and the texts, and only
             // then is the collected state written to the registry in one call.
@@ -78,8 +76,8 @@ namespace OutlookAddIn1.Dlp
         /// </summary>
         private static void CreateDlpRecipientRegistry()
         {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(Config.Instance.Language);
-            Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo(Config.Instance.Language);
+            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(Config.Instance.Language ?? CultureInfo.CurrentCulture.Name);
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo(Config.Instance.Language ?? CultureInfo.CurrentUICulture.Name);
 
             ServerToClientRegexController clientToServerDLP = new ServerToClientRegexController();
             clientToServerDLP.GetRegexActions();
@@ -229,7 +227,7 @@ namespace OutlookAddIn1.Dlp
                             case DLPAction.WARN:
                                 string warnMessage = recipientMatcher.RegexController.GetRecipientMessageForAction(DLPAction.WARN);
                                 string messageTitleWarn = recipientMatcher.RegexController.GetRecipientMessageTitleForAction(DLPAction.WARN);
-                                using (DlpRecipientWarnActionDialog dedrmPasswordDialog = new DlpRecipientWarnActionDialog(messageTitleWarn, warnMessage))
+                                using (DlpRecipientWarnActionDialog dedrmPasswordDialog = new DlpRecipientWarnActionDialog(messageTitleWarn, warnMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.WARN)))
                                 {
                                     dedrmPasswordDialog.DialogShow();
                                     if (dedrmPasswordDialog.DialogResult == DialogResult.OK)
@@ -248,7 +246,7 @@ namespace OutlookAddIn1.Dlp
                             case DLPAction.ENCRYPT:
                                 string encryptMessage = recipientMatcher.RegexController.GetRecipientMessageForAction(DLPAction.ENCRYPT);
                                 string messageTitleEncrypt = recipientMatcher.RegexController.GetRecipientMessageTitleForAction(DLPAction.ENCRYPT);
-                                using (DlpRecipientEncryptActionDialog dedrmPasswordDialog = new DlpRecipientEncryptActionDialog(messageTitleEncrypt, encryptMessage))
+                                using (DlpRecipientEncryptActionDialog dedrmPasswordDialog = new DlpRecipientEncryptActionDialog(messageTitleEncrypt, encryptMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.ENCRYPT)))
                                 {
                                     dedrmPasswordDialog.DialogShow();
 
@@ -270,7 +268,7 @@ namespace OutlookAddIn1.Dlp
                                 string blockMessage = recipientMatcher.RegexController.GetRecipientMessageForAction(DLPAction.BLOCK);
                                 // A blocked recipient always stops sending, and unlike the content
                                 // path this is not logged.
-                                using (DlpRecipientBlockActionDialog dedrmPasswordDialog = new DlpRecipientBlockActionDialog(recipientMatcher.RegexController.GetRecipientMessageTitleForAction(DLPAction.BLOCK), blockMessage))
+                                using (DlpRecipientBlockActionDialog dedrmPasswordDialog = new DlpRecipientBlockActionDialog(recipientMatcher.RegexController.GetRecipientMessageTitleForAction(DLPAction.BLOCK), blockMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.BLOCK)))
                                 {
                                     dedrmPasswordDialog.DialogShow();
                                     fMailItem.BusySending = false;

@@ -319,7 +319,7 @@ namespace OutlookAddIn1.Dlp
             // new Regex throws ArgumentException for an invalid pattern. Nothing here catches it,
             // so it propagates to the caller of GetContentRegexesFromRegistry or
             // GetRecipientRegexesFromRegistry.
-            return new DlpRegex(new Regex(regex), regexType, action);
+            return new DlpRegex(new System.Text.RegularExpressions.Regex(regex), regexType, action);
         }
 
 

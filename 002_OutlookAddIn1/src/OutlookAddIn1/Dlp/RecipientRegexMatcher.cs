@@ -4,8 +4,6 @@ using System.Linq;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
 using OutlookAddIn1.Regex;
-using OutlookAddIn1.CaldeDor.Shared;
-using OutlookAddIn1.Interop;
 using OutlookAddIn1.Utilities;
 
 namespace OutlookAddIn1.Dlp
@@ -35,7 +33,7 @@ namespace OutlookAddIn1.Dlp
         internal void MatchRecipientContent(MailItem mail)
         {
             List<string> recipients = new List<string>();
-            foreach (Recipient recipient in mail.Recipients)
+            foreach (Microsoft.Office.Interop.Outlook.Recipient recipient in mail.Recipients)
             {
                 string smtpAddress = MailUtil.GetRecipientSMTPAddress(recipient);
                 recipients.Add(smtpAddress);

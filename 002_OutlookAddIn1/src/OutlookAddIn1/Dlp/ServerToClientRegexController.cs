@@ -37,18 +37,18 @@ namespace OutlookAddIn1.Dlp
         {
             // Every pattern is anchored with ^ and $, so it matches only when the whole tested
             // string has the shape, not a number inside running text.
-            DlpContentRegexes.Add(new DlpRegex(new Regex(@"^(?i)[A-Z]{2}\d{2}(?i)[A-Z]{4}\d{10,24}$"), "IBAN", DLPAction.LOG));
-            DlpContentRegexes.Add(new DlpRegex(new Regex(@"^(?i)[A-Z]{2}\d{2}[a-zA-Z0-9]{5,7}\d{9,24}$"), "IBAN", DLPAction.LOG));
-            DlpContentRegexes.Add(new DlpRegex(new Regex(@"^(?i)[A-Z]{2}\d{2}\d{10,12}$"), "IBAN", DLPAction.LOG));
-            DlpContentRegexes.Add(new DlpRegex(new Regex(@"^(?i)[A-Z]{2}\d{2}[a-zA-Z0-9]{17}$"), "IBAN", DLPAction.LOG));
-            DlpContentRegexes.Add(new DlpRegex(new Regex(@"^(?i)[A-Z]{2}\d{2}(?i)[A-Z]{4}\d{12}(?i)[A-Z]{7}\d{3}(?i)[A-Z]{1}$"), "IBAN", DLPAction.LOG));
-            DlpContentRegexes.Add(new DlpRegex(new Regex(@"^(?i)[A-Z]{2}\d{2}(?i)[A-Z]{4}\d{19}(?i)[A-Z]{3}$"), "IBAN", DLPAction.LOG));
+            DlpContentRegexes.Add(new DlpRegex(new System.Text.RegularExpressions.Regex(@"^(?i)[A-Z]{2}\d{2}(?i)[A-Z]{4}\d{10,24}$"), "IBAN", DLPAction.LOG));
+            DlpContentRegexes.Add(new DlpRegex(new System.Text.RegularExpressions.Regex(@"^(?i)[A-Z]{2}\d{2}[a-zA-Z0-9]{5,7}\d{9,24}$"), "IBAN", DLPAction.LOG));
+            DlpContentRegexes.Add(new DlpRegex(new System.Text.RegularExpressions.Regex(@"^(?i)[A-Z]{2}\d{2}\d{10,12}$"), "IBAN", DLPAction.LOG));
+            DlpContentRegexes.Add(new DlpRegex(new System.Text.RegularExpressions.Regex(@"^(?i)[A-Z]{2}\d{2}[a-zA-Z0-9]{17}$"), "IBAN", DLPAction.LOG));
+            DlpContentRegexes.Add(new DlpRegex(new System.Text.RegularExpressions.Regex(@"^(?i)[A-Z]{2}\d{2}(?i)[A-Z]{4}\d{12}(?i)[A-Z]{7}\d{3}(?i)[A-Z]{1}$"), "IBAN", DLPAction.LOG));
+            DlpContentRegexes.Add(new DlpRegex(new System.Text.RegularExpressions.Regex(@"^(?i)[A-Z]{2}\d{2}(?i)[A-Z]{4}\d{19}(?i)[A-Z]{3}$"), "IBAN", DLPAction.LOG));
             // Matches 06 then an optional hyphen, one digit 1-9 and seven digits, e.g.
             // "06-12345678" or "0612345678"; a 0 after the prefix is rejected.
-            DlpContentRegexes.Add(new DlpRegex(new Regex(@"^0[6]{1}(\-)?[^0\D]{1}\d{7}$"), "MOBILE_NUMBER", DLPAction.LOG));
+            DlpContentRegexes.Add(new DlpRegex(new System.Text.RegularExpressions.Regex(@"^0[6]{1}(\-)?[^0\D]{1}\d{7}$"), "MOBILE_NUMBER", DLPAction.LOG));
             // Any exact run of nine digits counts as BSN, so a nine-digit string of another kind
             // is also flagged.
-            DlpContentRegexes.Add(new DlpRegex(new Regex(@"^[0-9]{9}$"), "BSN", DLPAction.LOG));
+            DlpContentRegexes.Add(new DlpRegex(new System.Text.RegularExpressions.Regex(@"^[0-9]{9}$"), "BSN", DLPAction.LOG));
         }
 
         public void AddRecipientRegexes()

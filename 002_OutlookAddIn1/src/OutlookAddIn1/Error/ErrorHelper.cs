@@ -16,7 +16,7 @@ namespace OutlookAddIn1.Error
             string errorMessage = "";
             if (filenameList.Count > 1)
             {
-                errorMessage = Text.multiple0KbFiles;
+                errorMessage = string.Format(Text.multiple0KbFiles, filenameList.Count);
             } else
             {
                 errorMessage = Text.single0KbFile;

@@ -90,7 +90,7 @@ namespace OutlookAddIn1.Html {
                             // The content id is used as a regex pattern unescaped, so special
                             // characters in it affect matching. An empty mime type produces
                             // "data:;base64,".
-                            html = Regex.Replace(html, "(cid:" + contentId + ")", "data:" + mimeType + ";base64, " + imgBase64String);
+                            html = System.Text.RegularExpressions.Regex.Replace(html, "(cid:" + contentId + ")", "data:" + mimeType + ";base64, " + imgBase64String);
                         }
                     } catch (Exception e) {
                         EventLogger.LogError(e.StackTrace + e.Message, transferId);

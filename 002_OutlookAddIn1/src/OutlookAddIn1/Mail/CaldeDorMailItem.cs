@@ -66,6 +66,8 @@ namespace OutlookAddIn1.Mail
 
         private bool busySending;
 
+        private SettingsView settingsView;
+
         public string EntryID { get; set; }
 
         public string InviteId { get; set; }
@@ -80,7 +82,22 @@ namespace OutlookAddIn1.Mail
 
         public bool SendEncrypted { get; set; }
 
-        public SettingsView SettingsView { get; private set; } = new SettingsView();
+        /// <summary>
+        /// Made on first use and again once disposed; the view shows and keeps this draft's
+        /// DownloadSettings and LanguageSettings, so a new one carries on where the old one left.
+        /// </summary>
+        public SettingsView SettingsView
+        {
+            get
+            {
+                if (this.settingsView == null || this.settingsView.IsDisposed)
+                {
+                    this.settingsView = new SettingsView(this);
+                }
+
+                return this.settingsView;
+            }
+        }
 
         /// <summary>
         /// Set once the draft has gone out; read by close handlers together with BusySending to
@@ -138,7 +155,7 @@ namespace OutlookAddIn1.Mail
             {
                 if (this.recipientsView == null || this.recipientsView.IsDisposed)
                 {
-                    this.recipientsView = new RecipientsView();
+                    this.recipientsView = new RecipientsView(this);
                     return this.recipientsView;
                 }
                 else

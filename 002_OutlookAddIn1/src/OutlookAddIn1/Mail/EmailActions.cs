@@ -146,7 +146,7 @@ namespace OutlookAddIn1.Mail
         /// When a sent message carries the restore identifier, the 25 characters after it are read
         /// as the restore code; a shorter body throws and the exception is only logged.
         /// </summary>
-        private static void SentItems_ItemAdd(object Item)
+        public static void SentItems_ItemAdd(object Item)
         {
             MailItem mailItem = Item as MailItem;
             if (mailItem != null && (PluginSettings.Instance.RestoreOriginalMail || Config.Instance.RestoreOriginalMail))

@@ -43,6 +43,18 @@ namespace OutlookAddIn1.Mail
             this.PasswordValidator = new PasswordValidator();
         }
 
+        public override void AddEventHandlers()
+        {
+            MailItem.PropertyChange += MailItem_PropertyChanged;
+            explorer.InlineResponseClose += Explorer_InlineResponseClose;
+        }
+
+        public override void RemoveEventHandlers()
+        {
+            MailItem.PropertyChange -= MailItem_PropertyChanged;
+            explorer.InlineResponseClose -= Explorer_InlineResponseClose;
+        }
+
         /// <summary>
         /// Three cases: an unsent draft is dropped from management and its content hash is stored;
         /// a sent item is either deleted or saved; a send still in progress is left untouched.

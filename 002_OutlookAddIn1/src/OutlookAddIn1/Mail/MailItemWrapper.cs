@@ -185,6 +185,65 @@ namespace OutlookAddIn1.Mail
                 dialog.Dispose();
             }
         }
+
+        public override void AddEventHandlers()
+        {
+            MailItem.PropertyChange += MailItem_PropertyChanged;
+            MailItem.BeforeAttachmentSave += MailItem_BeforeSave;
+            MailItem.AfterWrite += MailItem_AfterWrite;
+            ((ItemEvents_10_Event)MailItem).Close += MailItem_Close;
+        }
+
+        public override void RemoveEventHandlers()
+        {
+            MailItem.PropertyChange -= MailItem_PropertyChanged;
+            MailItem.BeforeAttachmentSave -= MailItem_BeforeSave;
+            MailItem.AfterWrite -= MailItem_AfterWrite;
+            ((ItemEvents_10_Event)MailItem).Close -= MailItem_Close;
+        }
+
+        /// <summary>
+        /// A draft saved while it holds an empty attachment no longer has that file's content.
+        /// </summary>
+        private void MailItem_AfterWrite()
+        {
+            if (_0kb && !Sent && !BusySending)
+            {
+                ShowCaldeDorSavedMailDialog();
+            }
+        }
+
+        /// <summary>
+        /// Closing the window ends the wrapper. A mail that the server has sent, or an empty one, is
+        /// closed without saving and its draft removed from the drafts folder; a draft that stays
+        /// keeps its choices in its user properties. A send still in progress keeps the wrapper.
+        /// </summary>
+        private void MailItem_Close(ref bool Cancel)
+        {
+            if (BusySending && !Sent)
+            {
+                return;
+            }
+            try
+            {
+                RemoveEventHandlers();
+                if ((Sent && IsSentThroughNTA) || MailItemEmpty(MailItem))
+                {
+                    CloseAndDeleteDraft();
+                }
+                else if (!Sent && !MailItem.Sent)
+                {
+                    SaveMailItemProperties(false);
+                }
+                DisposeCaldeDorMailItem();
+            }
+            catch (System.Exception e)
+            {
+                EventLogger.LogError("Could not clean up after closing mail item " + EntryID + ": " + e.Message + e.StackTrace);
+            }
+            ApplicationManager.RemoveMailItem(this);
+        }
+
         private void DisposeCaldeDorMailItem()
         {
             EventLogger.LogInfo("Disposing CaldeDor MailItem: " + EntryID);

@@ -108,7 +108,7 @@ namespace OutlookAddIn1.Mail
                 property.Value = propertyValue;
                 EventLogger.LogDebug("MailItem user property created: " + propertyName + ".");
             }
-            else if (property.Value != propertyValue)
+            else if ((object)property.Value != propertyValue)
             {
                 property.Value = propertyValue;
                 EventLogger.LogDebug("MailItem user property updated: " + propertyName + ".");

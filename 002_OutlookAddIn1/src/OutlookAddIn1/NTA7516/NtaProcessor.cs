@@ -120,8 +120,8 @@ namespace OutlookAddIn1.NTA7516
             {
                 // Strips quotes and slashes from the raw JSON fragment so the logged and returned
                 // message is readable text.
-                errorMessage = Regex.Replace(errorMessage, "\"", "");
-                errorMessage = Regex.Replace(errorMessage, "/", "");
+                errorMessage = System.Text.RegularExpressions.Regex.Replace(errorMessage, "\"", "");
+                errorMessage = System.Text.RegularExpressions.Regex.Replace(errorMessage, "/", "");
                 EventLogger.LogError(errorMessage, "");
                 return Result<string>.Error(errorMessage);
             }

@@ -1130,7 +1130,7 @@ namespace OutlookAddIn1.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Outlook Add-in detected sensitive information in the main message text which is in breach of DLP guidelines. Message blocked..
+        ///   Looks up a localized string similar to Don&apos;t show this message again..
         /// </summary>
         internal static string seeSaveMessageAgain {
             get {

@@ -51,15 +51,24 @@ namespace OutlookAddIn1.Restore
                 fMailItem.MailItem.SaveAs(mailItemCopyPath, OlSaveAsType.olMSG);
 
                 var attachmentInfoList = new List<AttachmentInfo>();
-                foreach (Attachment attachment in fMailItem.MailItem.Attachments)
+                foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in fMailItem.MailItem.Attachments)
                 {
                     // Files are saved by file name into one shared folder, so two attachments with
                     // the same name overwrite each other.
                     string path = FileLocations.RESTORE_FOLDER + attachment.FileName;
                     attachment.SaveAsFile(path);
 
-                    string cid = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
-                    int flags = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
+                    // An attachment that is not inline has no content id, and may have no flags.
+                    string cid = "";
+                    int flags = 0;
+                    try
+                    {
+                        cid = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
+                        flags = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
+                    }
+                    catch (COMException)
+                    {
+                    }
                     var attachmentInfo = new AttachmentInfo(path, cid, flags, interceptedAttachments.Contains(attachment.DisplayName), attachment.Size, attachment.DisplayName);
                     attachmentInfoList.Add(attachmentInfo);
                 }

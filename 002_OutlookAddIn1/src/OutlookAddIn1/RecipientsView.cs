@@ -1,0 +1,170 @@
+using OutlookAddIn1.Mail;
+using OutlookAddIn1.Recipient;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace OutlookAddIn1
+{
+    /// <summary>
+    /// Asks the mobile number of each recipient for SMS authentication. It shows the draft's
+    /// ContactManager.ContactControls, made afresh for each send and disposed with the view; the
+    /// rows keep the numbers entered, so GetUpdatedRecipients still answers after the view is
+    /// disposed or from a new view of the same draft.
+    /// </summary>
+    public class RecipientsView : Form
+    {
+        private const int ContentWidth = 480;
+        private const int MaxRowsHeight = 200;
+
+        private readonly CaldeDorMailItem mailItem;
+        private readonly Panel rowsPanel;
+        private readonly Label errorLabel;
+
+        public RecipientsView(CaldeDorMailItem mailItem)
+        {
+            this.mailItem = mailItem;
+
+            SuspendLayout();
+            Text = Properties.Text.mobileAuthentication;
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            ShowInTaskbar = false;
+            StartPosition = FormStartPosition.CenterScreen;
+            TopMost = true;
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            Padding = new Padding(16);
+
+            var introLabel = new Label
+            {
+                Text = Properties.Text.pleaseEnterMobileNrText,
+                AutoSize = true,
+                MaximumSize = new Size(ContentWidth, 0),
+                UseMnemonic = false,
+                Margin = new Padding(0, 0, 0, 10)
+            };
+            rowsPanel = new Panel
+            {
+                AutoScroll = true,
+                Width = ContentWidth,
+                Margin = new Padding(0, 0, 0, 10)
+            };
+            errorLabel = new Label
+            {
+                Text = Properties.Text.msisdnWrong,
+                AutoSize = true,
+                MaximumSize = new Size(ContentWidth, 0),
+                ForeColor = Color.Firebrick,
+                UseMnemonic = false,
+                Visible = false,
+                Margin = new Padding(0, 0, 0, 10)
+            };
+            var buttonPanel = new FlowLayoutPanel
+            {
+                AutoSize = true,
+                AutoSizeMode = AutoSizeMode.GrowAndShrink,
+                FlowDirection = FlowDirection.LeftToRight,
+                WrapContents = false,
+                Anchor = AnchorStyles.Right,
+                Margin = new Padding(0)
+            };
+            var cancelButton = NewButton(Properties.Text.cancel);
+            cancelButton.DialogResult = DialogResult.Cancel;
+            var okButton = NewButton(Properties.Text.ok);
+            okButton.Click += OkButton_Click;
+            buttonPanel.Controls.Add(cancelButton);
+            buttonPanel.Controls.Add(okButton);
+
+            var layout = new TableLayoutPanel
+            {
+                AutoSize = true,
+                AutoSizeMode = AutoSizeMode.GrowAndShrink,
+                ColumnCount = 1,
+                Location = new Point(Padding.Left, Padding.Top),
+                Margin = new Padding(0)
+            };
+            layout.Controls.Add(introLabel, 0, 0);
+            layout.Controls.Add(rowsPanel, 0, 1);
+            layout.Controls.Add(errorLabel, 0, 2);
+            layout.Controls.Add(buttonPanel, 0, 3);
+            Controls.Add(layout);
+            AcceptButton = okButton;
+            CancelButton = cancelButton;
+            ResumeLayout();
+        }
+
+        public bool IsCancelled()
+        {
+            return DialogResult != DialogResult.OK;
+        }
+
+        /// <summary>
+        /// Gives each recipient the number entered in its row; a recipient without a row keeps
+        /// its number.
+        /// </summary>
+        public List<TransferRecipient> GetUpdatedRecipients(List<TransferRecipient> recipients)
+        {
+            foreach (TransferRecipient recipient in recipients)
+            {
+                foreach (contactRow row in mailItem.ContactManager.ContactControls)
+                {
+                    if (row.mailAddress.Equals(recipient.MailAddress))
+                    {
+                        recipient.MobileNumber = row.MobileNumber.Trim();
+                    }
+                }
+            }
+            return recipients;
+        }
+
+        private static Button NewButton(string text)
+        {
+            return new Button
+            {
+                Text = text,
+                AutoSize = true,
+                MinimumSize = new Size(100, 30),
+                UseMnemonic = false,
+                Margin = new Padding(8, 0, 0, 0)
+            };
+        }
+
+        /// <summary>
+        /// Each time the view opens it shows the draft's current rows, at the places their maker
+        /// gave them; the list scrolls when there are more than fit.
+        /// </summary>
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            if (Visible)
+            {
+                errorLabel.Visible = false;
+                rowsPanel.Controls.Clear();
+                int bottom = 0;
+                foreach (contactRow row in mailItem.ContactManager.ContactControls)
+                {
+                    row.Width = ContentWidth - SystemInformation.VerticalScrollBarWidth - 4;
+                    rowsPanel.Controls.Add(row);
+                    bottom = Math.Max(bottom, row.Bottom);
+                }
+                rowsPanel.Height = Math.Min(bottom, MaxRowsHeight);
+            }
+            base.OnVisibleChanged(e);
+        }
+
+        private void OkButton_Click(object sender, EventArgs e)
+        {
+            foreach (contactRow row in mailItem.ContactManager.ContactControls)
+            {
+                if (string.IsNullOrWhiteSpace(row.MobileNumber))
+                {
+                    errorLabel.Visible = true;
+                    return;
+                }
+            }
+            DialogResult = DialogResult.OK;
+        }
+    }
+}

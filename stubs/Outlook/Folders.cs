@@ -1,0 +1,19 @@
+// Stands in for Outlook's object-model declaration of Folders (Microsoft.Office.Interop.Outlook),
+// with only the members the add-in calls.
+namespace Microsoft.Office.Interop.Outlook
+{
+    using System.Collections;
+    using System.Runtime.InteropServices;
+
+    [ComImport]
+    [Guid("00063040-0000-0000-C000-000000000046")]
+    public interface Folders : IEnumerable
+    {
+        int Count { get; }
+
+        // One-based number or folder name; an unknown name throws a COMException.
+        MAPIFolder this[object Index] { get; }
+
+        MAPIFolder Add(string Name, [Optional] object Type);
+    }
+}

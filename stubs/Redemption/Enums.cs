@@ -1,0 +1,25 @@
+// Stands in for the enumerations of the Redemption library (Interop.Redemption) that the add-in
+// uses. Their values are those of the matching Outlook enumerations.
+
+namespace Redemption
+{
+    public enum rdoDefaultFolders
+    {
+        olFolderOutbox = 4,
+        olFolderSentMail = 5,
+        olFolderInbox = 6,
+        olFolderDrafts = 16
+    }
+
+    public enum rdoAttachmentType
+    {
+        olByValue = 1
+    }
+
+    public enum rdoMailRecipientType
+    {
+        olTo = 1,
+        olCC = 2,
+        olBCC = 3
+    }
+}
