@@ -71,6 +71,7 @@ attach PATH            attach a file with Outlook's own Attach File
 ribbon                 show the compose ribbon's add-in controls and their state
 click ID [true|false]  click a ribbon control (a toggle: pressed or not);
                        click AttachFile opens the add-in's file dialog
+show                   show the current mail
 send                   send the current mail
 save                   save it (a new mail goes to Drafts)
 close [save|discard]   close its window (by default saving changes) or the inline reply
@@ -163,6 +164,8 @@ quit                   leave Outlook";
                     return Ribbon();
                 case "click":
                     return Click(argument);
+                case "show":
+                    return Describe(Current(), 0);
                 case "send":
                     return Send();
                 case "save":
@@ -291,17 +294,26 @@ quit                   leave Outlook";
             int n = 0;
             foreach (OutlookMailItem mail in folder.MailItems)
             {
-                text.AppendLine().Append(" " + ++n + ". \"" + mail.Subject + "\"" + (mail.Sent ? " sent " + mail.SentOn : " draft"));
-                text.AppendLine().Append("    " + string.Join("; ", mail.Recipients.Cast<OutlookRecipient>().Select(r => r.TypeName + ": " + r.Address)));
-                text.AppendLine().Append("    HTML: " + mail.HTMLBody);
-                foreach (OutlookAttachment attachment in mail.Attachments)
-                {
-                    text.AppendLine().Append("    attachment " + attachment.DisplayName + " (" + attachment.Size + " bytes)");
-                }
-                foreach (OutlookUserProperty property in mail.UserProperties)
-                {
-                    text.AppendLine().Append("    property " + property.Name + " = " + property.Value);
-                }
+                text.AppendLine().Append(Describe(mail, ++n));
+            }
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// A mail's subject, recipients, HTML body, attachments and user properties.
+        /// </summary>
+        private static string Describe(OutlookMailItem mail, int n)
+        {
+            var text = new System.Text.StringBuilder(" " + (n > 0 ? n + ". " : string.Empty) + "\"" + mail.Subject + "\"" + (mail.Sent ? " sent " + mail.SentOn : " draft"));
+            text.AppendLine().Append("    " + string.Join("; ", mail.Recipients.Cast<OutlookRecipient>().Select(r => r.TypeName + ": " + r.Address)));
+            text.AppendLine().Append("    HTML: " + mail.HTMLBody);
+            foreach (OutlookAttachment attachment in mail.Attachments)
+            {
+                text.AppendLine().Append("    attachment " + attachment.DisplayName + " (" + attachment.Size + " bytes)");
+            }
+            foreach (OutlookUserProperty property in mail.UserProperties)
+            {
+                text.AppendLine().Append("    property " + property.Name + " = " + property.Value);
             }
             return text.ToString();
         }
