@@ -33,7 +33,9 @@ namespace CaldeDorServer
             DateTimeOffset notBefore = DateTimeOffset.UtcNow.AddDays(-1);
 
             using RSA caKey = RSA.Create(2048);
-            var caRequest = new CertificateRequest("CN=CaldeDor Test CA, O=CaldeDor", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            // Each CA has a name of its own: Mono looks up a trusted issuer by name alone, and the
+            // user's store may hold the CAs of other data folders.
+            var caRequest = new CertificateRequest("CN=CaldeDor Test CA " + Guid.NewGuid().ToString("N").Substring(0, 8) + ", O=CaldeDor", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, true, 0, true));
             caRequest.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
             caRequest.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(caRequest.PublicKey, false));

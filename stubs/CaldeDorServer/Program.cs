@@ -139,6 +139,7 @@ async Task CheckFile(HttpContext ctx)
         await Reject(ctx, 400, "Missing filename or fileID");
         return;
     }
+    Console.WriteLine("checkFile " + filename + " mime " + form["mime"]);
     await WriteText(ctx, new XElement("valid", settings.IsBlocked(filename) ? "False" : "True").ToString(), "text/xml");
 }
 

@@ -113,9 +113,20 @@ namespace OutlookHost
         public Outlook.Account SendUsingAccount { get; set; }
 
         /// <summary>
-        /// Read-only, as in Outlook; it turns true when the mail is sent.
+        /// Read-only in Outlook's object model; it turns true when the mail is sent. Redemption
+        /// (late-bound) may set it on a new item before its first save.
         /// </summary>
-        public bool Sent => sent;
+        public bool Sent
+        {
+            get { return sent; }
+            set
+            {
+                if (Folder == null)
+                {
+                    sent = value;
+                }
+            }
+        }
 
         public DateTime SentOn { get; set; }
 

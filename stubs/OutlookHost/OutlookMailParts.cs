@@ -257,7 +257,8 @@ namespace OutlookHost
             {
                 throw new COMException("Cannot find this file. Verify the path and file name are correct.", OutlookApplication.E_FAIL);
             }
-            string fileName = Path.GetFileName(path);
+            // The add-in builds Windows paths (folder\name); the name follows the last \ or /, as in Outlook.
+            string fileName = Path.GetFileName(path.Replace('\\', '/'));
             var attachment = new OutlookAttachment(this, Store(path), fileName, DisplayName is string name && name.Length > 0 ? name : fileName);
             list.Add(attachment);
             item.Touch();

@@ -336,7 +336,7 @@ quit                   leave Outlook";
             catch (UnauthorizedAccessException)
             {
             }
-            System.Windows.Forms.Application.ExitThread();
+            System.Windows.Forms.Application.Exit();
         }
     }
 }

@@ -34,6 +34,7 @@ namespace OutlookAddIn1.Tests
         private Control marshal;
         private readonly List<Func<Form, bool>> answers = new List<Func<Form, bool>>();
         private readonly string defaultSettings;
+        private readonly List<string> serverLog = new List<string>();
 
         public OutlookApplication App { get; private set; }
         public AddInHost Host { get; private set; }
@@ -93,7 +94,12 @@ namespace OutlookAddIn1.Tests
             uiThread.IsBackground = true;
             uiThread.Start();
             started.Wait();
-            Assert.True(WaitFor(() => OutlookAddIn1.ApplicationManagement.ApplicationManager.Instance.CaldeDorLoaded, 60000), "the add-in did not load");
+            if (!WaitFor(() => OutlookAddIn1.ApplicationManagement.ApplicationManager.Instance.CaldeDorLoaded, 60000))
+            {
+                server.Kill();
+            }
+            Assert.True(OutlookAddIn1.ApplicationManagement.ApplicationManager.Instance.CaldeDorLoaded,
+                "the add-in did not load: " + Ui(() => string.Join(" | ", Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.Cast<Control>().Select(c => c.Text).Prepend(f.Text)))));
         }
 
         /// <summary>
@@ -213,7 +219,7 @@ namespace OutlookAddIn1.Tests
         public void ReloadPluginSettings()
         {
             var result = OutlookAddIn1.APIManager.RetrieveInitialSettings("en").GetAwaiter().GetResult();
-            Assert.True(result.IsSuccess(), result.GetErrorMessage());
+            Assert.True(result.IsSuccess(), result.IsSuccess() ? "" : result.GetErrorMessage());
         }
 
         public void SetRegistry(string name, object value)
@@ -233,6 +239,17 @@ namespace OutlookAddIn1.Tests
         }
 
         /// <summary>
+        /// Has the add-in read its registry configuration again, as at Outlook's start (Config
+        /// reads it once), after SetRegistry or DeleteRegistry.
+        /// </summary>
+        public void ReloadConfig()
+        {
+            object config = Activator.CreateInstance(typeof(OutlookAddIn1.Config), true);
+            typeof(OutlookAddIn1.Config).GetField("<Instance>k__BackingField", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(null, config);
+        }
+
+        /// <summary>
         /// The metadata the server stand-in stored for each transfer, newest last.
         /// </summary>
         public List<JObject> Transfers()
@@ -247,6 +264,17 @@ namespace OutlookAddIn1.Tests
                 .OrderBy(d => d.CreationTimeUtc)
                 .Select(d => JObject.Parse(File.ReadAllText(Path.Combine(d.FullName, "metadata.json"))))
                 .ToList();
+        }
+
+        /// <summary>
+        /// The lines the server stand-in has written to its log so far.
+        /// </summary>
+        public List<string> ServerLog()
+        {
+            lock (serverLog)
+            {
+                return new List<string>(serverLog);
+            }
         }
 
         public string[] TransferFiles(string transferId)
@@ -288,6 +316,13 @@ namespace OutlookAddIn1.Tests
             var ready = new ManualResetEventSlim();
             process.OutputDataReceived += (s, e) =>
             {
+                if (e.Data != null)
+                {
+                    lock (serverLog)
+                    {
+                        serverLog.Add(e.Data);
+                    }
+                }
                 if (e.Data != null && e.Data.Contains("CaldeDorServer ready"))
                 {
                     ready.Set();

@@ -1,5 +1,6 @@
 using OutlookAddIn1.Mail;
 using OutlookAddIn1.Recipient;
+using OutlookAddIn1.View;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -28,15 +29,7 @@ namespace OutlookAddIn1
 
             SuspendLayout();
             Text = Properties.Text.mobileAuthentication;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            TopMost = true;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            Padding = new Padding(16);
+            TableLayoutPanel layout = ChoiceDialog.MakeDialog(this);
 
             var introLabel = new Label
             {
@@ -62,35 +55,18 @@ namespace OutlookAddIn1
                 Visible = false,
                 Margin = new Padding(0, 0, 0, 10)
             };
-            var buttonPanel = new FlowLayoutPanel
-            {
-                AutoSize = true,
-                AutoSizeMode = AutoSizeMode.GrowAndShrink,
-                FlowDirection = FlowDirection.LeftToRight,
-                WrapContents = false,
-                Anchor = AnchorStyles.Right,
-                Margin = new Padding(0)
-            };
-            var cancelButton = NewButton(Properties.Text.cancel);
+            var buttonPanel = ChoiceDialog.NewButtonRow();
+            var cancelButton = ChoiceDialog.NewButton(Properties.Text.cancel);
             cancelButton.DialogResult = DialogResult.Cancel;
-            var okButton = NewButton(Properties.Text.ok);
+            var okButton = ChoiceDialog.NewButton(Properties.Text.ok);
             okButton.Click += OkButton_Click;
             buttonPanel.Controls.Add(cancelButton);
             buttonPanel.Controls.Add(okButton);
 
-            var layout = new TableLayoutPanel
-            {
-                AutoSize = true,
-                AutoSizeMode = AutoSizeMode.GrowAndShrink,
-                ColumnCount = 1,
-                Location = new Point(Padding.Left, Padding.Top),
-                Margin = new Padding(0)
-            };
             layout.Controls.Add(introLabel, 0, 0);
             layout.Controls.Add(rowsPanel, 0, 1);
             layout.Controls.Add(errorLabel, 0, 2);
             layout.Controls.Add(buttonPanel, 0, 3);
-            Controls.Add(layout);
             AcceptButton = okButton;
             CancelButton = cancelButton;
             ResumeLayout();
@@ -118,18 +94,6 @@ namespace OutlookAddIn1
                 }
             }
             return recipients;
-        }
-
-        private static Button NewButton(string text)
-        {
-            return new Button
-            {
-                Text = text,
-                AutoSize = true,
-                MinimumSize = new Size(100, 30),
-                UseMnemonic = false,
-                Margin = new Padding(8, 0, 0, 0)
-            };
         }
 
         /// <summary>

@@ -73,9 +73,12 @@ namespace OutlookAddIn1.Attachment
                 return Result<string>.Error(resultHtml.GetErrorMessage());
             }
 
-            // The result of UploadNta is discarded, so this method returns Success even when the
-            // upload fails; only IsSentThroughNTA shows whether it went through.
-            await UploadNta();
+            // A failed upload is handed on, so the caller shows its message and keeps the draft.
+            Result<string> resultUpload = await UploadNta();
+            if (resultUpload.IsError())
+            {
+                return resultUpload;
+            }
 
             return Result<string>.Success("Succes");
         }

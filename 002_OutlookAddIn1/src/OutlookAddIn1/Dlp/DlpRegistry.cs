@@ -30,6 +30,12 @@ namespace OutlookAddIn1.Dlp
         private static ContentRegexMatcher contentMatcher = null;
         private static RecipientRegexMatcher recipientMatcher = null;
         /// <summary>
+        /// The content and recipient loads write and read the same keys (DLPActions, Software) on
+        /// their own threads. Under Mono's registry, closing a key also closes every other handle
+        /// open on that path, so the two take turns.
+        /// </summary>
+        private static readonly object registryLock = new object();
+        /// <summary>
         /// Starts one worker thread per enabled check and returns at once. The info lines are
         /// logged when a thread starts, not when its load completes.
         /// </summary>
@@ -66,9 +72,12 @@ namespace OutlookAddIn1.Dlp
             clientToServerDLP.AddContentRegexes();
             clientToServerDLP.AddDLPContentText();
 
-            ClientToRegistryRegexController clientToRegistryDLP = new ClientToRegistryRegexController();
-            clientToRegistryDLP.CreateContentDlpEntryInRegister(clientToServerDLP);
-            contentMatcher = new ContentRegexMatcher();
+            lock (registryLock)
+            {
+                ClientToRegistryRegexController clientToRegistryDLP = new ClientToRegistryRegexController();
+                clientToRegistryDLP.CreateContentDlpEntryInRegister(clientToServerDLP);
+                contentMatcher = new ContentRegexMatcher();
+            }
         }
         /// <summary>
         /// Same flow as the content load, but it fills the recipient matcher. The recipient text is
@@ -84,10 +93,13 @@ namespace OutlookAddIn1.Dlp
             clientToServerDLP.GetDLPRecipientText();
             clientToServerDLP.AddRecipientRegexes();
 
-            ClientToRegistryRegexController clientToRegistryDLP = new ClientToRegistryRegexController();
-            clientToRegistryDLP.CreateRecipientDlpEntryInRegister(clientToServerDLP);
+            lock (registryLock)
+            {
+                ClientToRegistryRegexController clientToRegistryDLP = new ClientToRegistryRegexController();
+                clientToRegistryDLP.CreateRecipientDlpEntryInRegister(clientToServerDLP);
 
-            recipientMatcher = new RecipientRegexMatcher();
+                recipientMatcher = new RecipientRegexMatcher();
+            }
         }
 
         /// <summary>

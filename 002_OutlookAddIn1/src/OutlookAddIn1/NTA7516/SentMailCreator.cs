@@ -76,8 +76,16 @@ namespace OutlookAddIn1.NTA7516
                         currAttachment.SaveAsFile(currentSavedAttachment);
                         RDOAttachment redemptionAttachment = msg.Attachments.Add(currentSavedAttachment, rdoAttachmentType.olByValue, Type.Missing, currAttachment.DisplayName);
                         // Copies the attachment content ID so inline images referenced from
-                        // HTMLBody still resolve in the copy.
-                        string contentIdValue = (string)currAttachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
+                        // HTMLBody still resolve in the copy. An attachment that is not inline has
+                        // no content ID.
+                        string contentIdValue = null;
+                        try
+                        {
+                            contentIdValue = (string)currAttachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
+                        }
+                        catch (System.Runtime.InteropServices.COMException)
+                        {
+                        }
                         if (!string.IsNullOrEmpty(contentIdValue))
                         {
                             redemptionAttachment["http://schemas.microsoft.com/mapi/proptag/0x3712001F"] = contentIdValue;

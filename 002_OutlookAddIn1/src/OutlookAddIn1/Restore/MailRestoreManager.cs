@@ -1,4 +1,5 @@
 using Microsoft.Office.Interop.Outlook;
+using OutlookAddIn1.ApplicationManagement;
 using OutlookAddIn1.Mail;
 using OutlookAddIn1.MailActions;
 using OutlookAddIn1.Properties;
@@ -103,6 +104,10 @@ namespace OutlookAddIn1.Restore
                     {
                         MailItem mailItemCopy = new MailCopyCreator(mailItem, mailRestoreItem).CreateRestoreCopy();
                         mailItemCopy.Save();
+                        if (PluginSettings.Instance.RestoreUseSeparateFolder)
+                        {
+                            mailItemCopy = mailItemCopy.Move(GetRestoreFolder());
+                        }
                         //Delete original mail item from sent items
                         mailItem.Delete();
                         // Releases the COM references so Outlook does not keep the deleted item or
@@ -126,6 +131,23 @@ namespace OutlookAddIn1.Restore
             }
         }
 
+
+        /// <summary>
+        /// The folder named RestoreFolderName, inside Sent Items or beside it, made when missing.
+        /// </summary>
+        private static MAPIFolder GetRestoreFolder()
+        {
+            MAPIFolder sentItems = ApplicationManager.Instance.Application.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
+            MAPIFolder parent = PluginSettings.Instance.RestoreFolderInsideSentItems ? sentItems : (MAPIFolder)sentItems.Parent;
+            foreach (MAPIFolder folder in parent.Folders)
+            {
+                if (string.Equals(folder.Name, RestoreFolderName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return folder;
+                }
+            }
+            return parent.Folders.Add(RestoreFolderName);
+        }
 
         private static void CleanRestoreFiles()
         {

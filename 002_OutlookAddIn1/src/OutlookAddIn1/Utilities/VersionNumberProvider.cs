@@ -60,7 +60,8 @@ namespace OutlookAddIn1.Utilities
 
         public async Task CheckForUpdates()
         {
-            Version currentVersion = new Version(GetVersionNumber());
+            // The full four-part version: a part the server leaves out then never counts as newer.
+            Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
             string latestVersion = await GetCaldeDorLatestPluginVersion();
             Version latestPluginVersion = new Version(latestVersion);

@@ -10,44 +10,12 @@ namespace OutlookAddIn1.View.Error
     /// the files at fault) and OK. A draft keeps one instance and fills it again with Create for
     /// each error.
     /// </summary>
-    public class ErrorDialog : Form
+    public class ErrorDialog : ChoiceDialog
     {
-        private const int ContentWidth = 420;
-
-        private readonly Label titleLabel;
-        private readonly Label messageLabel;
         private readonly ListBox wordList;
 
         public ErrorDialog()
         {
-            SuspendLayout();
-            Text = Properties.Text.caldeDor;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            TopMost = true;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            Padding = new Padding(16);
-
-            titleLabel = new Label
-            {
-                AutoSize = true,
-                MaximumSize = new Size(ContentWidth, 0),
-                Font = new Font(Font, FontStyle.Bold),
-                UseMnemonic = false,
-                Margin = new Padding(0, 0, 0, 10)
-            };
-            messageLabel = new Label
-            {
-                AutoSize = true,
-                MinimumSize = new Size(ContentWidth, 0),
-                MaximumSize = new Size(ContentWidth, 0),
-                UseMnemonic = false,
-                Margin = new Padding(0, 0, 0, 10)
-            };
             wordList = new ListBox
             {
                 Size = new Size(ContentWidth, 100),
@@ -55,41 +23,20 @@ namespace OutlookAddIn1.View.Error
                 Visible = false,
                 Margin = new Padding(0, 0, 0, 10)
             };
-            var okButton = new Button
-            {
-                Text = Properties.Text.ok,
-                DialogResult = DialogResult.OK,
-                AutoSize = true,
-                MinimumSize = new Size(100, 30),
-                Anchor = AnchorStyles.Right,
-                Margin = new Padding(0)
-            };
-
-            var layout = new TableLayoutPanel
-            {
-                AutoSize = true,
-                AutoSizeMode = AutoSizeMode.GrowAndShrink,
-                ColumnCount = 1,
-                Location = new Point(Padding.Left, Padding.Top),
-                Margin = new Padding(0)
-            };
-            layout.Controls.Add(titleLabel, 0, 0);
-            layout.Controls.Add(messageLabel, 0, 1);
-            layout.Controls.Add(wordList, 0, 2);
-            layout.Controls.Add(okButton, 0, 3);
-            Controls.Add(layout);
+            AddContent(wordList);
+            Button okButton = AddButton(Properties.Text.ok, DialogResult.OK);
             AcceptButton = okButton;
             CancelButton = okButton;
-            ResumeLayout();
         }
 
         /// <summary>
-        /// Fills this dialog with a new title and message and empties the word list.
+        /// Fills this dialog with a new title and message and empties the word list. The window
+        /// caption stays CaldeDor.
         /// </summary>
         public ErrorDialog Create(string title, string message)
         {
-            titleLabel.Text = title;
-            messageLabel.Text = message;
+            SetTexts(title, message);
+            Text = Properties.Text.caldeDor;
             wordList.Items.Clear();
             wordList.Visible = false;
             return this;

@@ -20,43 +20,21 @@ namespace OutlookAddIn1.View.MailOption
         {
             SuspendLayout();
             Text = Properties.Text.caldeDor;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            TopMost = true;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            Padding = new Padding(16);
+            TableLayoutPanel layout = ChoiceDialog.MakeDialog(this);
+            layout.MinimumSize = new Size(300, 0);
 
             defaultOption = NewOption(Properties.Text.sendSecure);
             secureOption = NewOption(Properties.Text.sendEncryptedButton);
             normalOption = NewOption(Properties.Text.sendWithCaldeDorLabel);
-            var okButton = new Button
-            {
-                Text = Properties.Text.ok,
-                AutoSize = true,
-                MinimumSize = new Size(100, 30),
-                Anchor = AnchorStyles.Right,
-                Margin = new Padding(0, 12, 0, 0)
-            };
+            var okButton = ChoiceDialog.NewButton(Properties.Text.ok);
+            okButton.Anchor = AnchorStyles.Right;
+            okButton.Margin = new Padding(0, 12, 0, 0);
             okButton.Click += OkButton_Click;
 
-            var layout = new TableLayoutPanel
-            {
-                AutoSize = true,
-                AutoSizeMode = AutoSizeMode.GrowAndShrink,
-                ColumnCount = 1,
-                MinimumSize = new Size(300, 0),
-                Location = new Point(Padding.Left, Padding.Top),
-                Margin = new Padding(0)
-            };
             layout.Controls.Add(defaultOption, 0, 0);
             layout.Controls.Add(secureOption, 0, 1);
             layout.Controls.Add(normalOption, 0, 2);
             layout.Controls.Add(okButton, 0, 3);
-            Controls.Add(layout);
             AcceptButton = okButton;
             ResumeLayout();
         }

@@ -24,15 +24,7 @@ namespace OutlookAddIn1.View.Update
 
             SuspendLayout();
             Text = Properties.Text.updateDialogTitle;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            TopMost = true;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            Padding = new Padding(16);
+            TableLayoutPanel layout = ChoiceDialog.MakeDialog(this);
 
             var titleLabel = new Label
             {
@@ -69,54 +61,25 @@ namespace OutlookAddIn1.View.Update
             };
             downloadLink.LinkClicked += DownloadLink_LinkClicked;
 
-            var buttonPanel = new FlowLayoutPanel
-            {
-                AutoSize = true,
-                AutoSizeMode = AutoSizeMode.GrowAndShrink,
-                FlowDirection = FlowDirection.LeftToRight,
-                WrapContents = false,
-                Anchor = AnchorStyles.Right,
-                Margin = new Padding(0)
-            };
+            var buttonPanel = ChoiceDialog.NewButtonRow();
             if (!updateRequired)
             {
-                var skipButton = NewButton(Properties.Text.updateSkipThisVersion);
+                var skipButton = ChoiceDialog.NewButton(Properties.Text.updateSkipThisVersion);
                 skipButton.Click += SkipButton_Click;
                 buttonPanel.Controls.Add(skipButton);
             }
-            var okButton = NewButton(Properties.Text.ok);
+            var okButton = ChoiceDialog.NewButton(Properties.Text.ok);
             okButton.DialogResult = DialogResult.OK;
             buttonPanel.Controls.Add(okButton);
 
-            var layout = new TableLayoutPanel
-            {
-                AutoSize = true,
-                AutoSizeMode = AutoSizeMode.GrowAndShrink,
-                ColumnCount = 1,
-                Location = new Point(Padding.Left, Padding.Top),
-                Margin = new Padding(0)
-            };
             layout.Controls.Add(titleLabel, 0, 0);
             layout.Controls.Add(adviceLabel, 0, 1);
             layout.Controls.Add(versionLabel, 0, 2);
             layout.Controls.Add(downloadLink, 0, 3);
             layout.Controls.Add(buttonPanel, 0, 4);
-            Controls.Add(layout);
             AcceptButton = okButton;
             CancelButton = okButton;
             ResumeLayout();
-        }
-
-        private static Button NewButton(string text)
-        {
-            return new Button
-            {
-                Text = text,
-                AutoSize = true,
-                MinimumSize = new Size(100, 30),
-                UseMnemonic = false,
-                Margin = new Padding(8, 0, 0, 0)
-            };
         }
 
         /// <summary>
