@@ -69,7 +69,7 @@ mkdir -p "$DATA"
 dotnet "$SERVER_DLL" --port "$PORT" --http-port "$HTTP_PORT" --settings "$SETTINGS" --data "$DATA" >"$DATA/server.log" 2>&1 &
 server=$!
 pids+=("$server")
-until grep -q "CaldeDorServer ready" "$DATA/server.log"; do
+until grep -qs "CaldeDorServer ready" "$DATA/server.log"; do
     if ! kill -0 "$server" 2>/dev/null; then
         cat "$DATA/server.log" >&2
         echo "The CaldeDor server stand-in did not start." >&2
