@@ -52,6 +52,8 @@ namespace OutlookHost
             }) { IsBackground = true };
             reader.Start();
             System.Windows.Forms.Application.Run();
+            // Outlook's process ends when Outlook closes, whatever threads an add-in left running.
+            Environment.Exit(0);
             return 0;
         }
     }

@@ -32,7 +32,7 @@ namespace OutlookAddIn1.Tests
         private readonly Process server;
         private readonly Thread uiThread;
         private Control marshal;
-        private readonly List<Func<Form, bool>> answers = new List<Func<Form, bool>>();
+        private readonly List<Func<Form, Action>> answers = new List<Func<Form, Action>>();
         private readonly string defaultSettings;
         private readonly List<string> serverLog = new List<string>();
 
@@ -140,30 +140,37 @@ namespace OutlookAddIn1.Tests
         {
             lock (answers)
             {
-                answers.Add(form =>
-                {
-                    if (!(form is TForm typed) || !form.Visible)
-                    {
-                        return false;
-                    }
-                    answer(typed);
-                    return true;
-                });
+                answers.Add(form => form is TForm typed && form.Visible ? () => answer(typed) : (Action)null);
             }
         }
 
+        // One answer a tick, run from the message loop after the tick: an answer may open another
+        // dialog, and the timer ticks in that dialog's modal loop only once this tick has ended.
         private void AnswerDialogs()
         {
+            Action act = null;
             lock (answers)
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    Func<Form, bool> match = answers.FirstOrDefault(a => a(form));
-                    if (match != null)
+                    foreach (Func<Form, Action> answer in answers)
                     {
-                        answers.Remove(match);
+                        act = answer(form);
+                        if (act != null)
+                        {
+                            answers.Remove(answer);
+                            break;
+                        }
+                    }
+                    if (act != null)
+                    {
+                        break;
                     }
                 }
+            }
+            if (act != null)
+            {
+                marshal.BeginInvoke(act);
             }
         }
 

@@ -155,7 +155,7 @@ namespace OutlookAddIn1.Tests
         /// <summary>
         /// With SMS authentication chosen, the send asks a mobile number for each recipient (OK
         /// with one missing is refused); the numbers go with the transfer as "address|mobile",
-        /// the sender's own from the registry.
+        /// the sender's own as entered, kept in the registry when the user saves it.
         /// </summary>
         [Fact]
         public void SmsAuthenticationSendsEachRecipientsMobileNumber()
@@ -177,15 +177,17 @@ namespace OutlookAddIn1.Tests
                         rows.Add(row.mailAddress);
                         AllControls(row).OfType<TextBox>().Single().Text = "+3161111111" + ++n;
                     }
+                    fixture.Answer<View.Option.SaveMobileNumberOptionDialog>(dialog => ((Button)dialog.AcceptButton).PerformClick());
                     ((Button)view.AcceptButton).PerformClick();
                 });
                 fixture.Ui(() => mail.Send());
 
                 Assert.True(fixture.WaitFor(() => mail.Sent), "the mail was not sent");
                 Assert.True(refused, "a missing number was taken");
-                Assert.Equal(new[] { "to@other.org", "cc@other.org", "bcc@example.com" }, rows);
+                Assert.Equal(new[] { "to@other.org", "cc@other.org", "bcc@example.com", "user@example.com" }, rows);
                 JObject transfer = fixture.Transfers().Last();
-                Assert.Equal(new[] { "user@example.com|+31600000000", "to@other.org|+31611111111", "cc@other.org|+31611111112", "bcc@example.com|+31611111113" },
+                Assert.Equal("+31611111114", Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\CaldeDor", "SenderMobilePhoneNumber", null));
+                Assert.Equal(new[] { "user@example.com|+31611111114", "to@other.org|+31611111111", "cc@other.org|+31611111112", "bcc@example.com|+31611111113" },
                     new[] { "from", "rec0", "cc0", "bcc0" }.Select(key => (string)transfer[key]));
             }
             finally

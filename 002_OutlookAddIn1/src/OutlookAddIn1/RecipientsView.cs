@@ -22,6 +22,7 @@ namespace OutlookAddIn1
         private readonly CaldeDorMailItem mailItem;
         private readonly Panel rowsPanel;
         private readonly Label errorLabel;
+        private readonly contactRow senderRow;
 
         public RecipientsView(CaldeDorMailItem mailItem)
         {
@@ -55,6 +56,18 @@ namespace OutlookAddIn1
                 Visible = false,
                 Margin = new Padding(0, 0, 0, 10)
             };
+            var senderLabel = new Label
+            {
+                Text = Properties.Text.senderMobileNumber,
+                AutoSize = true,
+                UseMnemonic = false,
+                Margin = new Padding(0, 0, 0, 4)
+            };
+            senderRow = new contactRow(Sender.Sender.Instance.GetEmailAddres(), Sender.Sender.Instance.GetMobilePhoneNumber())
+            {
+                Width = ContentWidth,
+                Margin = new Padding(0, 0, 0, 10)
+            };
             var buttonPanel = ChoiceDialog.NewButtonRow();
             var cancelButton = ChoiceDialog.NewButton(Properties.Text.cancel);
             cancelButton.DialogResult = DialogResult.Cancel;
@@ -66,7 +79,9 @@ namespace OutlookAddIn1
             layout.Controls.Add(introLabel, 0, 0);
             layout.Controls.Add(rowsPanel, 0, 1);
             layout.Controls.Add(errorLabel, 0, 2);
-            layout.Controls.Add(buttonPanel, 0, 3);
+            layout.Controls.Add(senderLabel, 0, 3);
+            layout.Controls.Add(senderRow, 0, 4);
+            layout.Controls.Add(buttonPanel, 0, 5);
             AcceptButton = okButton;
             CancelButton = cancelButton;
             ResumeLayout();
@@ -127,6 +142,12 @@ namespace OutlookAddIn1
                     errorLabel.Visible = true;
                     return;
                 }
+            }
+            // A sender number other than the saved one may be kept as the trusted number.
+            string senderNumber = senderRow.MobileNumber.Trim();
+            if (senderNumber.Length > 0 && senderNumber != Sender.Sender.Instance.GetMobilePhoneNumber())
+            {
+                mailItem.SaveMobileNumberOptionDialog.Create(senderNumber).ShowDialog(this);
             }
             DialogResult = DialogResult.OK;
         }
