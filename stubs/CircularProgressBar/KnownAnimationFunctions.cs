@@ -5,7 +5,6 @@ namespace WinFormAnimation
 {
     public enum KnownAnimationFunctions
     {
-        None,
         BackEaseInOut
     }
 }

@@ -8,7 +8,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         int Count { get; }
 
-        // One-based number or display name.
+        // One-based.
         Account this[object Index] { get; }
     }
 }

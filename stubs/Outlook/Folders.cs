@@ -9,11 +9,6 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("00063040-0000-0000-C000-000000000046")]
     public interface Folders : IEnumerable
     {
-        int Count { get; }
-
-        // One-based number or folder name; an unknown name throws a COMException.
-        MAPIFolder this[object Index] { get; }
-
         MAPIFolder Add(string Name, [Optional] object Type);
     }
 }

@@ -10,9 +10,5 @@ namespace Microsoft.Office.Interop.Outlook
     {
         // The item shown in the window: a MailItem, AppointmentItem or another item type.
         dynamic CurrentItem { get; }
-
-        void Close(OlInspectorClose SaveMode);
-
-        void Display([Optional] object Modal);
     }
 }

@@ -4,7 +4,6 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlMailRecipientType
     {
-        olOriginator = 0,
         olTo = 1,
         olCC = 2,
         olBCC = 3,

@@ -10,7 +10,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         string Address { get; }
 
-        AddressEntry AddressEntry { get; set; }
+        AddressEntry AddressEntry { get; }
 
         string Name { get; }
 

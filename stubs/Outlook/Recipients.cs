@@ -17,8 +17,6 @@ namespace Microsoft.Office.Interop.Outlook
         // Adds a To recipient by name or address.
         Recipient Add(string Name);
 
-        void Remove(int Index);
-
         bool ResolveAll();
     }
 }

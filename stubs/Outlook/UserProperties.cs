@@ -9,16 +9,9 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("0006303D-0000-0000-C000-000000000046")]
     public interface UserProperties : IEnumerable
     {
-        int Count { get; }
-
-        // One-based number or property name.
-        UserProperty this[object Index] { get; }
-
         UserProperty Add(string Name, OlUserPropertyType Type, [Optional] object AddToFolderFields, [Optional] object DisplayFormat);
 
         // Null when the item has no property of that name.
         UserProperty Find(string Name, [Optional] object Custom);
-
-        void Remove(int Index);
     }
 }

@@ -8,10 +8,6 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("00063042-0000-0000-C000-000000000046")]
     public interface UserProperty
     {
-        string Name { get; }
-
-        OlUserPropertyType Type { get; }
-
         dynamic Value { get; set; }
 
         void Delete();

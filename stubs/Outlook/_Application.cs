@@ -8,8 +8,6 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("00063001-0000-0000-C000-000000000046")]
     public interface _Application
     {
-        Explorers Explorers { get; }
-
         Inspectors Inspectors { get; }
 
         NameSpace Session { get; }

@@ -9,11 +9,6 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("00063041-0000-0000-C000-000000000046")]
     public interface _Items : IEnumerable
     {
-        int Count { get; }
-
-        // One-based.
-        dynamic this[object Index] { get; }
-
         dynamic Add([Optional] object Type);
     }
 }

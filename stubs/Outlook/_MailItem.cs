@@ -12,26 +12,20 @@ namespace Microsoft.Office.Interop.Outlook
 
         string Body { get; set; }
 
-        OlBodyFormat BodyFormat { get; set; }
-
         // Shared by the mails of one conversation (a reply has its original's).
         string ConversationID { get; }
 
         // Empty until the item is saved for the first time.
         string EntryID { get; }
 
-        Inspector GetInspector { get; }
-
         string HTMLBody { get; set; }
 
         Recipients Recipients { get; }
 
-        bool Saved { get; }
-
         // Null on a draft; the account's address entry once the item is sent.
-        AddressEntry Sender { get; set; }
+        AddressEntry Sender { get; }
 
-        Account SendUsingAccount { get; set; }
+        Account SendUsingAccount { get; }
 
         bool Sent { get; }
 
@@ -45,8 +39,6 @@ namespace Microsoft.Office.Interop.Outlook
         dynamic Copy();
 
         void Delete();
-
-        void Display([Optional] object Modal);
 
         dynamic Move(MAPIFolder DestFldr);
 

@@ -12,14 +12,9 @@ namespace Microsoft.Office.Interop.Outlook
 
         Recipient CurrentUser { get; }
 
-        // The top-level folders of the stores.
-        Folders Folders { get; }
-
         // The underlying MAPI session, handed to Redemption.
         object MAPIOBJECT { get; }
 
         MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
-
-        dynamic GetItemFromID(string EntryIDItem, [Optional] object EntryIDStore);
     }
 }

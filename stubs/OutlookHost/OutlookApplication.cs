@@ -4,7 +4,6 @@
 namespace OutlookHost
 {
     using System;
-    using System.Collections.Generic;
     using System.IO;
     using System.Runtime.InteropServices;
     using System.Threading;
@@ -17,16 +16,15 @@ namespace OutlookHost
 
         private readonly SynchronizationContext uiContext;
         private readonly Thread uiThread;
-        private readonly Queue<Action> pending = new Queue<Action>();
         private readonly OutlookNameSpace session;
         private readonly OutlookInspectors inspectors;
         private readonly OutlookExplorer explorer;
 
         /// <summary>
-        /// Creates Outlook for the mailbox of <paramref name="userAddress"/>. When created on a thread
-        /// that runs a Windows Forms message loop, events that Outlook raises later (ItemAdd) are posted
-        /// to that loop, and calls from other threads are carried out on it, as COM does for Outlook;
-        /// otherwise later events wait for <see cref="DoEvents"/>.
+        /// Creates Outlook for the mailbox of <paramref name="userAddress"/>, on a thread that runs a
+        /// Windows Forms message loop (its WindowsFormsSynchronizationContext installed): events that
+        /// Outlook raises later (ItemAdd) are posted to that loop, and calls from other threads are
+        /// carried out on it, as COM does for Outlook.
         /// </summary>
         public OutlookApplication(string userAddress = "user@example.com", string userName = "Outlook User")
         {
@@ -36,7 +34,6 @@ namespace OutlookHost
             session = new OutlookNameSpace(this, userAddress, userName);
             inspectors = new OutlookInspectors(this);
             explorer = new OutlookExplorer(this);
-            Explorers = new OutlookExplorers(explorer);
         }
 
         public event Outlook.ApplicationEvents_11_ItemSendEventHandler ItemSend;
@@ -52,11 +49,6 @@ namespace OutlookHost
         public TextWriter Log { get; set; } = Console.Out;
 
         /// <summary>
-        /// Everything an add-in's event handler threw, in order.
-        /// </summary>
-        public List<Exception> HandlerErrors { get; } = new List<Exception>();
-
-        /// <summary>
         /// The folder that holds the files of the attachments of all items.
         /// </summary>
         public string StorageFolder { get; }
@@ -64,8 +56,6 @@ namespace OutlookHost
         public OutlookNameSpace MailSession => session;
 
         public OutlookExplorer MainExplorer => explorer;
-
-        public Outlook.Explorers Explorers { get; }
 
         public Outlook.Inspectors Inspectors => inspectors;
 
@@ -119,17 +109,6 @@ namespace OutlookHost
             mail.MarkSent();
             session.Inbox.AddItem(mail);
             return mail;
-        }
-
-        /// <summary>
-        /// Runs the events Outlook has raised since, when no message loop runs them.
-        /// </summary>
-        public void DoEvents()
-        {
-            while (pending.Count > 0)
-            {
-                pending.Dequeue()();
-            }
         }
 
         internal OutlookInspector OpenInspector(OutlookMailItem item)
@@ -188,7 +167,6 @@ namespace OutlookHost
 
         internal void Report(string what, Exception e)
         {
-            HandlerErrors.Add(e);
             Log.WriteLine("[Outlook] " + what + " threw " + e);
         }
 
@@ -197,14 +175,7 @@ namespace OutlookHost
         /// </summary>
         internal void Post(Action action)
         {
-            if (uiContext != null)
-            {
-                uiContext.Post(_ => action(), null);
-            }
-            else
-            {
-                pending.Enqueue(action);
-            }
+            uiContext.Post(_ => action(), null);
         }
 
         internal void OnUiThread(Action action)
@@ -214,7 +185,7 @@ namespace OutlookHost
 
         internal T OnUiThread<T>(Func<T> call)
         {
-            if (uiContext == null || Thread.CurrentThread == uiThread)
+            if (Thread.CurrentThread == uiThread)
             {
                 return call();
             }

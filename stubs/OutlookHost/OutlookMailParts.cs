@@ -24,16 +24,7 @@ namespace OutlookHost
 
         public int Count => list.Count;
 
-        public Outlook.Recipient this[object Index]
-        {
-            get
-            {
-                OutlookRecipient recipient = Index is int n
-                    ? (n >= 1 && n <= list.Count ? list[n - 1] : null)
-                    : list.FirstOrDefault(r => string.Equals(r.Name, Index as string, StringComparison.OrdinalIgnoreCase));
-                return recipient ?? throw new COMException("Array index out of bounds.", OutlookApplication.E_FAIL);
-            }
-        }
+        public Outlook.Recipient this[object Index] => Index is int n && n >= 1 && n <= list.Count ? list[n - 1] : throw new COMException("Array index out of bounds.", OutlookApplication.E_FAIL);
 
         public Outlook.Recipient Add(string Name)
         {
@@ -49,11 +40,6 @@ namespace OutlookHost
             list.Add(recipient);
             item.Changed(recipient.TypeName);
             return recipient;
-        }
-
-        public void Remove(int Index)
-        {
-            Remove(list[Index - 1]);
         }
 
         public bool ResolveAll()
@@ -150,8 +136,6 @@ namespace OutlookHost
         public string Address { get; set; }
 
         public string Name { get; set; }
-
-        public string Type => "SMTP";
 
         public Outlook.OlAddressEntryUserType AddressEntryUserType => Outlook.OlAddressEntryUserType.olSmtpAddressEntry;
 
@@ -371,17 +355,6 @@ namespace OutlookHost
             this.item = item;
         }
 
-        public int Count => list.Count;
-
-        public Outlook.UserProperty this[object Index]
-        {
-            get
-            {
-                Outlook.UserProperty property = Index is int n ? (n >= 1 && n <= list.Count ? list[n - 1] : null) : Find(Index as string, true);
-                return property ?? throw new COMException("Array index out of bounds.", OutlookApplication.E_FAIL);
-            }
-        }
-
         public Outlook.UserProperty Add(string Name, Outlook.OlUserPropertyType Type, [Optional] object AddToFolderFields, [Optional] object DisplayFormat)
         {
             if (Find(Name, true) != null)
@@ -397,11 +370,6 @@ namespace OutlookHost
         public Outlook.UserProperty Find(string Name, [Optional] object Custom)
         {
             return list.FirstOrDefault(p => string.Equals(p.Name, Name, StringComparison.OrdinalIgnoreCase));
-        }
-
-        public void Remove(int Index)
-        {
-            Remove(list[Index - 1]);
         }
 
         public IEnumerator GetEnumerator()

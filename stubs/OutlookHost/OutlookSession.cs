@@ -49,8 +49,6 @@ namespace OutlookHost
 
         public Outlook.Recipient CurrentUser => new OutlookRecipient(null, UserAddress, UserName);
 
-        public Outlook.Folders Folders => stores;
-
         /// <summary>
         /// The session itself, which is what Redemption's stand-in logs on to.
         /// </summary>
@@ -63,12 +61,6 @@ namespace OutlookHost
                 throw new COMException("The attempted operation failed.  An object could not be found.", OutlookApplication.E_FAIL);
             }
             return folder;
-        }
-
-        public dynamic GetItemFromID(string EntryIDItem, [Optional] object EntryIDStore)
-        {
-            OutlookMailItem item = AllFolders().SelectMany(f => f.MailItems).FirstOrDefault(i => i.EntryID == EntryIDItem);
-            return item ?? throw new COMException("The attempted operation failed.  An object could not be found.", OutlookApplication.E_FAIL);
         }
 
         /// <summary>
@@ -151,19 +143,6 @@ namespace OutlookHost
             this.parent = parent;
         }
 
-        public int Count => list.Count;
-
-        public Outlook.MAPIFolder this[object Index]
-        {
-            get
-            {
-                OutlookFolder folder = Index is int n
-                    ? (n >= 1 && n <= list.Count ? list[n - 1] : null)
-                    : list.FirstOrDefault(f => string.Equals(f.Name, Index as string, StringComparison.OrdinalIgnoreCase));
-                return folder ?? throw new COMException("The attempted operation failed.  An object could not be found.", OutlookApplication.E_FAIL);
-            }
-        }
-
         public Outlook.MAPIFolder Add(string Name, [Optional] object Type)
         {
             if (string.IsNullOrEmpty(Name) || list.Any(f => string.Equals(f.Name, Name, StringComparison.OrdinalIgnoreCase)))
@@ -195,17 +174,6 @@ namespace OutlookHost
         public event Outlook.ItemsEvents_ItemAddEventHandler ItemAdd;
 
         internal List<OutlookMailItem> List { get; } = new List<OutlookMailItem>();
-
-        public int Count => List.Count;
-
-        public dynamic this[object Index]
-        {
-            get
-            {
-                int n = Convert.ToInt32(Index);
-                return n >= 1 && n <= List.Count ? List[n - 1] : throw new COMException("Array index out of bounds.", OutlookApplication.E_FAIL);
-            }
-        }
 
         /// <summary>
         /// A new mail (Type "IPM.Note" or olMailItem) that goes into this folder when saved.
@@ -257,7 +225,7 @@ namespace OutlookHost
 
         public int Count => 1;
 
-        public Outlook.Account this[object Index] => Index.Equals(1) || Index.Equals(account.DisplayName) ? account : throw new COMException("Array index out of bounds.", OutlookApplication.E_FAIL);
+        public Outlook.Account this[object Index] => Index.Equals(1) ? account : throw new COMException("Array index out of bounds.", OutlookApplication.E_FAIL);
 
         public IEnumerator GetEnumerator()
         {

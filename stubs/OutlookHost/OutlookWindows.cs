@@ -21,10 +21,6 @@ namespace OutlookHost
 
         public event Outlook.InspectorsEvents_NewInspectorEventHandler NewInspector;
 
-        public int Count => open.Count;
-
-        public Outlook.Inspector this[object Index] => open[(int)Index - 1];
-
         /// <summary>
         /// The window last brought to the front that is still open.
         /// </summary>
@@ -83,11 +79,6 @@ namespace OutlookHost
             app.OnUiThread(() => CloseWindow(SaveMode, true));
         }
 
-        public void Display([Optional] object Modal)
-        {
-            app.OpenInspector(Item);
-        }
-
         /// <summary>
         /// Closes the window: raises the item's Close event (a handler may cancel, or close the
         /// window itself), then saves per <paramref name="mode"/>. Returns false when cancelled.
@@ -120,25 +111,6 @@ namespace OutlookHost
             }
             app.RemoveInspector(this);
             return true;
-        }
-    }
-
-    public class OutlookExplorers : Outlook.Explorers
-    {
-        private readonly OutlookExplorer explorer;
-
-        internal OutlookExplorers(OutlookExplorer explorer)
-        {
-            this.explorer = explorer;
-        }
-
-        public int Count => 1;
-
-        public Outlook.Explorer this[object Index] => (int)Index == 1 ? explorer : throw new COMException("Array index out of bounds.", OutlookApplication.E_FAIL);
-
-        public IEnumerator GetEnumerator()
-        {
-            return new[] { explorer }.GetEnumerator();
         }
     }
 

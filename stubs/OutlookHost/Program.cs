@@ -14,30 +14,26 @@ namespace OutlookHost
 
     public static class Program
     {
-        private const string Usage = "Usage: OutlookHost.exe [--user ADDRESS] [--name NAME] [--addin PATH/OutlookAddIn1.dll]";
+        private const string Usage = "Usage: OutlookHost.exe [--user ADDRESS]";
 
         [STAThread]
         public static int Main(string[] args)
         {
             string user = "user@example.com";
-            string name = "Outlook User";
-            string addIn = null;
             for (int i = 0; i < args.Length; i += 2)
             {
                 string value = i + 1 < args.Length ? args[i + 1] : null;
                 switch (value == null ? null : args[i])
                 {
                     case "--user": user = value; break;
-                    case "--name": name = value; break;
-                    case "--addin": addIn = Path.GetFullPath(value); break;
                     default: Console.Error.WriteLine(Usage); return 2;
                 }
             }
 
             var context = new WindowsFormsSynchronizationContext();
             SynchronizationContext.SetSynchronizationContext(context);
-            var shell = new Shell(new OutlookApplication(user, name), Console.Out);
-            context.Post(_ => shell.Start(addIn), null);
+            var shell = new Shell(new OutlookApplication(user), Console.Out);
+            context.Post(_ => shell.Start(), null);
             var reader = new Thread(() =>
             {
                 string line;
@@ -73,14 +69,13 @@ attach PATH            attach a file with Outlook's own Attach File
 ribbon                 show the compose ribbon's add-in controls and their state
 click ID [true|false]  click a ribbon control (a toggle: pressed or not);
                        click AttachFile opens the add-in's file dialog
-show                   show the current mail
 send                   send the current mail
 save                   save it (a new mail goes to Drafts)
-close [save|discard]   close its window (by default saving changes) or the inline reply
+close                  close its window (saving changes) or the inline reply
 open FOLDER N          open item N of a folder in a window
 reply                  reply in the reading pane to the first Inbox mail
 popout                 move the inline reply into its own window
-folder [NAME]          list a folder's items (without NAME: the folders)
+folder NAME            list a folder's items
 quit                   leave Outlook";
 
         private readonly OutlookApplication app;
@@ -101,12 +96,12 @@ quit                   leave Outlook";
         /// Puts a sample mail in the Inbox and loads the add-in; Outlook carries on without the
         /// add-in when it fails to load.
         /// </summary>
-        public void Start(string addInPath)
+        public void Start()
         {
             app.AddReceivedMail("Ann Example", "ann@example.org", "Project files", "<html><body><p>Hello,</p><p>could you send me the project files?</p></body></html>");
             try
             {
-                host = new AddInHost(app, addInPath);
+                host = new AddInHost(app);
                 output.WriteLine("add-in loaded");
             }
             catch (Exception e)
@@ -166,8 +161,6 @@ quit                   leave Outlook";
                     return Ribbon();
                 case "click":
                     return Click(argument);
-                case "show":
-                    return Describe(Current(), 0);
                 case "send":
                     return Send();
                 case "save":
@@ -175,7 +168,7 @@ quit                   leave Outlook";
                     mail.Save();
                     return "saved in " + mail.Folder.Name;
                 case "close":
-                    return Close(argument);
+                    return Close();
                 case "open":
                     return Open(argument);
                 case "reply":
@@ -186,7 +179,7 @@ quit                   leave Outlook";
                     focus = app.MainExplorer.PopOut();
                     return "the reply is in its own window";
                 case "folder":
-                    return argument.Length == 0 ? string.Join(Environment.NewLine, app.MailSession.AllFolders().Select(f => f.FolderPath + " (" + f.MailItems.Count + ")")) : Folder(argument);
+                    return Folder(argument);
                 case "quit":
                     Quit();
                     return "bye";
@@ -262,7 +255,7 @@ quit                   leave Outlook";
             return mail.Sent ? "sent" : "send cancelled";
         }
 
-        private string Close(string argument)
+        private string Close()
         {
             OutlookMailItem mail = Current(out OutlookInspector inspector);
             if (inspector == null)
@@ -270,8 +263,7 @@ quit                   leave Outlook";
                 app.MainExplorer.CloseInline();
                 return "inline reply closed";
             }
-            var mode = argument == "save" ? Outlook.OlInspectorClose.olSave : argument == "discard" ? Outlook.OlInspectorClose.olDiscard : Outlook.OlInspectorClose.olPromptForSave;
-            inspector.Close(mode);
+            inspector.Close(Outlook.OlInspectorClose.olPromptForSave);
             return inspector.IsClosed ? "closed \"" + mail.Subject + "\"" : "close cancelled";
         }
 
@@ -306,7 +298,7 @@ quit                   leave Outlook";
         /// </summary>
         private static string Describe(OutlookMailItem mail, int n)
         {
-            var text = new System.Text.StringBuilder(" " + (n > 0 ? n + ". " : string.Empty) + "\"" + mail.Subject + "\"" + (mail.Sent ? " sent " + mail.SentOn : " draft"));
+            var text = new System.Text.StringBuilder(" " + n + ". \"" + mail.Subject + "\"" + (mail.Sent ? " sent " + mail.SentOn : " draft"));
             text.AppendLine().Append("    " + string.Join("; ", mail.Recipients.Cast<OutlookRecipient>().Select(r => r.TypeName + ": " + r.Address)));
             text.AppendLine().Append("    HTML: " + mail.HTMLBody);
             foreach (OutlookAttachment attachment in mail.Attachments)

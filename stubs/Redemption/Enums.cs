@@ -5,10 +5,7 @@ namespace Redemption
 {
     public enum rdoDefaultFolders
     {
-        olFolderOutbox = 4,
-        olFolderSentMail = 5,
-        olFolderInbox = 6,
-        olFolderDrafts = 16
+        olFolderSentMail = 5
     }
 
     public enum rdoAttachmentType

@@ -1,8 +1,6 @@
 // Stands in for RDOAttachments and RDOAttachment of the Redemption library (Interop.Redemption),
 // worked on through the Outlook attachments they wrap.
 
-using System;
-
 namespace Redemption
 {
     public class RDOAttachments
@@ -20,10 +18,6 @@ namespace Redemption
         /// </summary>
         public RDOAttachment Add(object Source, object Type, object Position, object DisplayName)
         {
-            if (Type is Enum)
-            {
-                Type = Convert.ToInt32(Type);
-            }
             return new RDOAttachment(OutlookObject.Call(attachments, "Add", Source, Type, Position, DisplayName));
         }
     }
@@ -38,18 +32,12 @@ namespace Redemption
         }
 
         /// <summary>
-        /// A MAPI property of the attachment by its schema name
+        /// Sets a MAPI property of the attachment by its schema name
         /// (e.g. http://schemas.microsoft.com/mapi/proptag/0x3712001F, the content id).
         /// </summary>
         public object this[string PropTag]
         {
-            get { return OutlookObject.Call(PropertyAccessor, "GetProperty", PropTag); }
-            set { OutlookObject.Call(PropertyAccessor, "SetProperty", PropTag, value); }
-        }
-
-        private object PropertyAccessor
-        {
-            get { return OutlookObject.Get(attachment, "PropertyAccessor"); }
+            set { OutlookObject.Call(OutlookObject.Get(attachment, "PropertyAccessor"), "SetProperty", PropTag, value); }
         }
     }
 }

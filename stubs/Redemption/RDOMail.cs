@@ -8,10 +8,6 @@ namespace Redemption
     public class RDOMail
     {
         private readonly object item;
-        private bool sent;
-        private DateTime sentOn;
-        private DateTime receivedTime;
-        private RDOAddressEntry sentOnBehalfOf;
 
         internal RDOMail(object item)
         {
@@ -20,59 +16,37 @@ namespace Redemption
 
         public string Subject
         {
-            get { return (string)OutlookObject.Get(item, "Subject"); }
             set { OutlookObject.Set(item, "Subject", value); }
         }
 
         public string HTMLBody
         {
-            get { return (string)OutlookObject.Get(item, "HTMLBody"); }
             set { OutlookObject.Set(item, "HTMLBody", value); }
         }
 
         // Outlook makes the following read-only on its items, while Redemption may set them before
-        // the first save: the message keeps them, and hands them on where the item takes them.
+        // the first save: they are handed on where the item takes them.
 
         public bool Sent
         {
-            get { return sent; }
-            set
-            {
-                sent = value;
-                OutlookObject.TrySet(item, "Sent", value);
-            }
+            set { OutlookObject.TrySet(item, "Sent", value); }
         }
 
         public DateTime SentOn
         {
-            get { return sentOn; }
-            set
-            {
-                sentOn = value;
-                OutlookObject.TrySet(item, "SentOn", value);
-            }
+            set { OutlookObject.TrySet(item, "SentOn", value); }
         }
 
         public DateTime ReceivedTime
         {
-            get { return receivedTime; }
-            set
-            {
-                receivedTime = value;
-                OutlookObject.TrySet(item, "ReceivedTime", value);
-            }
+            set { OutlookObject.TrySet(item, "ReceivedTime", value); }
         }
 
         public RDOAddressEntry Sender { get; set; }
 
         public RDOAddressEntry SentOnBehalfOf
         {
-            get { return sentOnBehalfOf; }
-            set
-            {
-                sentOnBehalfOf = value;
-                OutlookObject.TrySet(item, "SentOnBehalfOfName", value?.Name);
-            }
+            set { OutlookObject.TrySet(item, "SentOnBehalfOfName", value?.Name); }
         }
 
         public RDOAttachments Attachments

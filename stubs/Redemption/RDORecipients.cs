@@ -20,43 +20,22 @@ namespace Redemption
             object recipient = OutlookObject.Call(recipients, "Add", Address);
             OutlookObject.Set(recipient, "Type", (int)Type);
             OutlookObject.Call(recipient, "Resolve");
-            return new RDORecipient(recipient);
+            return new RDORecipient();
         }
     }
 
+    // The recipient AddEx added; the add-in reads none of its members.
     public class RDORecipient
     {
-        private readonly object recipient;
-
-        internal RDORecipient(object recipient)
-        {
-            this.recipient = recipient;
-        }
-
-        public string Name
-        {
-            get { return (string)OutlookObject.Get(recipient, "Name"); }
-        }
-
-        public string Address
-        {
-            get { return (string)OutlookObject.Get(recipient, "Address"); }
-        }
     }
 
     public class RDOAddressEntry
     {
-        internal RDOAddressEntry(string name, string address, string type)
+        internal RDOAddressEntry(string name)
         {
             Name = name;
-            Address = address;
-            Type = type;
         }
 
         public string Name { get; }
-
-        public string Address { get; }
-
-        public string Type { get; }
     }
 }

@@ -21,7 +21,7 @@ namespace Redemption
             get
             {
                 object user = OutlookObject.Get(NameSpace, "CurrentUser");
-                return new RDOAddressEntry((string)OutlookObject.Get(user, "Name"), (string)OutlookObject.Get(user, "Address"), "SMTP");
+                return new RDOAddressEntry((string)OutlookObject.Get(user, "Name"));
             }
         }
 

@@ -37,9 +37,6 @@ namespace Microsoft.Office.Tools.Ribbon
             {
                 throw new System.ArgumentNullException(nameof(factory));
             }
-            Factory = factory;
         }
-
-        public RibbonFactory Factory { get; }
     }
 }

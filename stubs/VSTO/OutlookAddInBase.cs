@@ -9,7 +9,6 @@ namespace Microsoft.Office.Tools.Outlook
     public class OutlookAddInBase
     {
         private readonly IServiceProvider serviceProvider;
-        private bool started;
 
         public OutlookAddInBase(Factory factory, IServiceProvider serviceProvider, string primaryCookie, string identifier)
         {
@@ -18,17 +17,11 @@ namespace Microsoft.Office.Tools.Outlook
                 throw new ArgumentNullException(nameof(factory));
             }
             this.serviceProvider = serviceProvider ?? throw new ArgumentNullException(nameof(serviceProvider));
-            PrimaryCookie = primaryCookie;
-            Identifier = identifier;
         }
 
         public event EventHandler Startup;
 
         public event EventHandler Shutdown;
-
-        public string PrimaryCookie { get; }
-
-        public string Identifier { get; }
 
         /// <summary>
         /// Gets a host object (the Outlook Application) from the services the host gave the add-in.
@@ -56,7 +49,6 @@ namespace Microsoft.Office.Tools.Outlook
         /// </summary>
         protected virtual void OnStartup()
         {
-            started = true;
             Startup?.Invoke(this, EventArgs.Empty);
         }
 
@@ -99,10 +91,6 @@ namespace Microsoft.Office.Tools.Outlook
         {
             Initialize();
             FinishInitialization();
-            if (!started)
-            {
-                OnStartup();
-            }
         }
 
         internal void Stop()

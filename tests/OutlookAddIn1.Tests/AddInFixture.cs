@@ -5,10 +5,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Resources;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
+using OutlookAddIn1.Mail;
+using OutlookAddIn1.View.Error;
 using OutlookHost;
 using Xunit;
 
@@ -28,6 +31,7 @@ namespace OutlookAddIn1.Tests
     {
         public const string ApiKey = "test-api-key";
         public const string RegistryPath = @"Software\CaldeDor";
+        public static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(OutlookAddIn1.Ribbon).Assembly);
 
         private readonly Process server;
         private readonly Thread uiThread;
@@ -172,6 +176,56 @@ namespace OutlookAddIn1.Tests
             {
                 marshal.BeginInvoke(act);
             }
+        }
+
+        /// <summary>
+        /// Answers the next ErrorDialog with OK; the returned function gives its texts, null until then.
+        /// </summary>
+        public Func<string> AnswerError()
+        {
+            string error = null;
+            Answer<ErrorDialog>(dialog =>
+            {
+                error = Texts(dialog);
+                dialog.DialogResult = DialogResult.OK;
+            });
+            return () => error;
+        }
+
+        /// <summary>
+        /// A control and all controls inside it.
+        /// </summary>
+        public static IEnumerable<Control> AllControls(Control control)
+        {
+            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls));
+        }
+
+        /// <summary>
+        /// A dialog's texts and listed words, in order.
+        /// </summary>
+        public static string Texts(Control dialog)
+        {
+            return string.Join(" ", AllControls(dialog).Where(c => !(c is Form) && !(c is ButtonBase) && !(c is ListBox) && c.Text.Length > 0).Select(c => c.Text)
+                .Concat(AllControls(dialog).OfType<ListBox>().SelectMany(l => l.Items.Cast<object>().Select(i => i.ToString()))));
+        }
+
+        /// <summary>
+        /// Fills the password fields of a SettingsView.
+        /// </summary>
+        public static void SetPassword(SettingsView view, string password)
+        {
+            foreach (TextBox box in AllControls(view).OfType<TextBox>().Where(b => b.UseSystemPasswordChar))
+            {
+                box.Text = password;
+            }
+        }
+
+        /// <summary>
+        /// The add-in's wrapper of <paramref name="mail"/>.
+        /// </summary>
+        public CaldeDorMailItem CaldeDorMailItemOf(OutlookMailItem mail)
+        {
+            return Ui(() => OutlookAddIn1.ApplicationManagement.ApplicationManager.Instance.GetCorrespondingCaldeDorMailItemForMailItem(mail));
         }
 
         /// <summary>
@@ -352,7 +406,10 @@ namespace OutlookAddIn1.Tests
             }
         }
 
-        private static int FreePort()
+        /// <summary>
+        /// A port of localhost that nothing listens on.
+        /// </summary>
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -1,20 +1,18 @@
-using System.Collections.Generic;
+using System;
 using System.IO;
 using System.Linq;
-using System.Resources;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
-using OutlookAddIn1.View.Error;
 using OutlookHost;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 
 namespace OutlookAddIn1.Tests
 {
     [Collection("AddIn")]
     public class AttachmentTests
     {
-        private static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(Ribbon).Assembly);
         private const int MiB = 1048576;
 
         private readonly AddInFixture fixture;
@@ -80,62 +78,44 @@ namespace OutlookAddIn1.Tests
             }
         }
 
-        [Fact]
-        public void ZeroKbAttachmentsStopTheSendWithTheirNamesListed()
+        /// <summary>
+        /// 0 KB attachments stop the send with their names listed; in a rich-text body the body
+        /// format is refused instead.
+        /// </summary>
+        [Theory]
+        [InlineData(false, new[] { "empty.txt", "nothing.doc" })]
+        [InlineData(true, new[] { "embedded.txt" })]
+        public void ZeroKbAttachmentsOrARichTextBodyStopTheSend(bool richText, string[] emptyFiles)
         {
-            OutlookInspector inspector = fixture.NewMail("someone@other.org", "Empty files");
+            OutlookInspector inspector = fixture.NewMail("someone@other.org", richText ? "Rich text" : "Empty files");
             OutlookMailItem mail = inspector.Item;
-            string error = null;
             try
             {
                 fixture.Ui(() =>
                 {
                     mail.Save();
+                    if (richText)
+                    {
+                        mail.BodyFormat = OlBodyFormat.olFormatRichText;
+                    }
                     mail.Attachments.Add(fixture.MakeFile("a.txt", 100));
-                    mail.Attachments.Add(fixture.MakeFile("empty.txt", 0));
-                    mail.Attachments.Add(fixture.MakeFile("nothing.doc", 0));
+                    foreach (string name in emptyFiles)
+                    {
+                        mail.Attachments.Add(fixture.MakeFile(name, 0));
+                    }
                 });
-                fixture.Answer<ErrorDialog>(dialog =>
-                {
-                    error = Texts(dialog);
-                    dialog.DialogResult = DialogResult.OK;
-                });
+                Func<string> error = fixture.AnswerError();
 
                 Send(inspector);
 
-                Assert.Equal(Text.GetString("invalidAttachment") + " " + string.Format(Text.GetString("multiple0KbFiles"), 2) + " empty.txt nothing.doc", error);
-                fixture.Ui(() => Assert.False(mail.Sent));
-            }
-            finally
-            {
-                fixture.Ui(() => inspector.Close(OlInspectorClose.olDiscard));
-            }
-        }
-
-        [Fact]
-        public void ARichTextBodyIsRefused()
-        {
-            OutlookInspector inspector = fixture.NewMail("someone@other.org", "Rich text");
-            OutlookMailItem mail = inspector.Item;
-            string error = null;
-            try
-            {
-                fixture.Ui(() =>
+                if (richText)
                 {
-                    mail.Save();
-                    mail.BodyFormat = OlBodyFormat.olFormatRichText;
-                    mail.Attachments.Add(fixture.MakeFile("a.txt", 100));
-                    mail.Attachments.Add(fixture.MakeFile("embedded.txt", 0));
-                });
-                fixture.Answer<ErrorDialog>(dialog =>
+                    Assert.Contains(Text.GetString("RichTextBodyFormat"), error());
+                }
+                else
                 {
-                    error = Texts(dialog);
-                    dialog.DialogResult = DialogResult.OK;
-                });
-
-                Send(inspector);
-
-                Assert.Contains(Text.GetString("RichTextBodyFormat"), error);
+                    Assert.Equal(Text.GetString("invalidAttachment") + " " + string.Format(Text.GetString("multiple0KbFiles"), 2) + " empty.txt nothing.doc", error());
+                }
                 fixture.Ui(() => Assert.False(mail.Sent));
             }
             finally
@@ -156,7 +136,6 @@ namespace OutlookAddIn1.Tests
             string blocked = fixture.MakeFile("notes.exe", 0);
             File.WriteAllText(blocked, "%PDF-1.4\n%notes\n");
             int transfers = fixture.Transfers().Count;
-            string error = null;
             try
             {
                 fixture.Ui(() =>
@@ -164,16 +143,12 @@ namespace OutlookAddIn1.Tests
                     mail.Attachments.Add(fixture.MakeFile("a.txt", 100));
                     mail.Attachments.Add(blocked);
                 });
-                fixture.Answer<ErrorDialog>(dialog =>
-                {
-                    error = Texts(dialog);
-                    dialog.DialogResult = DialogResult.OK;
-                });
+                Func<string> error = fixture.AnswerError();
 
                 Send(inspector);
 
-                Assert.True(fixture.WaitFor(() => error != null && !ApplicationManagement.ApplicationManager.Instance.GetCorrespondingCaldeDorMailItemForMailItem(mail).BusySending), "no error was shown");
-                Assert.Contains("notes.exe " + Text.GetString("fileExtentionBlockedError"), error);
+                Assert.True(fixture.WaitFor(() => error() != null && !fixture.CaldeDorMailItemOf(mail).BusySending), "no error was shown");
+                Assert.Contains("notes.exe " + Text.GetString("fileExtentionBlockedError"), error());
                 Assert.Contains("checkFile notes.exe mime application/pdf", string.Join("\n", fixture.ServerLog()));
                 fixture.Ui(() => Assert.False(mail.Sent));
                 Assert.Equal(transfers, fixture.Transfers().Count);
@@ -229,20 +204,6 @@ namespace OutlookAddIn1.Tests
         private static string[] Attachments(OutlookMailItem mail)
         {
             return mail.Attachments.Cast<OutlookAttachment>().Select(a => a.DisplayName + " " + a.Size).ToArray();
-        }
-
-        /// <summary>
-        /// A dialog's texts and listed words, in order.
-        /// </summary>
-        private static string Texts(Form dialog)
-        {
-            return string.Join(" ", AllControls(dialog).Where(c => !(c is Form) && !(c is ButtonBase) && !(c is ListBox) && c.Text.Length > 0).Select(c => c.Text)
-                .Concat(AllControls(dialog).OfType<ListBox>().SelectMany(l => l.Items.Cast<object>().Select(i => i.ToString()))));
-        }
-
-        private static IEnumerable<Control> AllControls(Control control)
-        {
-            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls));
         }
     }
 }

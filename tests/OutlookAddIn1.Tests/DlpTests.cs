@@ -11,6 +11,7 @@ using OutlookAddIn1.Dlp;
 using OutlookAddIn1.View.DLPErrorDialogs;
 using OutlookHost;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 
 namespace OutlookAddIn1.Tests
 {
@@ -89,10 +90,7 @@ namespace OutlookAddIn1.Tests
             // An encrypted mail needs a password; the protection window that follows asks for it.
             Assert.IsType<DlpEncryptActionDialog>(SendAndAnswer(mail, DialogResult.OK, dialog => fixture.Answer<SettingsView>(view =>
             {
-                foreach (TextBox box in AllControls(view).OfType<TextBox>().Where(b => b.UseSystemPasswordChar))
-                {
-                    box.Text = "Secret123";
-                }
+                SetPassword(view, "Secret123");
                 ((Button)view.AcceptButton).PerformClick();
             })));
 
@@ -317,16 +315,6 @@ namespace OutlookAddIn1.Tests
             Assert.True(ended, "the send did not end");
             Assert.Null(second);
             return first;
-        }
-
-        private static string Texts(Control control)
-        {
-            return string.Join(" ", AllControls(control).Select(c => c.Text));
-        }
-
-        private static IEnumerable<Control> AllControls(Control control)
-        {
-            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls));
         }
     }
 }

@@ -1,20 +1,19 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Resources;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json.Linq;
-using OutlookAddIn1.View.Error;
 using OutlookHost;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 
 namespace OutlookAddIn1.Tests
 {
     [Collection("AddIn")]
     public class EncryptInviteTests
     {
-        private static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(Ribbon).Assembly);
         private const string InviteBlock = "<div class='InviteClass'>";
 
         private readonly AddInFixture fixture;
@@ -34,10 +33,7 @@ namespace OutlookAddIn1.Tests
             // An encrypted mail needs a password or SMS; the protection window asks for it.
             fixture.Answer<SettingsView>(view =>
             {
-                foreach (TextBox box in AllControls(view).OfType<TextBox>().Where(b => b.UseSystemPasswordChar))
-                {
-                    box.Text = "Secret123";
-                }
+                SetPassword(view, "Secret123");
                 ((Button)view.AcceptButton).PerformClick();
             });
             fixture.Ui(() => fixture.Host.Click("sendEncrypted", inspector));
@@ -65,22 +61,17 @@ namespace OutlookAddIn1.Tests
             OutlookInspector inspector = fixture.NewMail("someone@other.org", "Not encrypted");
             OutlookMailItem mail = inspector.Item;
             int transfers = fixture.Transfers().Count;
-            string error = null;
             try
             {
                 fixture.EditServerSettings(settings => settings["mailSettings"]["mailEncryptionEnabled"] = "No");
                 fixture.ReloadPluginSettings();
-                fixture.Answer<ErrorDialog>(dialog =>
-                {
-                    error = string.Join(" ", AllControls(dialog).Select(c => c.Text));
-                    dialog.DialogResult = DialogResult.OK;
-                });
+                Func<string> error = fixture.AnswerError();
 
                 // The window's ribbon showed the button before the server turned encryption off, so
                 // Office still calls the button's callback.
                 fixture.Ui(() => ((Ribbon)fixture.Host.RibbonExtensibility).SendMailEncrypted(new HostRibbonControl("sendEncrypted", inspector)));
 
-                Assert.Contains(Text.GetString("mailEncryptionDisabled"), error);
+                Assert.Contains(Text.GetString("mailEncryptionDisabled"), error());
                 fixture.Ui(() => Assert.False(mail.Sent));
                 Assert.Equal(transfers, fixture.Transfers().Count);
             }
@@ -155,20 +146,15 @@ namespace OutlookAddIn1.Tests
         {
             OutlookInspector inspector = fixture.NewMail("friend@other.org", "Two friends");
             OutlookMailItem mail = inspector.Item;
-            string error = null;
             try
             {
                 fixture.Ui(() => mail.Recipients.Add("other.friend@other.org"));
                 string inviteId = ClickInvite(inspector);
-                fixture.Answer<ErrorDialog>(dialog =>
-                {
-                    error = string.Join(" ", AllControls(dialog).Select(c => c.Text));
-                    dialog.DialogResult = DialogResult.OK;
-                });
+                Func<string> error = fixture.AnswerError();
 
                 fixture.Ui(() => mail.Send());
 
-                Assert.Contains(Text.GetString("inviteTooManyRecipientsError"), error);
+                Assert.Contains(Text.GetString("inviteTooManyRecipientsError"), error());
                 fixture.Ui(() => Assert.False(mail.Sent));
                 Assert.DoesNotContain(Invites(), i => (string)i["id"] == inviteId);
             }
@@ -193,11 +179,6 @@ namespace OutlookAddIn1.Tests
         {
             string path = Path.Combine(fixture.ServerData, "invites.jsonl");
             return File.Exists(path) ? File.ReadAllLines(path).Where(l => l.Length > 0).Select(JObject.Parse).ToList() : new List<JObject>();
-        }
-
-        private static IEnumerable<Control> AllControls(Control control)
-        {
-            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls));
         }
     }
 }

@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using OutlookAddIn1.Mail;
 using OutlookAddIn1.Recipient;
 using OutlookAddIn1.Sys;
-using OutlookAddIn1.View.Error;
 using OutlookAddIn1.View.MailOption;
 using OutlookHost;
 using Xunit;
@@ -71,20 +70,15 @@ namespace OutlookAddIn1.Tests
             EnableNta(settings => settings["maxUploadSizeMb"] = 0);
             OutlookInspector inspector = fixture.NewMail("someone@example.com", "Refused under NTA 7516");
             OutlookMailItem mail = inspector.Item;
-            string error = null;
             try
             {
                 fixture.Ui(() => mail.Attachments.Add(fixture.MakeFile("a.txt", 100)));
                 fixture.Answer<MailOptionView>(view => ((Button)view.AcceptButton).PerformClick());
-                fixture.Answer<ErrorDialog>(dialog =>
-                {
-                    error = Texts(dialog);
-                    dialog.DialogResult = DialogResult.OK;
-                });
+                Func<string> error = fixture.AnswerError();
                 fixture.Ui(() => mail.Send());
 
-                Assert.True(fixture.WaitFor(() => error != null && !CaldeDorMailItemOf(mail).BusySending), "no error was shown");
-                Assert.Contains("The files are too large: at most 0 MB can be sent.", error);
+                Assert.True(fixture.WaitFor(() => error() != null && !fixture.CaldeDorMailItemOf(mail).BusySending), "no error was shown");
+                Assert.Contains("The files are too large: at most 0 MB can be sent.", error());
                 fixture.Ui(() =>
                 {
                     Assert.False(inspector.IsClosed);
@@ -111,7 +105,7 @@ namespace OutlookAddIn1.Tests
             OutlookInspector inspector = fixture.NewMail("someone@example.com", "Option");
             try
             {
-                CaldeDorMailItem fMailItem = CaldeDorMailItemOf(inspector.Item);
+                CaldeDorMailItem fMailItem = fixture.CaldeDorMailItemOf(inspector.Item);
                 fixture.Answer<MailOptionView>(view =>
                 {
                     view.Controls[0].Controls.OfType<RadioButton>().ElementAt(option).Checked = true;
@@ -158,11 +152,6 @@ namespace OutlookAddIn1.Tests
             fixture.ReloadPluginSettings();
         }
 
-        private CaldeDorMailItem CaldeDorMailItemOf(OutlookMailItem mail)
-        {
-            return fixture.Ui(() => ApplicationManagement.ApplicationManager.Instance.GetCorrespondingCaldeDorMailItemForMailItem(mail));
-        }
-
         /// <summary>
         /// Asks the server, through the add-in's NtaProcessor, which of the addresses' domains are compliant.
         /// </summary>
@@ -172,11 +161,6 @@ namespace OutlookAddIn1.Tests
             var recipients = addresses.Select(a => new TransferRecipient(a)).ToList();
             return ((Task<Result<List<TransferRecipient>>>)type.GetMethod("UpdateRecipientsNtaCompliancy")
                 .Invoke(Activator.CreateInstance(type), new object[] { recipients })).GetAwaiter().GetResult();
-        }
-
-        private static string Texts(Control control)
-        {
-            return string.Join(" ", new[] { control.Text }.Concat(control.Controls.Cast<Control>().Select(Texts)));
         }
     }
 }

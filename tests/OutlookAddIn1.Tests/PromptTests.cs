@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Resources;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using OutlookHost;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 using OlInspectorClose = Microsoft.Office.Interop.Outlook.OlInspectorClose;
 
 namespace OutlookAddIn1.Tests
@@ -20,7 +18,6 @@ namespace OutlookAddIn1.Tests
     public class PromptTests
     {
         private const string UserKey = @"Software\CaldeDor\Users\user@example.com";
-        private static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(Ribbon).Assembly);
 
         private readonly AddInFixture fixture;
 
@@ -29,46 +26,30 @@ namespace OutlookAddIn1.Tests
             this.fixture = fixture;
         }
 
-        [Fact]
-        public void WithoutTheServerTheSendStopsAtTheNoConnectionDialog()
+        /// <summary>
+        /// Without the server the send stops at the no-connection dialog; where allowed, that dialog
+        /// sends the mail without CaldeDor.
+        /// </summary>
+        [Theory]
+        [InlineData(false, "backToMessage", false)]
+        [InlineData(true, "sendWithoutCaldedor", true)]
+        public void WithoutTheServerTheNoConnectionDialogAsks(bool allowFailedConnection, string button, bool sent)
         {
             OutlookInspector inspector = NewCaldeDorMail("No server");
-            OutlookMailItem mail = inspector.Item;
-            try
-            {
-                UseServerPort(ClosedPort());
-
-                List<string> shown = Send(mail, new Dictionary<string, string> { [T("sendingNotPossible")] = T("backToMessage") });
-
-                Assert.Equal(new[] { T("sendingNotPossible") + ": " + T("backToMessage") }, shown);
-                fixture.Ui(() =>
-                {
-                    Assert.False(mail.Sent);
-                    Assert.Equal(1, mail.Attachments.Count);
-                });
-            }
-            finally
-            {
-                UseServerPort(fixture.ServerPort);
-                Discard(inspector);
-            }
-        }
-
-        [Fact]
-        public void WhereAllowedTheNoConnectionDialogSendsTheMailWithoutCaldeDor()
-        {
-            OutlookInspector inspector = NewCaldeDorMail("No server, allowed");
             OutlookMailItem mail = inspector.Item;
             int transfers = fixture.Transfers().Count;
             try
             {
-                fixture.SetRegistry("AllowFailedConnection", "true");
-                UseServerPort(ClosedPort());
+                if (allowFailedConnection)
+                {
+                    fixture.SetRegistry("AllowFailedConnection", "true");
+                }
+                UseServerPort(FreePort());
 
-                List<string> shown = Send(mail, new Dictionary<string, string> { [T("sendingNotPossible")] = T("sendWithoutCaldedor") });
+                List<string> shown = Send(mail, new Dictionary<string, string> { [T("sendingNotPossible")] = T(button) });
 
-                Assert.Equal(new[] { T("sendingNotPossible") + ": " + T("sendWithoutCaldedor") + ", " + T("backToMessage") }, shown);
-                Assert.True(fixture.WaitFor(() => mail.Sent), "the mail was not sent");
+                Assert.Equal(new[] { T("sendingNotPossible") + ": " + (allowFailedConnection ? T("sendWithoutCaldedor") + ", " : "") + T("backToMessage") }, shown);
+                Assert.Equal(sent, fixture.WaitFor(() => mail.Sent, sent ? 30000 : 1000));
                 Assert.Equal(1, fixture.Ui(() => mail.Attachments.Count));
                 Assert.Equal(transfers, fixture.Transfers().Count);
             }
@@ -247,15 +228,6 @@ namespace OutlookAddIn1.Tests
             fixture.ReloadConfig();
         }
 
-        private static int ClosedPort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private void RequireRegistration(string mandatory)
         {
             fixture.EditServerSettings(settings => settings["mailSettings"]["registrationMandatory"] = mandatory);
@@ -282,11 +254,6 @@ namespace OutlookAddIn1.Tests
                     inspector.Close(OlInspectorClose.olDiscard);
                 }
             });
-        }
-
-        private static IEnumerable<Control> AllControls(Control control)
-        {
-            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls));
         }
     }
 }

@@ -1,17 +1,15 @@
 using System.Linq;
-using System.Resources;
 using System.Xml.Linq;
 using Microsoft.Office.Interop.Outlook;
 using OutlookHost;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 
 namespace OutlookAddIn1.Tests
 {
     [Collection("AddIn")]
     public class RibbonTests
     {
-        private static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(Ribbon).Assembly);
-
         private readonly AddInFixture fixture;
 
         public RibbonTests(AddInFixture fixture)

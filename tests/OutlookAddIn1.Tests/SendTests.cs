@@ -2,25 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Resources;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
 using OutlookAddIn1.Api;
-using OutlookAddIn1.ApplicationManagement;
 using OutlookAddIn1.Mail;
 using OutlookAddIn1.Recipient;
-using OutlookAddIn1.View.Error;
 using OutlookHost;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 
 namespace OutlookAddIn1.Tests
 {
     [Collection("AddIn")]
     public class SendTests
     {
-        private static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(Ribbon).Assembly);
-
         private readonly AddInFixture fixture;
 
         public SendTests(AddInFixture fixture)
@@ -69,7 +65,7 @@ namespace OutlookAddIn1.Tests
                     mail.Save();
                     inspector.Close(OlInspectorClose.olSave);
                 });
-                Assert.Null(CaldeDorMailItemOf(mail));
+                Assert.Null(fixture.CaldeDorMailItemOf(mail));
                 Assert.Equal("True", fixture.Ui(() => (string)Convert.ToString(mail.UserProperties.Find("SendWithCaldeDor")?.Value)));
 
                 reopened = fixture.Ui(() =>
@@ -132,7 +128,7 @@ namespace OutlookAddIn1.Tests
             OutlookInspector inspector = fixture.NewMail(to, "Threshold");
             try
             {
-                CaldeDorMailItem fMailItem = CaldeDorMailItemOf(inspector.Item);
+                CaldeDorMailItem fMailItem = fixture.CaldeDorMailItemOf(inspector.Item);
                 fixture.Ui(() =>
                 {
                     inspector.Item.Recipients.Cast<OutlookRecipient>().Single().Resolve();
@@ -160,15 +156,10 @@ namespace OutlookAddIn1.Tests
             OutlookInspector inspector = fixture.NewMail("someone@other.org", "Refused", body);
             OutlookMailItem mail = inspector.Item;
             int transfers = fixture.Transfers().Count;
-            bool errorShown = false;
             try
             {
-                CaldeDorMailItem fMailItem = CaldeDorMailItemOf(mail);
-                fixture.Answer<ErrorDialog>(dialog =>
-                {
-                    errorShown = true;
-                    dialog.DialogResult = DialogResult.OK;
-                });
+                CaldeDorMailItem fMailItem = fixture.CaldeDorMailItemOf(mail);
+                Func<string> error = fixture.AnswerError();
                 fixture.Ui(() =>
                 {
                     mail.Attachments.Add(fixture.MakeFile("a.txt", 100));
@@ -180,7 +171,7 @@ namespace OutlookAddIn1.Tests
                 // The window shows the error for a while on Outlook's thread; its text is read from here.
                 Label progressLabel = (Label)typeof(ProgressView).GetField("progressLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fMailItem.progressView);
                 Assert.True(SpinUntil(() => progressLabel.Text == Text.GetString("sendingCancelled")), "the progress window did not take the error");
-                Assert.True(fixture.WaitFor(() => errorShown && !fMailItem.BusySending), "no error was shown");
+                Assert.True(fixture.WaitFor(() => error() != null && !fMailItem.BusySending), "no error was shown");
                 fixture.Ui(() =>
                 {
                     Assert.True(fMailItem.progressView.IsDisposed);
@@ -207,7 +198,7 @@ namespace OutlookAddIn1.Tests
             OutlookInspector inspector = fixture.NewMail("someone@other.org", "Metadata");
             try
             {
-                CaldeDorMailItem fMailItem = CaldeDorMailItemOf(inspector.Item);
+                CaldeDorMailItem fMailItem = fixture.CaldeDorMailItemOf(inspector.Item);
                 var recipients = new List<TransferRecipient>
                 {
                     new TransferRecipient("to1@other.org") { Name = "To One", IsReceiver = true },
@@ -254,7 +245,7 @@ namespace OutlookAddIn1.Tests
             OutlookInspector inspector = fixture.NewMail("someone@other.org", "Comment");
             try
             {
-                CaldeDorMailItem fMailItem = CaldeDorMailItemOf(inspector.Item);
+                CaldeDorMailItem fMailItem = fixture.CaldeDorMailItemOf(inspector.Item);
                 Dictionary<string, string> metadata = fixture.Ui(() => new MetadataCreator(actions.ToList(), fMailItem, "TRANSFERID", "CONVERSATION",
                     new List<OutlookAddIn1.Attachment.UploadFile>(), new List<TransferRecipient>(), "<p>Html</p>").CreateEncryptedMetadata());
 
@@ -265,11 +256,6 @@ namespace OutlookAddIn1.Tests
             {
                 fixture.Ui(() => inspector.Close(OlInspectorClose.olDiscard));
             }
-        }
-
-        private CaldeDorMailItem CaldeDorMailItemOf(OutlookMailItem mail)
-        {
-            return fixture.Ui(() => ApplicationManager.Instance.GetCorrespondingCaldeDorMailItemForMailItem(mail));
         }
 
         /// <summary>

@@ -1,16 +1,14 @@
 using System.Diagnostics;
 using System.Linq;
-using System.Resources;
 using OutlookAddIn1.Settings;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 
 namespace OutlookAddIn1.Tests
 {
     [Collection("AddIn")]
     public class StartupTests
     {
-        private static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(Ribbon).Assembly);
-
         private readonly AddInFixture fixture;
 
         public StartupTests(AddInFixture fixture)

@@ -1,22 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Resources;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json.Linq;
-using OutlookAddIn1.ApplicationManagement;
-using OutlookAddIn1.Mail;
 using OutlookAddIn1.ToggleSwitch;
 using OutlookHost;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 
 namespace OutlookAddIn1.Tests
 {
     [Collection("AddIn")]
     public class TransferOptionsTests
     {
-        private static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(Ribbon).Assembly);
-
         private readonly AddInFixture fixture;
 
         public TransferOptionsTests(AddInFixture fixture)
@@ -99,7 +95,7 @@ namespace OutlookAddIn1.Tests
                 {
                     Assert.False(mail.Sent);
                     Assert.Equal(1, mail.Attachments.Count);
-                    Assert.False(CaldeDorMailItemOf(mail).BusySending);
+                    Assert.False(fixture.CaldeDorMailItemOf(mail).BusySending);
                 });
                 Assert.Equal(transfers, fixture.Transfers().Count);
             }
@@ -250,24 +246,6 @@ namespace OutlookAddIn1.Tests
             });
             Assert.True(fixture.WaitFor(() => done), "SMS authentication was not switched on");
             return inspector;
-        }
-
-        private CaldeDorMailItem CaldeDorMailItemOf(OutlookMailItem mail)
-        {
-            return ApplicationManager.Instance.GetCorrespondingCaldeDorMailItemForMailItem(mail);
-        }
-
-        private static void SetPassword(SettingsView view, string password)
-        {
-            foreach (TextBox box in AllControls(view).OfType<TextBox>().Where(b => b.UseSystemPasswordChar))
-            {
-                box.Text = password;
-            }
-        }
-
-        private static IEnumerable<Control> AllControls(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
         }
     }
 }

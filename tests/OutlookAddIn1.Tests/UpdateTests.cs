@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Resources;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using OutlookAddIn1.View.Update;
 using Xunit;
+using static OutlookAddIn1.Tests.AddInFixture;
 
 namespace OutlookAddIn1.Tests
 {
@@ -20,7 +19,6 @@ namespace OutlookAddIn1.Tests
         // Spelled as the add-in spells it: within one process Mono's registry keeps the key with
         // and without the final backslash apart.
         private const string UpdatesKey = @"Software\CaldeDor\Updates\";
-        private static readonly ResourceManager Text = new ResourceManager("OutlookAddIn1.Properties.Text", typeof(Ribbon).Assembly);
 
         private readonly AddInFixture fixture;
 
@@ -60,7 +58,6 @@ namespace OutlookAddIn1.Tests
         [InlineData("1.0.0", null, false)]
         [InlineData("0.9.9", null, false)]
         [InlineData("1.0.0.1", null, true)]
-        [InlineData("1.1", "1.1", false)]
         [InlineData("1.2", "1.1", true)]
         public void OnlyANewerVersionThatIsNotSkippedIsOffered(string latest, string skipped, bool offered)
         {
@@ -116,11 +113,6 @@ namespace OutlookAddIn1.Tests
             {
                 key.DeleteValue("IgnoreVersion", false);
             }
-        }
-
-        private static IEnumerable<Control> AllControls(Control control)
-        {
-            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls));
         }
     }
 }

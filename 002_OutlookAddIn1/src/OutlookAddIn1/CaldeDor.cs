@@ -260,7 +260,7 @@ namespace OutlookAddIn1
             }
         }
 
-        private static void ShowError(string title, string message)
+        internal static void ShowError(string title, string message)
         {
             try
             {

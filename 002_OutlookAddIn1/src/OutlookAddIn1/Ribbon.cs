@@ -150,7 +150,7 @@ namespace OutlookAddIn1 {
         /// Looks up the wrapper already tracked for this Outlook item, or creates one through the
         /// factory on first use.
         /// </summary>
-        private static CaldeDorMailItem RetrieveCaldeDorMailItem (MailItem mailItem) {
+        internal static CaldeDorMailItem RetrieveCaldeDorMailItem (MailItem mailItem) {
             CaldeDorMailItem caldeDorMailItem = ApplicationManager.Instance.GetCorrespondingCaldeDorMailItemForMailItem (mailItem);
 
             if (caldeDorMailItem == null) {

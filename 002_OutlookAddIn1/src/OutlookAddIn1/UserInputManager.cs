@@ -8,7 +8,6 @@ using OutlookAddIn1.Settings;
 using OutlookAddIn1.Sys;
 using OutlookAddIn1.Utilities;
 
-using static OutlookAddIn1.Mail.LanguageManager;
 using static OutlookAddIn1.Properties.Text;
 
 using System.Collections.Generic;

@@ -10,8 +10,6 @@ namespace OutlookAddIn1
     /// </summary>
     public class contactRow : UserControl
     {
-        private readonly TextBox mobileBox;
-
         public contactRow(string mailAddress, string mobileNumber)
         {
             this.mailAddress = mailAddress;
@@ -19,7 +17,7 @@ namespace OutlookAddIn1
 
             SuspendLayout();
             Name = "contactRow";
-            Size = new Size(460, 30);
+            Height = 30;
 
             var addressLabel = new Label
             {
@@ -36,7 +34,7 @@ namespace OutlookAddIn1
                 UseMnemonic = false,
                 Anchor = AnchorStyles.Left
             };
-            mobileBox = new TextBox
+            var mobileBox = new TextBox
             {
                 Text = MobileNumber,
                 Anchor = AnchorStyles.Left | AnchorStyles.Right

@@ -45,7 +45,6 @@ namespace OutlookAddIn1.Attachment
         /// </summary>
         public Result<AttachmentModel> PrepareAttachmentModel()
         {
-            progress?.Report(ProgressModel.Start());
             try
             {
                 Generator.CreateTempDirectory();

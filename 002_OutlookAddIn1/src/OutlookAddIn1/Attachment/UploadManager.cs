@@ -93,7 +93,7 @@ namespace OutlookAddIn1.Attachment
                         return Fail(Text.sslError);
                     }
                 }
-                if (e is HttpRequestException || e is WebException || e is OperationCanceledException)
+                if (e is HttpRequestException || e is WebException)
                 {
                     return Fail(Text.noConnectionError);
                 }

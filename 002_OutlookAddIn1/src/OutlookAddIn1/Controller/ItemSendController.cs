@@ -36,8 +36,7 @@ namespace OutlookAddIn1.Controller
             CaldeDorMailItem fMailItem = null;
             try
             {
-                fMailItem = ApplicationManager.Instance.GetCorrespondingCaldeDorMailItemForMailItem(mailItem)
-                    ?? MailItemWrapperFactory.Instance.CreateCaldeDorMailItemWrapper(mailItem);
+                fMailItem = Ribbon.RetrieveCaldeDorMailItem(mailItem);
 
                 // CaldeDor has processed this mail and now sends it; it goes as it is.
                 if (fMailItem.Sent)
@@ -63,7 +62,7 @@ namespace OutlookAddIn1.Controller
                 if (fMailItem != null)
                 {
                     fMailItem.BusySending = false;
-                    ShowError(fMailItem, Text.errorSendingFailed);
+                    CaldeDor.ShowError(Text.error, Text.errorSendingFailed);
                 }
             }
         }
@@ -254,7 +253,7 @@ namespace OutlookAddIn1.Controller
             catch (Exception exception)
             {
                 EventLogger.LogError("Sending through CaldeDor failed: " + exception.Message + exception.StackTrace, transferId);
-                ShowError(fMailItem, Text.errorSendingFailed);
+                CaldeDor.ShowError(Text.error, Text.errorSendingFailed);
             }
             finally
             {
@@ -284,22 +283,9 @@ namespace OutlookAddIn1.Controller
         {
             if (!string.IsNullOrEmpty(message))
             {
-                ShowError(fMailItem, message);
+                CaldeDor.ShowError(Text.error, message);
             }
             return Stop(fMailItem);
-        }
-
-        private static void ShowError(CaldeDorMailItem fMailItem, string message)
-        {
-            try
-            {
-                fMailItem.ErrorDialog.Create(Text.error, message).DialogShow();
-                fMailItem.ErrorDialog.Dispose();
-            }
-            catch (Exception exception)
-            {
-                EventLogger.LogError("Could not show the error \"" + message + "\": " + exception.Message + exception.StackTrace);
-            }
         }
     }
 }

@@ -6,8 +6,8 @@ namespace OutlookAddIn1.Progress
 {
     /// <summary>
     /// Drives the ProgressView of one send and owns its cancellation. It is the
-    /// IProgress&lt;ProgressModel&gt; that the send reports to: Start shows the view, a byte count
-    /// sets the percentage of the files' total size, Hide closes the view and Error shows the
+    /// IProgress&lt;ProgressModel&gt; that the send reports to: a byte count sets the percentage
+    /// of the files' total size, Hide closes the view and Error shows the
     /// message in it, which cancels the send. Make it on Outlook's UI thread: reports from any
     /// thread are carried out on the thread it was made on.
     /// </summary>
@@ -17,7 +17,6 @@ namespace OutlookAddIn1.Progress
         private readonly CancellationToken cancellationToken;
         private readonly SynchronizationContext synchronizationContext;
         private long totalFileSize;
-        private int lastPercent = -1;
 
         public ProgressReporter(ProgressView progressView)
         {
@@ -62,12 +61,7 @@ namespace OutlookAddIn1.Progress
                     return;
                 }
 
-                if (value.Show)
-                {
-                    progressView.Show();
-                    progressView.BringToFront();
-                }
-                else if (value.HideForm)
+                if (value.HideForm)
                 {
                     progressView.Hide();
                     progressView.Dispose();
@@ -78,12 +72,7 @@ namespace OutlookAddIn1.Progress
                 }
                 else
                 {
-                    int percent = totalFileSize > 0 ? (int)Math.Min(100, value.BytesUploaded * 100 / totalFileSize) : 100;
-                    if (percent != lastPercent)
-                    {
-                        lastPercent = percent;
-                        progressView.SetUploadPercent(percent);
-                    }
+                    progressView.SetUploadPercent(totalFileSize > 0 ? (int)(value.BytesUploaded * 100 / totalFileSize) : 100);
                 }
             }
             catch (Exception e)

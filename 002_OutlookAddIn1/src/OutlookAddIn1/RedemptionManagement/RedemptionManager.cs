@@ -60,8 +60,6 @@ namespace OutlookAddIn1.RedemptionManagement
             }
             catch (Exception e)
             {
-                session = null;
-                RedemptionInitialized = false;
                 EventLogger.LogError("Redemption could not be initialized: " + e.Message + e.StackTrace);
             }
         }

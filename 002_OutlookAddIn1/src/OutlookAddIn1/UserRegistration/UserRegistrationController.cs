@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using OutlookAddIn1.Settings;
-using OutlookAddIn1.Sys;
 using OutlookAddIn1.Utilities;
 using System;
 
@@ -8,8 +7,7 @@ namespace OutlookAddIn1.UserRegistration
 {
     /// <summary>
     /// Reads the user API key that a registered sender received. Each sender has its own key
-    /// under Software\CaldeDor\Users\{sender address in lower case}, value OutlookUserAPIKey; an
-    /// OutlookUserAPIKey value in Software\CaldeDor itself (HKCU, then HKLM) serves every sender.
+    /// under Software\CaldeDor\Users\{sender address in lower case}, value OutlookUserAPIKey.
     /// </summary>
     public static class UserRegistrationController
     {
@@ -31,11 +29,6 @@ namespace OutlookAddIn1.UserRegistration
                         apiKey = senderKey?.GetValue(USER_API_KEY_VALUE)?.ToString();
                     }
                 }
-
-                if (string.IsNullOrEmpty(apiKey))
-                {
-                    apiKey = GetConfiguredUserApiKey(Registry.CurrentUser) ?? GetConfiguredUserApiKey(Registry.LocalMachine);
-                }
             }
             catch (Exception e)
             {
@@ -44,31 +37,6 @@ namespace OutlookAddIn1.UserRegistration
 
             EventLogger.LogDebug("User API key for sender " + senderEmail + (string.IsNullOrEmpty(apiKey) ? " not found." : " found."));
             return string.IsNullOrEmpty(apiKey) ? null : apiKey;
-        }
-
-        private static string GetConfiguredUserApiKey(RegistryKey root)
-        {
-            using (RegistryKey key = root.OpenSubKey(RegistryKeys.SOFTWARE + RegistryKeys.CALDEDOR))
-            {
-                if (key == null)
-                {
-                    return null;
-                }
-
-                foreach (string valueName in key.GetValueNames())
-                {
-                    Result<RegistrySetting> setting = RegistrySettingRetriever.Get(valueName);
-                    if (setting.IsSuccess() && setting.GetValue() == RegistrySetting.USER_API_KEY)
-                    {
-                        string value = key.GetValue(valueName)?.ToString();
-                        if (!string.IsNullOrEmpty(value))
-                        {
-                            return value;
-                        }
-                    }
-                }
-            }
-            return null;
         }
     }
 }

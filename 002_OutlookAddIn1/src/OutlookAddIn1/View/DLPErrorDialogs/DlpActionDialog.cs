@@ -27,7 +27,7 @@ namespace OutlookAddIn1.View.DLPErrorDialogs
         /// </summary>
         protected static string FillFoundWords(string message, Dictionary<string, DlpRegex> foundWords)
         {
-            if (string.IsNullOrEmpty(message) || foundWords == null)
+            if (string.IsNullOrEmpty(message))
             {
                 return message;
             }
@@ -37,7 +37,7 @@ namespace OutlookAddIn1.View.DLPErrorDialogs
 
         protected static string FillRecipients(string message, Dictionary<string, DlpRegex> foundRecipients)
         {
-            if (string.IsNullOrEmpty(message) || foundRecipients == null)
+            if (string.IsNullOrEmpty(message))
             {
                 return message;
             }

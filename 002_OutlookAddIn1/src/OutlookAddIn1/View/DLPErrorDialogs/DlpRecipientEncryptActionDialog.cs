@@ -6,11 +6,11 @@ namespace OutlookAddIn1.View.DLPErrorDialogs
 {
     /// <summary>
     /// Recipients match a recipient rule: continue with encryption added (OK) or return to the
-    /// message (Cancel). The found recipients, when given, fill the message's recipient placeholder.
+    /// message (Cancel). The found recipients fill the message's recipient placeholder.
     /// </summary>
     public class DlpRecipientEncryptActionDialog : DlpActionDialog
     {
-        public DlpRecipientEncryptActionDialog(string title, string message, Dictionary<string, DlpRegex> foundRecipients = null)
+        public DlpRecipientEncryptActionDialog(string title, string message, Dictionary<string, DlpRegex> foundRecipients)
         {
             SetTexts(title, FillRecipients(message, foundRecipients));
             CancelButton = AddButton(Properties.Text.DLPRecipientEncryptReturn, DialogResult.Cancel);

@@ -6,11 +6,11 @@ namespace OutlookAddIn1.View.DLPErrorDialogs
 {
     /// <summary>
     /// Recipients match a recipient rule: continue (OK) or return to change the recipients
-    /// (Cancel). The found recipients, when given, fill the message's recipient placeholder.
+    /// (Cancel). The found recipients fill the message's recipient placeholder.
     /// </summary>
     public class DlpRecipientWarnActionDialog : DlpActionDialog
     {
-        public DlpRecipientWarnActionDialog(string title, string message, Dictionary<string, DlpRegex> foundRecipients = null)
+        public DlpRecipientWarnActionDialog(string title, string message, Dictionary<string, DlpRegex> foundRecipients)
         {
             SetTexts(title, FillRecipients(message, foundRecipients));
             CancelButton = AddButton(Properties.Text.DLPRecipientWarnReturn, DialogResult.Cancel);

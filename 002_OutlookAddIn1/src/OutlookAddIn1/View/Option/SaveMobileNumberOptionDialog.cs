@@ -15,12 +15,11 @@ namespace OutlookAddIn1.View.Option
 
         public SaveMobileNumberOptionDialog()
         {
-            SetTexts(Properties.Text.senderMobileNumber, Properties.Text.saveMobileNumber);
             Button yesButton = AddButton(Properties.Text.yes, DialogResult.Yes);
             Button noButton = AddButton(Properties.Text.no, DialogResult.No);
             AcceptButton = yesButton;
             CancelButton = noButton;
-            yesButton.Click += (sender, e) => SaveMobileNumber();
+            yesButton.Click += (sender, e) => SenderManager.SaveMobileNumberToRegistry(mobileNumber);
         }
 
         /// <summary>
@@ -31,14 +30,6 @@ namespace OutlookAddIn1.View.Option
             this.mobileNumber = mobileNumber;
             SetTexts(Properties.Text.senderMobileNumber, Properties.Text.saveMobileNumber + Environment.NewLine + Environment.NewLine + Properties.Text.newMobileNumber + ": " + mobileNumber);
             return this;
-        }
-
-        private void SaveMobileNumber()
-        {
-            if (!string.IsNullOrEmpty(mobileNumber))
-            {
-                SenderManager.SaveMobileNumberToRegistry(mobileNumber);
-            }
         }
     }
 }
