@@ -80,24 +80,39 @@ namespace OutlookAddIn1.Tests
             OutlookAddIn1.Constants.UPDATE_URL = "http://localhost:" + HttpPort + "/downloads/plugin/latest";
 
             var started = new ManualResetEventSlim();
+            Exception uiFailure = null;
             uiThread = new Thread(() =>
             {
-                marshal = new Control();
-                marshal.CreateControl();
-                var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) => AnswerDialogs();
-                timer.Start();
-                WindowsFormsSynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                App = new OutlookApplication("user@example.com", "Outlook User");
-                App.Log = TextWriter.Null;
-                Host = new AddInHost(App, typeof(OutlookAddIn1.Ribbon).Assembly.Location);
-                started.Set();
-                Application.Run();
+                try
+                {
+                    marshal = new Control();
+                    marshal.CreateControl();
+                    var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                    timer.Tick += (s, e) => AnswerDialogs();
+                    timer.Start();
+                    WindowsFormsSynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                    App = new OutlookApplication("user@example.com", "Outlook User");
+                    App.Log = TextWriter.Null;
+                    Host = new AddInHost(App, typeof(OutlookAddIn1.Ribbon).Assembly.Location);
+                    started.Set();
+                    Application.Run();
+                }
+                catch (Exception e)
+                {
+                    // Without a display Windows Forms cannot start; the tests fail instead of waiting.
+                    uiFailure = e;
+                    started.Set();
+                }
             });
             uiThread.SetApartmentState(ApartmentState.STA);
             uiThread.IsBackground = true;
             uiThread.Start();
             started.Wait();
+            if (uiFailure != null)
+            {
+                server.Kill();
+            }
+            Assert.True(uiFailure == null, "Outlook's UI thread did not start: " + uiFailure);
             if (!WaitFor(() => OutlookAddIn1.ApplicationManagement.ApplicationManager.Instance.CaldeDorLoaded, 60000))
             {
                 server.Kill();

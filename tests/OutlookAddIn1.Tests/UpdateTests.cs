@@ -89,7 +89,8 @@ namespace OutlookAddIn1.Tests
         {
             fixture.EditServerSettings(settings => settings["latestPluginVersion"] = latestVersion);
             Type provider = typeof(Ribbon).Assembly.GetType("OutlookAddIn1.Utilities.VersionNumberProvider");
-            Task check = fixture.Ui(() => (Task)provider.GetMethod("CheckForUpdates").Invoke(Activator.CreateInstance(provider), null));
+            // Off this thread: when the server answers at once, the dialog shows before the call returns.
+            Task check = Task.Run(() => fixture.Ui(() => (Task)provider.GetMethod("CheckForUpdates").Invoke(Activator.CreateInstance(provider), null)));
 
             string[] texts = null;
             Assert.True(fixture.WaitFor(() =>
