@@ -11,10 +11,8 @@ namespace OutlookAddIn1.View.Update
     /// download link (Constants.LINK). "Skip this version" remembers the latest version, so it is
     /// not offered again; when the server requires the update that button is left out.
     /// </summary>
-    public class UpdateDialog : Form
+    public class UpdateDialog : ChoiceDialog
     {
-        private const int ContentWidth = 420;
-
         private readonly string latestVersion;
 
         public UpdateDialog(string currentVersion, string latestVersion)
@@ -22,27 +20,15 @@ namespace OutlookAddIn1.View.Update
             this.latestVersion = latestVersion;
             bool updateRequired = PluginSettings.Instance.ServerCompatibilityState == CompatibilityState.UPDATE_REQUIRED;
 
-            SuspendLayout();
+            SetTexts(Properties.Text.updateDialogMessage, updateRequired ? Properties.Text.updateRequired : Properties.Text.updateRecommended);
             Text = Properties.Text.updateDialogTitle;
-            TableLayoutPanel layout = ChoiceDialog.MakeDialog(this);
 
-            var titleLabel = new Label
+            var versionPanel = new FlowLayoutPanel
             {
-                Text = Properties.Text.updateDialogMessage,
                 AutoSize = true,
-                MaximumSize = new Size(ContentWidth, 0),
-                Font = new Font(Font, FontStyle.Bold),
-                UseMnemonic = false,
-                Margin = new Padding(0, 0, 0, 10)
-            };
-            var adviceLabel = new Label
-            {
-                Text = updateRequired ? Properties.Text.updateRequired : Properties.Text.updateRecommended,
-                AutoSize = true,
-                MinimumSize = new Size(ContentWidth, 0),
-                MaximumSize = new Size(ContentWidth, 0),
-                UseMnemonic = false,
-                Margin = new Padding(0, 0, 0, 10)
+                FlowDirection = FlowDirection.TopDown,
+                WrapContents = false,
+                Margin = new Padding(0, 0, 0, 16)
             };
             var versionLabel = new Label
             {
@@ -57,29 +43,20 @@ namespace OutlookAddIn1.View.Update
                 AutoSize = true,
                 MaximumSize = new Size(ContentWidth, 0),
                 UseMnemonic = false,
-                Margin = new Padding(0, 0, 0, 16)
+                Margin = new Padding(0)
             };
             downloadLink.LinkClicked += DownloadLink_LinkClicked;
+            versionPanel.Controls.Add(versionLabel);
+            versionPanel.Controls.Add(downloadLink);
+            AddContent(versionPanel);
 
-            var buttonPanel = ChoiceDialog.NewButtonRow();
             if (!updateRequired)
             {
-                var skipButton = ChoiceDialog.NewButton(Properties.Text.updateSkipThisVersion);
-                skipButton.Click += SkipButton_Click;
-                buttonPanel.Controls.Add(skipButton);
+                AddButton(Properties.Text.updateSkipThisVersion, DialogResult.Ignore).Click += SkipButton_Click;
             }
-            var okButton = ChoiceDialog.NewButton(Properties.Text.ok);
-            okButton.DialogResult = DialogResult.OK;
-            buttonPanel.Controls.Add(okButton);
-
-            layout.Controls.Add(titleLabel, 0, 0);
-            layout.Controls.Add(adviceLabel, 0, 1);
-            layout.Controls.Add(versionLabel, 0, 2);
-            layout.Controls.Add(downloadLink, 0, 3);
-            layout.Controls.Add(buttonPanel, 0, 4);
+            Button okButton = AddButton(Properties.Text.ok, DialogResult.OK);
             AcceptButton = okButton;
             CancelButton = okButton;
-            ResumeLayout();
         }
 
         /// <summary>
@@ -107,7 +84,6 @@ namespace OutlookAddIn1.View.Update
             {
                 EventLogger.LogError("Could not store the version to skip: " + exception.Message);
             }
-            DialogResult = DialogResult.Ignore;
         }
     }
 }
