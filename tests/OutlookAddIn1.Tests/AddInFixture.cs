@@ -41,6 +41,8 @@ namespace OutlookAddIn1.Tests
         private readonly List<string> serverLog = new List<string>();
 
         public OutlookApplication App { get; private set; }
+        /// <summary>What Outlook reports, such as a callback that threw; written and read on the UI thread.</summary>
+        public StringWriter OutlookLog { get; } = new StringWriter();
         public AddInHost Host { get; private set; }
         public string Root { get; }
         public string ServerData { get; }
@@ -92,7 +94,7 @@ namespace OutlookAddIn1.Tests
                     timer.Start();
                     WindowsFormsSynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                     App = new OutlookApplication("user@example.com", "Outlook User");
-                    App.Log = TextWriter.Null;
+                    App.Log = OutlookLog;
                     Host = new AddInHost(App, typeof(OutlookAddIn1.Ribbon).Assembly.Location);
                     started.Set();
                     Application.Run();

@@ -176,6 +176,7 @@ namespace OutlookAddIn1.Tests
         /// </summary>
         private void AttachThroughRibbon(OutlookInspector inspector, params string[] paths)
         {
+            int logged = fixture.Ui(() => fixture.OutlookLog.ToString().Length);
             Task click = Task.Run(() => fixture.Ui(() => fixture.Host.Click("AttachFile", inspector)));
             Form dialog = null;
             Assert.True(fixture.WaitFor(() => (dialog = System.Windows.Forms.Application.OpenForms.Cast<Form>()
@@ -187,6 +188,7 @@ namespace OutlookAddIn1.Tests
                 AllControls(dialog).OfType<Button>().First(b => b.Text.Replace("&", string.Empty) == "Open").PerformClick();
             });
             Assert.True(click.Wait(30000), "the file dialog did not close");
+            Assert.Equal(string.Empty, fixture.Ui(() => fixture.OutlookLog.ToString().Substring(logged)));
         }
 
         /// <summary>

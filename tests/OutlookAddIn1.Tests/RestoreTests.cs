@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using OutlookAddIn1.Restore;
@@ -26,8 +27,10 @@ namespace OutlookAddIn1.Tests
         [InlineData("Yes", "Yes", @"\\user@example.com\Sent Items\CaldeDor restored")]
         public void ASentMailIsReplacedByItsRestoredCopy(string separateFolder, string insideSentItems, string folderPath)
         {
+            using (var log = new EventLog(EventLog.LogNameFromSourceName("CaldeDor", ".")))
             try
             {
+                int before = log.Entries.Count;
                 EditRestoreSettings(separateFolder, insideSentItems);
                 OutlookInspector inspector = fixture.NewMail("someone@other.org", "Keep the files", "<html><body><p>The files</p></body></html>");
                 OutlookMailItem mail = inspector.Item;
@@ -49,6 +52,7 @@ namespace OutlookAddIn1.Tests
                 Assert.True(MailRestoreManager.IsRestoredAttachmentMailItem(body), body);
                 Assert.EndsWith(": </b>a.txt; b.pdf", body);
                 Assert.Empty(Directory.GetFiles(FileLocations.RESTORE_FOLDER));
+                Assert.DoesNotContain(Enumerable.Range(before, log.Entries.Count - before).Select(i => log.Entries[i].Message), m => m.Contains("Could not save mail copy as restore"));
             }
             finally
             {

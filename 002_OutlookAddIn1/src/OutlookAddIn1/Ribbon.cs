@@ -384,14 +384,14 @@ namespace OutlookAddIn1 {
                             }
                         } catch (System.Exception e) {
                             // A failed Add is taken to mean stale COM references, so both are
-                            // released and then fetched again from the inspector.
+                            // released (where they are COM objects) and fetched again from the inspector.
                             EventLogger.LogError (e.Message + e.StackTrace);
 
                             //Release attachments and mailItem (assuming they are in use)
-                            if (attachments != null)
+                            if (attachments != null && Marshal.IsComObject (attachments))
                                 Marshal.ReleaseComObject (attachments);
 
-                            if (caldeDorMailItem.MailItem != null)
+                            if (caldeDorMailItem.MailItem != null && Marshal.IsComObject (caldeDorMailItem.MailItem))
                                 Marshal.ReleaseComObject (caldeDorMailItem.MailItem);
 
                             // And recreate: (should throw error again if it is still in use)
@@ -443,16 +443,16 @@ namespace OutlookAddIn1 {
                 // attachments alive.
                 openFileDialog.Dispose ();
 
-                if (attachments != null)
+                if (attachments != null && Marshal.IsComObject (attachments))
                     Marshal.ReleaseComObject (attachments);
 
-                if (appointmentitem != null)
+                if (appointmentitem != null && Marshal.IsComObject (appointmentitem))
                     Marshal.ReleaseComObject (appointmentitem);
                  
-                if (mailItem != null)
+                if (mailItem != null && Marshal.IsComObject (mailItem))
                     Marshal.ReleaseComObject (mailItem);
 
-                if (inspector != null)
+                if (inspector != null && Marshal.IsComObject (inspector))
                     Marshal.ReleaseComObject (inspector);
             }
         }

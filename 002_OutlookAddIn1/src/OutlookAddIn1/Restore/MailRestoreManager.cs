@@ -110,10 +110,10 @@ namespace OutlookAddIn1.Restore
                         }
                         //Delete original mail item from sent items
                         mailItem.Delete();
-                        // Releases the COM references so Outlook does not keep the deleted item or
-                        // the copy alive.
-                        Marshal.FinalReleaseComObject(mailItem);
-                        Marshal.FinalReleaseComObject(mailItemCopy);
+                        // Releases the items that are COM objects, so Outlook does not keep the
+                        // deleted item or the copy alive.
+                        if (Marshal.IsComObject(mailItem)) Marshal.FinalReleaseComObject(mailItem);
+                        if (Marshal.IsComObject(mailItemCopy)) Marshal.FinalReleaseComObject(mailItemCopy);
                     }
                     catch (Exception e)
                     {
