@@ -241,8 +241,8 @@ async Task ValidateRecipients(HttpContext ctx)
         await RejectNta(ctx, 200, "NTA7516_DISABLED", "NTA7516_DISABLED");
         return;
     }
-    // The add-in reads this answer by splitting on commas and colons, so the "success" field
-    // comes first, "value" is the first object and nothing after it is the last field.
+    // The add-in reads this answer by splitting on commas and colons, so "value" is the first
+    // object; the "success" flag is the last field, before the closing brace.
     var answers = new Dictionary<string, string>();
     if (body.Value.TryGetProperty("recipientDomains", out var domains) && domains.ValueKind == JsonValueKind.Array)
     {
@@ -252,7 +252,7 @@ async Task ValidateRecipients(HttpContext ctx)
             answers.TryAdd(domain, compliant ? "nta7516success" : "nta7516failure");
         }
     }
-    await WriteJson(ctx, new { success = true, value = answers, errorCode = (string)null, errorMessage = (string)null, error = false });
+    await WriteJson(ctx, new { value = answers, errorCode = (string)null, errorMessage = (string)null, error = false, success = true });
 }
 
 async Task ReceiveTransfer(HttpContext ctx, bool nta)

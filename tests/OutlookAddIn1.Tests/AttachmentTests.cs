@@ -37,8 +37,12 @@ namespace OutlookAddIn1.Tests
 
                 // The big file is an empty attachment named after its path.
                 fixture.Ui(() => Assert.Equal(new[] { "small.txt 1000", big + " 0" }, Attachments(mail)));
-                fixture.Ui(() => mail.Send());
-                Assert.True(fixture.WaitFor(() => mail.Sent), "the mail was not sent");
+                // The big file is open in another program, for reading, while it is sent.
+                using (new FileStream(big, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    fixture.Ui(() => mail.Send());
+                    Assert.True(fixture.WaitFor(() => mail.Sent), "the mail was not sent");
+                }
                 string id = (string)fixture.Transfers().Last()["transferId"];
                 Assert.Equal(new[] { "big.bin", "small.txt" }, fixture.TransferFiles(id));
                 Assert.Equal(File.ReadAllBytes(big), File.ReadAllBytes(Path.Combine(fixture.ServerData, "transfers", id, "files", "big.bin")));

@@ -101,20 +101,22 @@ namespace OutlookAddIn1.Tests
         }
 
         /// <summary>
-        /// A nine-digit number counts as a BSN only when it passes the eleven-test; an IBAN is
-        /// found in the subject as well as in the body.
+        /// A number counts as a BSN only when it passes the eleven-test, an eight-digit one (from
+        /// a rule of the registry's) too; an IBAN is found in the subject as well as in the body.
         /// </summary>
         [Theory]
         [InlineData("Hello", "My BSN is 111222333.", true)]
         [InlineData("Hello", "My BSN is 123456782", true)]
         [InlineData("Hello", "Order 111222334 is ready", false)]
+        [InlineData("Hello", "My old BSN is 12345672", true)]
+        [InlineData("Hello", "Old 12345672, new 123456721", true)]
         [InlineData("Hello", "Pay to NL91ABNA0417164300, thanks", true)]
         [InlineData("Pay to NL91ABNA0417164300", "Thanks", true)]
         public void BlockRulesStopTheSendOfAMailThatHoldsAValidBsnOrIban(string subject, string text, bool blocked)
         {
             string body = "<html><body><p>" + text + "</p></body></html>";
             OutlookMailItem mail = NewMail("someone@other.org", subject, body);
-            EnableDlp(@"DLPActions\BSN=BLOCK", @"DLPActions\IBAN=BLOCK");
+            EnableDlp(@"DLPActions\BSN=BLOCK", @"DLPActions\IBAN=BLOCK", @"ContentRegex\eight_digits=BSN:^[0-9]{8}$");
 
             DlpActionDialog dialog = SendAndAnswer(mail, DialogResult.Cancel);
 
@@ -151,7 +153,7 @@ namespace OutlookAddIn1.Tests
             OutlookMailItem outside = NewMail("Someone@Other.org", "Outside", "<html><body><p>Hi</p></body></html>");
             fixture.Ui(() => outside.Recipients.Add("colleague@example.com"));
             OutlookMailItem inside = NewMail("colleague@example.com", "Inside", "<html><body><p>Hi</p></body></html>");
-            EnableDlp(@"RecipientRegex\regex_test=EMAIL_DOMAIN:@other\.org$", @"DLPActions\EMAIL_DOMAIN=BLOCK");
+            EnableDlp(@"RecipientRegex\regex_test=EMAIL_DOMAIN:^\S+@other\.org$", @"DLPActions\EMAIL_DOMAIN=BLOCK");
             string shown = null;
 
             Assert.IsType<DlpRecipientBlockActionDialog>(SendAndAnswer(outside, DialogResult.Cancel, dialog => shown = Texts(dialog)));
@@ -164,6 +166,31 @@ namespace OutlookAddIn1.Tests
                 Assert.False(outside.Sent);
                 Assert.True(inside.Sent);
             });
+        }
+
+        /// <summary>
+        /// A mail sent while the rules are still loading, as at the add-in's first start, waits
+        /// for them.
+        /// </summary>
+        [Fact]
+        public void AMailSentWhileTheRulesLoadIsCheckedOnceTheyAreLoaded()
+        {
+            OutlookMailItem mail = NewMail("someone@other.org", "Early", "<html><body><p>Hi</p></body></html>");
+            EnableDlp(@"RecipientRegex\regex_test=EMAIL_DOMAIN:@other\.org$", @"DLPActions\EMAIL_DOMAIN=BLOCK");
+            Task<DlpActionDialog> send;
+            lock (typeof(DlpRegistry).GetField("registryLock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+            {
+                foreach (string field in new[] { "contentMatcher", "recipientMatcher" })
+                {
+                    typeof(DlpRegistry).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                }
+                DlpRegistry.CheckDlpSettings();
+                send = Task.Run(() => SendAndAnswer(mail, DialogResult.Cancel));
+                System.Threading.Thread.Sleep(1000);
+            }
+
+            Assert.IsType<DlpRecipientBlockActionDialog>(send.Result);
+            fixture.Ui(() => Assert.False(mail.Sent));
         }
 
         /// <summary>

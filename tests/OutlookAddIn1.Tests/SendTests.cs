@@ -48,6 +48,34 @@ namespace OutlookAddIn1.Tests
         }
 
         /// <summary>
+        /// A mail in its own window is sent itself while a reply waits in the reading pane.
+        /// </summary>
+        [Fact]
+        public void AMailInItsWindowIsSentWhileAReplyWaitsInTheReadingPane()
+        {
+            OutlookMailItem original = fixture.Ui(() => fixture.App.AddReceivedMail("Ann Example", "ann@example.org", "Waiting reply", "<html><body><p>Hi</p></body></html>"));
+            OutlookMailItem reply = fixture.Ui(() => fixture.App.MainExplorer.ReplyInline(original));
+            OutlookInspector inspector = fixture.NewMail("someone@other.org", "Own window");
+            OutlookMailItem mail = inspector.Item;
+            try
+            {
+                fixture.Ui(() =>
+                {
+                    mail.Attachments.Add(fixture.MakeFile("a.txt", 100));
+                    fixture.Host.Click("sendWithCaldeDor", inspector, true);
+                    mail.Send();
+                });
+
+                Assert.True(fixture.WaitFor(() => mail.Sent), "the mail was not sent");
+                fixture.Ui(() => Assert.False(reply.Sent));
+            }
+            finally
+            {
+                fixture.Ui(() => reply.Delete());
+            }
+        }
+
+        /// <summary>
         /// The toggle is kept in the draft's user properties: a saved, closed and reopened draft
         /// gets a new wrapper that has it pressed again.
         /// </summary>

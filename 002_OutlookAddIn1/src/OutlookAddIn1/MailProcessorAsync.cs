@@ -132,18 +132,17 @@ namespace OutlookAddIn1
                                 EventLogger.LogDebug("Saved 'Sent Item' with redemption.", TransferId);
                             }                         
                             // The server-send path runs on its own STA thread so the interop calls
-                            // inside it have a single-threaded apartment; the async lambda returns
-                            // at its first await, so the thread itself ends early and anything
-                            // after the await continues without it.
-                            Thread sendMailTreath = new Thread(async () => await SendMailNTAAsync());
+                            // inside it have a single-threaded apartment; the thread waits for the
+                            // upload, so what follows it runs on this thread too.
+                            Thread sendMailTreath = new Thread(SendMailNTA);
                             sendMailTreath.SetApartmentState(ApartmentState.STA);
                             sendMailTreath.Start();
                         }
                         else
                         {
                             // The client send also runs on a new STA thread, so Process returns
-                            // before the message is actually sent; any failure there is only
-                            // logged, never shown to the user.
+                            // before the message is actually sent; a failure there is shown to the
+                            // user from that thread.
                             Thread sendMailThread = new Thread(Send);
                             sendMailThread.SetApartmentState(ApartmentState.STA);
                             sendMailThread.Start();
@@ -155,6 +154,9 @@ namespace OutlookAddIn1
                     catch (Exception ex)
                     {
                         EventLogger.LogError("Exception occurred in mailprocessor. " + ex.Message + ex.StackTrace, TransferId);
+                        ErrorDialog errorDialog = FMailItem.ErrorDialog.Create(Text.error, Text.errorSendingFailed);
+                        errorDialog.DialogShow();
+                        errorDialog.Dispose();
                     }
                     finally
                     {
@@ -198,12 +200,12 @@ namespace OutlookAddIn1
             }
         }
 
-        private async Task SendMailNTAAsync()
+        private void SendMailNTA()
         {
             try
             {
                 NtaAttachmentProcessor ntaAttachmentProcessor = new NtaAttachmentProcessor(TransferId, ConversationId, FMailItem, FMailItem.AttachmentManager.RibbonFileNames, TransferRecipients);
-                Sys.Result<string> ntaResult = await ntaAttachmentProcessor.Process();
+                Sys.Result<string> ntaResult = ntaAttachmentProcessor.Process().GetAwaiter().GetResult();
 
                 if (ntaResult.IsSuccess())
                 {
@@ -211,7 +213,7 @@ namespace OutlookAddIn1
                     // thread instead of being closed as an inspector; otherwise the inspector is
                     // closed with its changes discarded, since the server has already sent the
                     // message.
-                    if (explorer != null && explorer.ActiveInlineResponse != null)
+                    if (FMailItem is InlineMailItemWrapper && explorer != null && explorer.ActiveInlineResponse != null)
                     {
                         EventLogger.LogDebug("MailItem is Inline Response, since MailItem is sent through NTA, close and remove this InlineMailItem", "");
                         Thread closeResponseThread = new Thread(() => 
@@ -241,6 +243,9 @@ namespace OutlookAddIn1
             catch (Exception ex)
             {
                 EventLogger.LogError("Could not save RDO MailItem and close original mail, because an exception occurred." + ex.Message + ex.StackTrace, TransferId);
+                ErrorDialog errorDialog = FMailItem.ErrorDialog.Create(Text.error, Text.errorSendingFailed);
+                errorDialog.DialogShow();
+                errorDialog.Dispose();
                 PluginSettings.Instance.ResetMailTexts();
                 FileUtilities.CleanUpTempFiles();
             }
@@ -251,8 +256,9 @@ namespace OutlookAddIn1
             try
             {
                 // Inline responses are sent through the Redemption SafeExplorer, not through
-                // MailItem.Send.
-                if (explorer != null && explorer.ActiveInlineResponse != null)
+                // MailItem.Send; a mail in its own window is sent itself, whatever reply is open
+                // in the reading pane.
+                if (FMailItem is InlineMailItemWrapper && explorer != null && explorer.ActiveInlineResponse != null)
                 {
                     EventLogger.LogDebug("MailItem is Inline Response", "");
                     SafeExplorer sfExpl = RedemptionLoader.new_SafeExplorer();
@@ -309,9 +315,10 @@ namespace OutlookAddIn1
             }
             catch (Exception ex)
             {
-                // A failure here is logged and the success message below is still written, so
-                // processing goes on with whatever attachments are left.
+                // A failure here stops the send, so the mail does not go with its attachments
+                // beside the link.
                 EventLogger.LogError("Exception at mailprocessor line 169. " + ex.Message + ex.StackTrace, "");
+                throw;
             }
             EventLogger.LogDebug("SuccessFully removed Attachments", "");
         }
@@ -343,8 +350,8 @@ namespace OutlookAddIn1
                 // Possible fix is resolving recipients.
                 try
                 {
-                    // One retry is made after the recipients are rebuilt; a second failure is only
-                    // logged.
+                    // One retry is made after the recipients are rebuilt; a second failure is shown
+                    // to the user.
                     RenewRecipients(FMailItem.MailItem);
                     EventLogger.LogDebug("Trying to re-send mailitem", "");
                     FMailItem.MailItem.Send();
@@ -352,6 +359,9 @@ namespace OutlookAddIn1
                 catch (Exception ex2)
                 {
                     EventLogger.LogError("Tried to re-send MailItem, but failed: " + ex2.Message + ex2.StackTrace, "");
+                    ErrorDialog errorDialog = FMailItem.ErrorDialog.Create(Text.error, Text.errorSendingFailed);
+                    errorDialog.DialogShow();
+                    errorDialog.Dispose();
                 }
             }
             FileUtilities.CleanUpTempFiles();
@@ -360,18 +370,18 @@ namespace OutlookAddIn1
         private void RenewRecipients(Outlook.MailItem mailItem)
         {
             EventLogger.LogDebug("Renewing recipients", "");
-            List<string> recipients = new List<string>();
-            foreach (Microsoft.Office.Interop.Outlook.Recipient recipient in mailItem.Recipients)
+            List<KeyValuePair<string, int>> recipients = new List<KeyValuePair<string, int>>();
+            // Deleted from the last one back, so no recipient is skipped; each is resolved again by
+            // address and put back in its own To, CC or BCC field.
+            for (int i = mailItem.Recipients.Count; i >= 1; i--)
             {
-                // Addresses are collected while the recipients are being deleted and re-added
-                // afterwards, so each is resolved again by address alone; any other recipient
-                // details, such as the To, CC or BCC field, are not carried over.
-                recipients.Add(recipient.Address);
+                Microsoft.Office.Interop.Outlook.Recipient recipient = mailItem.Recipients[i];
+                recipients.Insert(0, new KeyValuePair<string, int>(recipient.Address, recipient.Type));
                 recipient.Delete();
             }
-            foreach (string recipient in recipients)
+            foreach (KeyValuePair<string, int> recipient in recipients)
             {
-                mailItem.Recipients.Add(recipient);
+                mailItem.Recipients.Add(recipient.Key).Type = recipient.Value;
             }
             EventLogger.LogDebug("Successfully renewed recipients", "");
         }

@@ -244,12 +244,12 @@ namespace OutlookAddIn1
         public static string RemoveSpecialCharacters(string str)
         {
             StringBuilder sb = new StringBuilder();
-            // Keeps digits, the range 'A'..'z', and . _ - ( ) and space. That range also lets
-            // through [ \ ] ^ and backquote. Non-ASCII letters are dropped, so "résumé.pdf"
-            // becomes "rsum.pdf", and an all-dropped name becomes "".
+            // Keeps digits, the letters 'A'..'Z' and 'a'..'z', and . _ - ( ) and space. Non-ASCII
+            // letters are dropped, so "résumé.pdf" becomes "rsum.pdf", and an all-dropped name
+            // becomes "".
             for (int i = 0; i < str.Length; i++)
             {
-                if ((str[i] >= '0' && str[i] <= '9') || (str[i] >= 'A' && str[i] <= 'z' || (str[i] == '.' || str[i] == '_' || str[i] == '-' || str[i] == '(' || str[i] == ')' || str[i] == ' ')))
+                if ((str[i] >= '0' && str[i] <= '9') || ((str[i] >= 'A' && str[i] <= 'Z') || (str[i] >= 'a' && str[i] <= 'z') || (str[i] == '.' || str[i] == '_' || str[i] == '-' || str[i] == '(' || str[i] == ')' || str[i] == ' ')))
                 {
                     sb.Append(str[i]);
                 }

@@ -26,7 +26,8 @@ namespace OutlookAddIn1 {
             // At most the first 256 bytes are sniffed; for shorter files the rest of the buffer
             // stays zero, and the full 256 bytes are still passed to FindMimeFromData.
             byte[] buffer = new byte[256];
-            using (FileStream fs = new FileStream (filename, FileMode.Open)) {
+            // Read only, and shared, so a read-only file or one open in another program is read too.
+            using (FileStream fs = new FileStream (filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                 if (fs.Length >= 256)
                     fs.Read (buffer, 0, 256);
                 else

@@ -212,9 +212,8 @@ namespace OutlookAddIn1 {
                 recipients = recipients + recipient.Address;
             }
 
-            // Equals throws on a null HTMLBody or Subject in a draft; Process would not catch
-            // that, because SaveMail catches it and logs it.
-            return mail.HTMLBody.Equals(this.MailItemBodyToRemove) && mail.Subject.Equals(this.MailItemSubjectToRemove) && recipients.Equals(this.MailItemRecipientsToRemvove);
+            // A draft without a body or subject compares as null.
+            return string.Equals(mail.HTMLBody, this.MailItemBodyToRemove) && string.Equals(mail.Subject, this.MailItemSubjectToRemove) && recipients.Equals(this.MailItemRecipientsToRemvove);
         }
     }
 }

@@ -375,11 +375,12 @@ namespace OutlookAddIn1 {
                             var file = new FileInfo (fileName);
 
                             if(!IsSymbolicLinkAttachment(file.Length)) {
-                                if (caldeDorMailItem.MailItem != null) {
+                                if (caldeDorMailItem?.MailItem != null) {
                                     attachments.Add (fileName, OlAttachmentType.olByValue, 1, file.Name);
                                     isTooBigForOutlook = false;
                                 } else if (appointmentitem != null) {
                                     appointmentitem.Attachments.Add (fileName, null, 1, file.Name);
+                                    isTooBigForOutlook = false;
                                 }
                             }
                         } catch (System.Exception e) {
@@ -391,12 +392,12 @@ namespace OutlookAddIn1 {
                             if (attachments != null && Marshal.IsComObject (attachments))
                                 Marshal.ReleaseComObject (attachments);
 
-                            if (caldeDorMailItem.MailItem != null && Marshal.IsComObject (caldeDorMailItem.MailItem))
+                            if (caldeDorMailItem?.MailItem != null && Marshal.IsComObject (caldeDorMailItem.MailItem))
                                 Marshal.ReleaseComObject (caldeDorMailItem.MailItem);
 
                             // And recreate: (should throw error again if it is still in use)
-                            caldeDorMailItem.MailItem = inspector.CurrentItem as MailItem;
-                            if (caldeDorMailItem.MailItem != null) attachments = caldeDorMailItem.MailItem.Attachments;
+                            if (caldeDorMailItem != null) caldeDorMailItem.MailItem = inspector.CurrentItem as MailItem;
+                            if (caldeDorMailItem?.MailItem != null) attachments = caldeDorMailItem.MailItem.Attachments;
                         }
 
                         if (isTooBigForOutlook) {
@@ -421,6 +422,9 @@ namespace OutlookAddIn1 {
                                 var errorDialog = new View.Error.ErrorDialog();
                                 errorDialog.Create (Properties.Text.error, e.Message).DialogShow ();
                                 errorDialog.Dispose ();
+                                // Without its placeholder the file is not attached; the next file
+                                // is tried.
+                                continue;
                             }
 
                             //Update rendered attachment size

@@ -48,20 +48,20 @@ namespace OutlookAddIn1 {
             //Sendencrypted
             while (mailActions.Contains (MailAction.ENCRYPT) && string.IsNullOrEmpty (sView.GetPassword ()) &&  !sView.GetTwoFactorStatus ()  || res == DialogResult.Retry) {
                 // When called off the UI thread, the dialog is marshalled to its owning thread and
-                // its result is not captured, so res keeps its earlier value.
+                // its result is taken from there.
                 if (sView.InvokeRequired) {
-                    sView.Invoke (new System.Action (() => sView.ShowDialog ()));
+                    res = (DialogResult) sView.Invoke (new System.Func<DialogResult> (() => sView.ShowDialog ()));
                 } else {
                     res = sView.ShowDialog ();
-                    // Cancelling here also turns encryption off for this mail, so later sends do
-                    // not prompt again.
-                    if (res == DialogResult.Cancel) {
-                        fMailItem.SendEncrypted = false;
-                        fMailItem.MailActionManager.RemoveMailAction (MailAction.ENCRYPT);
-                        sView.Dispose ();
-                        EventLogger.LogInfo ("Dialogresult is cancel. Returning with error.");
-                        return Result<List<TransferRecipient>>.Error ("");
-                    }
+                }
+                // Cancelling here also turns encryption off for this mail, so later sends do
+                // not prompt again.
+                if (res == DialogResult.Cancel) {
+                    fMailItem.SendEncrypted = false;
+                    fMailItem.MailActionManager.RemoveMailAction (MailAction.ENCRYPT);
+                    sView.Dispose ();
+                    EventLogger.LogInfo ("Dialogresult is cancel. Returning with error.");
+                    return Result<List<TransferRecipient>>.Error ("");
                 }
             }
 

@@ -69,9 +69,8 @@ namespace OutlookAddIn1.Api
         }
 
         /// <summary>
-        /// Any exception is logged and the keys added so far are returned, so a failure gives a
-        /// partial map rather than an error. Key prefixes differ by role, so Add never meets a
-        /// duplicate key within one call.
+        /// Any exception is logged and thrown on, so no partial map is sent. Key prefixes differ by
+        /// role, so Add never meets a duplicate key within one call.
         /// </summary>
         public Dictionary<string, string> CreateEncryptedMetadata()
         {
@@ -173,6 +172,7 @@ namespace OutlookAddIn1.Api
             catch (System.Exception e)
             {
                 EventLogger.LogError(e.StackTrace + e.Message + e?.InnerException, transferId);
+                throw;
             }
             EventLogger.LogDebug("Constructed Encrypted Metadata.", "");
             return encryptedMetadata;

@@ -62,8 +62,8 @@ namespace OutlookAddIn1.Api
         }
 
         /// <summary>
-        /// Any exception in the try block is logged and the dictionary is returned as filled so
-        /// far, so every key added after the failing line is absent.
+        /// Any exception in the try block is logged and thrown on, so no partial dictionary is
+        /// sent.
         /// </summary>
         public Dictionary<string, string> CreateNTAOnlyMetadata()
         {
@@ -77,7 +77,7 @@ namespace OutlookAddIn1.Api
             {
                 metadata.Add("subject"  , FMailItem.MailItem.Subject);
                 string name = MailUtil.GetSenderName(this.FMailItem.MailItem);
-                int index = name.IndexOf("|");
+                int index = name == null ? -1 : name.IndexOf("|");
                  metadata.Add("fromName", name);
 
                 string from;
@@ -127,6 +127,7 @@ namespace OutlookAddIn1.Api
             catch(Exception ex)
             {
                 EventLogger.LogError(ex.StackTrace + ex.Message, transferId);
+                throw;
             }
             EventLogger.LogDebug("Constructed NTA Metadata.","");
             return metadata;

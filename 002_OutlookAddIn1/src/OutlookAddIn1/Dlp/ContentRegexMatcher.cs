@@ -97,7 +97,8 @@ namespace OutlookAddIn1.Dlp
         }
         /// <summary>
         /// Records every place the word appears in the lower-cased body, keyed by its start index.
-        /// Because the search starts after each hit, the keys are unique and increasing.
+        /// A place where an earlier word was found, such as a longer number that begins with this
+        /// word, stays with that word.
         /// </summary>
         internal void AddFoundOccurrences(String bodyWord, string body, DlpRegex regex)
         {
@@ -116,7 +117,10 @@ namespace OutlookAddIn1.Dlp
                     start = bodyIndex + bodyWord.Length;
                     counter++;
                     RegexMatch regexMatch = new RegexMatch(bodyWord, regex);
-                    Occurrences.Add(bodyIndex, regexMatch);
+                    if (!Occurrences.ContainsKey(bodyIndex))
+                    {
+                        Occurrences.Add(bodyIndex, regexMatch);
+                    }
                 }
             } while (bodyIndex > -1);
         }
@@ -260,8 +264,9 @@ namespace OutlookAddIn1.Dlp
         }
 
         /// <summary>
-        /// Weights run 9, 8, 7 … and the last digit gets -1. For 111222333: 9+8+7+12+10+8+9+6−3 =
-        /// 66, and 66 % 11 = 0, so it is valid. A shorter word starts at 9 as well.
+        /// Weights run from the word's length down, 9, 8, 7 … for nine digits, and the last digit
+        /// gets -1. For 111222333: 9+8+7+12+10+8+9+6−3 = 66, and 66 % 11 = 0, so it is valid. An
+        /// eight-digit word starts at 8.
         /// </summary>
         private bool Perform11Test(string bodyWord, bool valid)
         {
@@ -272,7 +277,7 @@ namespace OutlookAddIn1.Dlp
                 bodyWordNumeric.Add(char.GetNumericValue(item));
             }
 
-            int multiplier = 9;
+            int multiplier = bodyWordNumeric.Count;
             int postitve = -1;
             double valueCalculation = 0;
 

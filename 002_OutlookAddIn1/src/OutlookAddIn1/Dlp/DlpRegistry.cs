@@ -24,11 +24,13 @@ namespace OutlookAddIn1.Dlp
     public class DlpRegistry
     {
         /// <summary>
-        /// This stays null until the background content load finishes. A send before then meets a
-        /// null matcher when content checks are on.
+        /// This stays null until the background content load finishes; a send before then waits
+        /// for the load thread.
         /// </summary>
         private static ContentRegexMatcher contentMatcher = null;
         private static RecipientRegexMatcher recipientMatcher = null;
+        private static Thread ContentDlpFilterThread = null;
+        private static Thread RecipientDlpFilterThread = null;
         /// <summary>
         /// The content and recipient loads write and read the same keys (DLPActions, Software) on
         /// their own threads. Under Mono's registry, closing a key also closes every other handle
@@ -43,13 +45,13 @@ namespace OutlookAddIn1.Dlp
         {
             if (SettingValueManager<bool>.GetValue(PluginSettings.Instance.DlpContentEnabled, Config.Instance.DlpContentEnabled))
             {
-                Thread ContentDlpFilterThread = new Thread(new ThreadStart(CreateDlpContentRegistry));
+                ContentDlpFilterThread = new Thread(new ThreadStart(CreateDlpContentRegistry));
                 ContentDlpFilterThread.Start();
                 EventLogger.LogInfo("DLP - content regexes have been initialized successfully.", "");
             }
             if (SettingValueManager<bool>.GetValue(PluginSettings.Instance.DlpRecipientEnabled, Config.Instance.DlpRecipientEnabled))
             {
-                Thread RecipientDlpFilterThread = new Thread(new ThreadStart(CreateDlpRecipientRegistry));
+                RecipientDlpFilterThread = new Thread(new ThreadStart(CreateDlpRecipientRegistry));
                 RecipientDlpFilterThread.Start();
                 EventLogger.LogInfo("DLP - Recipient regexes have been initialized successfully.", "");
             }
@@ -115,6 +117,7 @@ namespace OutlookAddIn1.Dlp
             }
             if (SettingValueManager<bool>.GetValue(PluginSettings.Instance.DlpContentEnabled, Config.Instance.DlpContentEnabled))
             {
+                ContentDlpFilterThread?.Join();
                 // The matcher is reused across messages, so findings from the last check are
                 // cleared first. Otherwise old hits would add to this result.
                 contentMatcher.RegexController.ClearFoundRexes();
@@ -217,6 +220,7 @@ namespace OutlookAddIn1.Dlp
             }
             if (SettingValueManager<bool>.GetValue(PluginSettings.Instance.DlpRecipientEnabled, Config.Instance.DlpRecipientEnabled))
             {
+                RecipientDlpFilterThread?.Join();
                 recipientMatcher.RegexController.ClearFoundRexes();
                 recipientMatcher.ClearFoundRecipientOccurrences();
                 recipientMatcher.MatchRecipientContent(fMailItem.MailItem);

@@ -482,6 +482,7 @@ namespace OutlookAddIn1.Dlp
                             {
                                 CreateEntry(dlpRegexes[i], ruleKey, i);
                             }
+                            ruleKey.Dispose();
                         }
                     }
                 }
@@ -555,6 +556,7 @@ namespace OutlookAddIn1.Dlp
                             {
                                 CreateEntry(keyPair, ruleKey);
                             }
+                            ruleKey.Dispose();
                         }
                     }
                 }
@@ -612,6 +614,7 @@ namespace OutlookAddIn1.Dlp
                             {
                                 CreateEntry(keyPair, ruleKey);
                             }
+                            ruleKey.Dispose();
                         }
                     }
                 }
@@ -670,6 +673,7 @@ namespace OutlookAddIn1.Dlp
                             {
                                 CreateEntry(keyPair, ruleKey);
                             }
+                            ruleKey.Dispose();
                         }
                     }
                 }
@@ -734,6 +738,7 @@ namespace OutlookAddIn1.Dlp
                             {
                                 CreateEntry(dlpRegexes[i], ruleKey, i);
                             }
+                            ruleKey.Dispose();
                         }
                     }
                 }
@@ -802,6 +807,7 @@ namespace OutlookAddIn1.Dlp
                             {
                                 CreateEntry(keyPair, ruleKey);
                             }
+                            ruleKey.Dispose();
                         }
                     }
                 }
@@ -856,6 +862,7 @@ namespace OutlookAddIn1.Dlp
                             {
                                 CreateEntry(keyPair, ruleKey);
                             }
+                            ruleKey.Dispose();
                         }
                     }
                 }
@@ -911,6 +918,7 @@ namespace OutlookAddIn1.Dlp
                             {
                                 CreateEntry(keyPair, ruleKey);
                             }
+                            ruleKey.Dispose();
                         }
                     }
                 }

@@ -27,8 +27,8 @@ namespace OutlookAddIn1.Dlp
         }
 
         /// <summary>
-        /// Addresses are collected before matching. The rules are matched in lower case against
-        /// lower-case addresses, so matching ignores case.
+        /// Addresses are collected before matching. The rules are matched against lower-case
+        /// addresses, ignoring case.
         /// </summary>
         internal void MatchRecipientContent(MailItem mail)
         {
@@ -43,8 +43,10 @@ namespace OutlookAddIn1.Dlp
                 foreach (DlpRegex regex in RegexController.RegistryRecipientDlpRegexes)
                 {
                     // A new Regex is built from the pattern text for each recipient and rule.
-                    // Options set on the stored Regex, such as flags, are lost here.
-                    var match = new System.Text.RegularExpressions.Regex(regex.Regex.ToString().ToLower()).Match(recipient.ToLower());
+                    // Options set on the stored Regex, such as flags, are lost here; case is
+                    // ignored, and the pattern is not lower-cased, so an escape such as \S keeps
+                    // its meaning.
+                    var match = new System.Text.RegularExpressions.Regex(regex.Regex.ToString(), System.Text.RegularExpressions.RegexOptions.IgnoreCase).Match(recipient.ToLower());
                     if (match.Success)
                     {
                         // Catches repeated recipients even when only their case differs. Without

@@ -582,9 +582,8 @@ namespace OutlookAddIn1.Mail
                     }
                     else if (userPropertyName == UserPropertyName.NR_OF_TIMES_TO_DOWNLOAD)
                     {
-                        // This reads MaxDaysToStore as well, so a stored "0" download count
-                        // becomes the same number as the storage-day maximum.
-                        this.DownloadSettings.NumberOfTimesToDownload = userPropertyValue.Equals("0") ? PluginSettings.Instance.MaxDaysToStore.ToString() : userPropertyValue;
+                        // A stored "0" download count is replaced with the plugin's MaxDownloads.
+                        this.DownloadSettings.NumberOfTimesToDownload = userPropertyValue.Equals("0") ? PluginSettings.Instance.MaxDownloads.ToString() : userPropertyValue;
                         EventLogger.LogDebug("MailItem NumberOfTimesToDownload: " + this.DownloadSettings.NumberOfTimesToDownload, string.Empty);
                     }
                     else if (userPropertyName == UserPropertyName.SMS_VERIFICATION)

@@ -52,6 +52,8 @@ namespace OutlookAddIn1.Mail
                 List<string> filesWith0Size = AttachmentsContain0kbFile(fMailItem);
                 if (filesWith0Size.Count > 0)
                 {
+                    // The rich-text flag of this scan is dropped too, so it does not stop the next mail.
+                    richText = false;
                     ErrorHelper.Show0KbError(filesWith0Size);
                     fMailItem.BusySending = false;
                     return true;

@@ -109,8 +109,9 @@ namespace OutlookAddIn1.Mail
                         EventLogger.LogInfo("Saving mailitem since it was sent", string.Empty);
                         MailItem.Save();
                     }
-                    catch (System.Runtime.InteropServices.COMException)
+                    catch (System.Runtime.InteropServices.COMException e)
                     {
+                        EventLogger.LogError("Could not save the sent inline response: " + e.Message + e.StackTrace);
                     }
                 }
 

@@ -161,7 +161,7 @@ namespace OutlookAddIn1.Mail
                                     EventLogger.LogDebug("Trying to create Software/CaldeDor key in CurrentUser");
                                     if (softwareKey != null)
                                     {
-                                        softwareKey.CreateSubKey("CaldeDor\\");
+                                        softwareKey.CreateSubKey("CaldeDor\\").Dispose();
                                     }
                                 }
 
@@ -286,9 +286,10 @@ namespace OutlookAddIn1.Mail
             Items draftItems = ApplicationManager.Instance.Application.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderDrafts).Items;
             MailItem mailItem = null;
             // When several drafts match, the last one in folder order is deleted; when none match,
-            // nothing is deleted.
-            foreach (MailItem mailitem in draftItems) {
-                if (mailitem.HTMLBody.Equals(MailItem.HTMLBody) && mailitem.Subject.Equals(MailItem.Subject)) {
+            // nothing is deleted. Items other than mails are passed over, and a missing body or
+            // subject compares as null.
+            foreach (object item in draftItems) {
+                if (item is MailItem mailitem && string.Equals(mailitem.HTMLBody, MailItem.HTMLBody) && string.Equals(mailitem.Subject, MailItem.Subject)) {
                     mailItem = mailitem;
                 }
             }

@@ -92,10 +92,9 @@ namespace OutlookAddIn1.NTA7516
                     // "error", or the message branch would never be reached.
                     if (key.Contains("success"))
                     {
-                        // bool.Parse throws on anything but true or false, so a value carrying a
-                        // closing brace or whitespace raises an exception rather than an error
-                        // Result.
-                        success = bool.Parse(value);
+                        // The last field carries the closing brace, so the value is searched
+                        // rather than parsed.
+                        success = value.Contains("true");
                     }
                     else if (key.Contains("value"))
                     {

@@ -30,8 +30,7 @@ namespace OutlookAddIn1.NTA7516
         }
 
         /// <summary>
-        /// Returns null when Redemption is not initialized or when an exception is raised before
-        /// the new item is created. A failure after that point returns a partly filled item.
+        /// Returns null when Redemption is not initialized or when an exception is raised.
         /// </summary>
         public RDOMail CreateSentItem()
         {
@@ -96,6 +95,8 @@ namespace OutlookAddIn1.NTA7516
                 catch (Exception ex)
                 {
                     EventLogger.LogError(ex.StackTrace + ex.Message, transferId);
+                    // A partly filled item is not handed on to be saved.
+                    msg = null;
                 }
                 finally
                 {

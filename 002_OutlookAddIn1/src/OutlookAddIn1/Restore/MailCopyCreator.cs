@@ -49,9 +49,8 @@ namespace OutlookAddIn1.Restore
                     {
                         var attachmentCopy = mailItemCopy.Attachments.Add(attachmentInfo.TempPath, OlAttachmentType.olByValue, 1, attachmentInfo.FileName);
                         // Only plain attachments, with no content id and zero flags, are listed in
-                        // the body. Inline images are re-attached silently. A null Cid throws here
-                        // and skips that attachment through the catch.
-                        if (attachmentInfo.Cid.Length == 0 && attachmentInfo.Flags == 0)
+                        // the body. Inline images are re-attached silently.
+                        if (string.IsNullOrEmpty(attachmentInfo.Cid) && attachmentInfo.Flags == 0)
                         {
                             restoredAttachments.Add(attachmentCopy.FileName);
                         }

@@ -54,9 +54,11 @@ namespace OutlookAddIn1.Restore
                 var attachmentInfoList = new List<AttachmentInfo>();
                 foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in fMailItem.MailItem.Attachments)
                 {
-                    // Files are saved by file name into one shared folder, so two attachments with
-                    // the same name overwrite each other.
-                    string path = FileLocations.RESTORE_FOLDER + attachment.FileName;
+                    // Each file keeps its name in a folder of its own within the transfer's folder,
+                    // so neither two attachments with the same name nor other restores meet it.
+                    string folder = FileLocations.RESTORE_FOLDER + transferId + "\\" + attachmentInfoList.Count + "\\";
+                    Directory.CreateDirectory(folder);
+                    string path = folder + attachment.FileName;
                     attachment.SaveAsFile(path);
 
                     // An attachment that is not inline has no content id, and may have no flags.
@@ -77,13 +79,12 @@ namespace OutlookAddIn1.Restore
                 // earlier entry stays.
                 mailRestoreDictionary.Add(transferId, new MailRestoreItem(fMailItem.MailItem.Subject, fMailItem.MailItem.HTMLBody, attachmentInfoList, fMailItem.MailActionManager.MailActions.Contains(MailAction.ENCRYPT)));
                 File.Delete(mailItemCopyPath);
+                EventLogger.LogDebug("Successfully saved mailitem for restore.", "");
             }
             catch (Exception e)
             {
                 EventLogger.LogError(e.Message + e.StackTrace, transferId);
             }
-            // Logged even when the save failed and the catch ran.
-            EventLogger.LogDebug("Successfully saved mailitem for restore.", "");
 
         }
 
@@ -120,9 +121,8 @@ namespace OutlookAddIn1.Restore
                         EventLogger.LogError("Could not save mail copy as restore: " + e.Message + e.StackTrace, "");
                     }
                 }
-                // Runs even when no entry matched the id. It empties the whole restore folder,
-                // including files of other pending restores.
-                CleanRestoreFiles();
+                // Runs even when no entry matched the id. It empties only this transfer's folder.
+                CleanRestoreFiles(sentItemRestoreId);
                 EventLogger.LogDebug("Successfully restored mailItem.", "");
             }
             catch (Exception exception)
@@ -149,22 +149,22 @@ namespace OutlookAddIn1.Restore
             return parent.Folders.Add(RestoreFolderName);
         }
 
-        private static void CleanRestoreFiles()
+        private static void CleanRestoreFiles(string transferId)
         {
-            DirectoryInfo restoreFolder = new DirectoryInfo(FileLocations.RESTORE_FOLDER);
+            DirectoryInfo restoreFolder = new DirectoryInfo(FileLocations.RESTORE_FOLDER + transferId);
             if (restoreFolder.Exists)
             {
-                foreach (FileInfo file in restoreFolder.GetFiles())
+                foreach (FileInfo file in restoreFolder.GetFiles("*", SearchOption.AllDirectories))
                 {
                     file.Delete();
-                    EventLogger.LogInfo("Deleted file: " + file.Name + " from: " + FileLocations.RESTORE_FOLDER, "");
+                    EventLogger.LogInfo("Deleted file: " + file.Name + " from: " + restoreFolder.FullName, "");
                 }
+                restoreFolder.Delete(true);
             }
         }
 
         /// <summary>
-        /// Drops the entry and clears every file in the restore folder, not only the files of this
-        /// transfer.
+        /// Drops the entry and the folder with the files of this transfer.
         /// </summary>
         public static void RemoveRestoreItem(string transferId)
         {
@@ -172,13 +172,14 @@ namespace OutlookAddIn1.Restore
             {
                 mailRestoreDictionary.Remove(transferId);
 
-                DirectoryInfo restoreFolder = new DirectoryInfo(FileLocations.RESTORE_FOLDER);
+                DirectoryInfo restoreFolder = new DirectoryInfo(FileLocations.RESTORE_FOLDER + transferId);
                 if (restoreFolder.Exists)
                 {
-                    foreach (FileInfo file in restoreFolder.GetFiles())
+                    foreach (FileInfo file in restoreFolder.GetFiles("*", SearchOption.AllDirectories))
                     {
                         file.Delete();
                     }
+                    restoreFolder.Delete(true);
                 }            
             }
             catch (Exception exception)

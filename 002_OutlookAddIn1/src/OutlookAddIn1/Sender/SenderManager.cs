@@ -85,18 +85,19 @@ namespace OutlookAddIn1.Sender
                     }
                     else
                     {
-                        // Creates the subkey when it does not yet exist. This key is not disposed
-                        // by the using block.
-                        Registry.CurrentUser.CreateSubKey("Software\\CaldeDor\\").SetValue("SenderMobilePhoneNumber", text);
+                        // Creates the subkey when it does not yet exist.
+                        using (RegistryKey createdKey = Registry.CurrentUser.CreateSubKey("Software\\CaldeDor\\"))
+                        {
+                            createdKey.SetValue("SenderMobilePhoneNumber", text);
+                        }
                     }
                 }
+                EventLogger.LogDebug("Successfully saved sender mobile phone number to registry.", "");
             }
             catch (Exception e)
             {
                 EventLogger.LogError(e.Message + e.StackTrace, "");
             }
-            // Logged even when the write above threw, since the catch does not return.
-            EventLogger.LogDebug("Successfully saved sender mobile phone number to registry.", "");
         }
 
     }

@@ -31,6 +31,7 @@ namespace OutlookAddIn1.ToggleSwitch
                 SolidBrush brush = new SolidBrush(Color.FromArgb(110, 33, 124));
 
                 e.Graphics.FillPath(Checked ? brush : Brushes.LightGray, path);
+                brush.Dispose();
 
                 // Knob is three quarters of the track height; for Height 34, H is 32 and D is 24,
                 // offset 4 from the top.

@@ -21,11 +21,13 @@ namespace OutlookAddIn1.Utilities
         }
 
         /// <summary>
-        /// Empties the folder that holds the attachments kept for restoring sent mails.
+        /// Deletes the files left loose in the folder that holds the attachments kept for restoring
+        /// sent mails; each transfer's own folder stays until its restore or failure removes it, so
+        /// mails still waiting for their restore keep their files.
         /// </summary>
         public static void CleanUpRestoreDirectory()
         {
-            EmptyDirectory(FileLocations.RESTORE_FOLDER);
+            EmptyDirectory(FileLocations.RESTORE_FOLDER, false);
         }
 
         /// <summary>
@@ -47,7 +49,7 @@ namespace OutlookAddIn1.Utilities
             }
         }
 
-        private static void EmptyDirectory(string path)
+        private static void EmptyDirectory(string path, bool withFolders = true)
         {
             DirectoryInfo directory = new DirectoryInfo(path);
             if (!directory.Exists)
@@ -67,7 +69,7 @@ namespace OutlookAddIn1.Utilities
                         EventLogger.LogError("Could not delete file " + file.FullName + ": " + e.Message);
                     }
                 }
-                foreach (DirectoryInfo subdirectory in directory.GetDirectories())
+                foreach (DirectoryInfo subdirectory in withFolders ? directory.GetDirectories() : new DirectoryInfo[0])
                 {
                     RecursiveDelete(subdirectory);
                 }

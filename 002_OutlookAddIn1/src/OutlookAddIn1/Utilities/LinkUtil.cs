@@ -4,13 +4,14 @@ using System.Collections.Generic;
 namespace OutlookAddIn1.Utilities
 {
     /// <summary>
-    /// Builds and holds the download link of the transfer being sent, for the mail templates.
+    /// Builds and holds the download link of the transfer being sent, for the mail templates. Each
+    /// send holds its own, so mails sent one after the other keep their own links.
     /// </summary>
     public class LinkUtil
     {
         public static LinkUtil Instance { get; } = new LinkUtil();
 
-        private string link = "";
+        private readonly System.Threading.AsyncLocal<string> link = new System.Threading.AsyncLocal<string>();
 
         private LinkUtil() { }
 
@@ -21,17 +22,17 @@ namespace OutlookAddIn1.Utilities
         public string GenerateCaldeDorLink(string hostName, string transferId, List<TransferRecipient> recipients)
         {
             string url = "https://" + hostName + "/CaldeDor/" + Restore.MailRestoreManager.IDENTIFIER + transferId;
-            link = "<a href=\"" + url + "\">" + url + "</a>";
-            EventLogger.LogDebug("Created download link for " + (recipients?.Count ?? 0) + " recipient(s): " + link, transferId);
-            return link;
+            link.Value = "<a href=\"" + url + "\">" + url + "</a>";
+            EventLogger.LogDebug("Created download link for " + (recipients?.Count ?? 0) + " recipient(s): " + link.Value, transferId);
+            return link.Value;
         }
 
         /// <summary>
-        /// The HTML link of the last transfer made.
+        /// The HTML link of the transfer that this send made.
         /// </summary>
         public string getLink()
         {
-            return link;
+            return link.Value ?? "";
         }
     }
 }

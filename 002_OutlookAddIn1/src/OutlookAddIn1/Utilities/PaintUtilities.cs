@@ -12,6 +12,7 @@ namespace OutlookAddIn1.Utilities
             Rectangle rect = new Rectangle(0, 0, ((Control)sender).Width - 1, ((Control)sender).Height - 1);
 
             e.Graphics.DrawRectangle(pen, rect);
+            pen.Dispose();
         }
 
         public static void PaintTopDivider(object sender, PaintEventArgs e)
@@ -49,6 +50,7 @@ namespace OutlookAddIn1.Utilities
             Pen pen = new Pen(Color.FromArgb(216, 216, 216), 0.5f);
 
             e.Graphics.DrawLine(pen, start, end);
+            pen.Dispose();
         }
     }
 }

@@ -84,9 +84,10 @@ namespace OutlookAddIn1.Utilities
 
         public void SetIgnoreVersion(string _serverVersion)
         {
-            RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(@"Software\CaldeDor\Updates\");
-
-            registryKey.SetValue("IgnoreVersion", _serverVersion);
+            using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(@"Software\CaldeDor\Updates\"))
+            {
+                registryKey.SetValue("IgnoreVersion", _serverVersion);
+            }
         }
     }
 }

@@ -16,6 +16,7 @@ namespace OutlookAddIn1.CustomComponent.Trackbar
             GraphicsPath graphicsPath = new GraphicsPath();
             graphicsPath.AddEllipse(0, 0, ClientSize.Width, ClientSize.Height);
             Region = new Region(graphicsPath);
+            graphicsPath.Dispose();
             base.OnPaint(e);
         }
     }
