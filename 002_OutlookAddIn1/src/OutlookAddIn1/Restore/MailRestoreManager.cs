@@ -171,16 +171,7 @@ namespace OutlookAddIn1.Restore
             try
             {
                 mailRestoreDictionary.Remove(transferId);
-
-                DirectoryInfo restoreFolder = new DirectoryInfo(FileLocations.RESTORE_FOLDER + transferId);
-                if (restoreFolder.Exists)
-                {
-                    foreach (FileInfo file in restoreFolder.GetFiles("*", SearchOption.AllDirectories))
-                    {
-                        file.Delete();
-                    }
-                    restoreFolder.Delete(true);
-                }            
+                CleanRestoreFiles(transferId);
             }
             catch (Exception exception)
             {

@@ -69,9 +69,12 @@ namespace OutlookAddIn1.Utilities
                         EventLogger.LogError("Could not delete file " + file.FullName + ": " + e.Message);
                     }
                 }
-                foreach (DirectoryInfo subdirectory in withFolders ? directory.GetDirectories() : new DirectoryInfo[0])
+                if (withFolders)
                 {
-                    RecursiveDelete(subdirectory);
+                    foreach (DirectoryInfo subdirectory in directory.GetDirectories())
+                    {
+                        RecursiveDelete(subdirectory);
+                    }
                 }
                 EventLogger.LogDebug("Emptied folder: " + path);
             }
