@@ -68,9 +68,7 @@ namespace OutlookAddIn1
         /// </summary>
         public static async Task<string> GetLatestPluginVersion()
         {
-            var url = Constants.UPDATE_URL;
-
-            return await httpClient.GetStringAsync(url);
+            return await httpClient.GetStringAsync(Constants.UPDATE_URL);
         }
 
         /// <summary>
@@ -311,13 +309,13 @@ namespace OutlookAddIn1
             Utilities.EventLogger.LogDebug("Determine if server is available.", "");
 
             var language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-            Password.PasswordRulesResult passwordrulesResult;
+            Password.PasswordRulesResult passwordRulesResult;
 
             try
             {
                 // Any exception surfacing through Result counts as the server being unavailable.
-                passwordrulesResult = GetPasswordRules(language).Result;
-                Utilities.EventLogger.LogDebug("Retrieved PassWordRules. Result is Succes: " + passwordrulesResult.Success, "");
+                passwordRulesResult = GetPasswordRules(language).Result;
+                Utilities.EventLogger.LogDebug("Retrieved PassWordRules. Result is Succes: " + passwordRulesResult.Success, "");
             }
             catch (Exception exception)
             {
@@ -325,7 +323,7 @@ namespace OutlookAddIn1
                 return false;
             }
             
-            return passwordrulesResult.Success;
+            return passwordRulesResult.Success;
         }
 
         private static async Task<Result<PluginSettings>> RetrieveSettingsBasedOnChosenLanguage(string lang)
@@ -444,8 +442,7 @@ namespace OutlookAddIn1
                     }
                     if (element.Name == "mailText")
                     {
-                        var mailText = element.InnerText;
-                        settings.MailText = mailText;
+                        settings.MailText = element.InnerText;
                         if (initial)
                         {
                             settings.OriginalMailText = element.InnerText;
@@ -461,12 +458,12 @@ namespace OutlookAddIn1
                     }
                     if (element.Name == "summaryText")
                     {
-                        var summeryText = element.InnerText;
-                        settings.SummaryText = summeryText;
+                        var summaryText = element.InnerText;
+                        settings.SummaryText = summaryText;
 
                         if (initial)
                         {
-                            settings.OriginalSummaryText = summeryText;
+                            settings.OriginalSummaryText = summaryText;
                         }
                     }
                     if (element.Name == "mailEncryptionSubject")

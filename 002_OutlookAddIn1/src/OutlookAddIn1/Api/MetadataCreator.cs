@@ -77,8 +77,7 @@ namespace OutlookAddIn1.Api
             EventLogger.LogDebug("Creating Encrypted Metadata.", "");
             Dictionary<string, string> encryptedMetadata = new Dictionary<string, string>();
 
-            var vp = new VersionNumberProvider();
-            var version = vp.GetVersionNumber();
+            var version = new VersionNumberProvider().GetVersionNumber();
 
             try
             {

@@ -77,7 +77,6 @@ namespace OutlookAddIn1.Api
             {
                 metadata.Add("subject"  , FMailItem.MailItem.Subject);
                 string name = MailUtil.GetSenderName(this.FMailItem.MailItem);
-                int index = name == null ? -1 : name.IndexOf("|");
                  metadata.Add("fromName", name);
 
                 string from;

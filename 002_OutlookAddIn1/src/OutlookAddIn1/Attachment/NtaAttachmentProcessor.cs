@@ -85,7 +85,7 @@ namespace OutlookAddIn1.Attachment
 
         private async System.Threading.Tasks.Task<Result<string>> UploadNta()
         {
-            Result<string> resultMetadataCreation = null;
+            Result<string> resultUpload = null;
 
             // Create metadata for nta based on the sent email
             NtaMetadataCreator metadataCreator = new NtaMetadataCreator(FMailItem, attachmentModel.Files.Count,
@@ -98,16 +98,16 @@ namespace OutlookAddIn1.Attachment
 
             // Runs after CreateUploadManager has set uploadModel, which relies on attachmentModel
             // being set by Process.
-            resultMetadataCreation = await PerformUploadAsync(uploadManager, EndPoint.NTA7516_SEND);
+            resultUpload = await PerformUploadAsync(uploadManager, EndPoint.NTA7516_SEND);
 
-            if (resultMetadataCreation.IsError())
+            if (resultUpload.IsError())
             {
-                return Result<string>.Error(resultMetadataCreation.GetErrorMessage());
+                return Result<string>.Error(resultUpload.GetErrorMessage());
             }
             // Set only once the upload has succeeded, so a failed send leaves the flag untouched.
             FMailItem.IsSentThroughNTA = true;
 
-            return resultMetadataCreation;
+            return resultUpload;
         }
 
         private async System.Threading.Tasks.Task<Result<string>> PerformUploadAsync(UploadManager manager, EndPoint endpoint)
