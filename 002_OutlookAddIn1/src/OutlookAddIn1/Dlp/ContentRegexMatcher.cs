@@ -105,11 +105,9 @@ namespace OutlookAddIn1.Dlp
             int bodyIndex = -1;
             int counter = 0;
             int start = 0;
-            string compareWord = bodyWord;
-            string compareText = body;
             do
             {
-                bodyIndex = compareText.IndexOf(compareWord.ToLower(), start);
+                bodyIndex = body.IndexOf(bodyWord.ToLower(), start);
                 if (bodyIndex > -1)
                 {
                     // Moving past the whole word keeps the search from finding the same spot
@@ -138,22 +136,22 @@ namespace OutlookAddIn1.Dlp
 
         internal Dictionary<string, DlpRegex> GetFoundWordsForAction(DLPAction action)
         {
-            Dictionary<string, DlpRegex> fWords = new Dictionary<string, DlpRegex>();
+            Dictionary<string, DlpRegex> foundWords = new Dictionary<string, DlpRegex>();
             foreach (var item in Occurrences)
             {
                 if (item.Value.dlpRegex.DlpAction == action)
                 {
-                    if (!DictionaryContains(item.Value.word, fWords))
+                    if (!DictionaryContains(item.Value.word, foundWords))
                     {
                         EventLogger.LogDebug("Retrieving all found words for Action: " + action.ToString(), "");
-                        fWords.Add(item.Value.word, item.Value.dlpRegex);
+                        foundWords.Add(item.Value.word, item.Value.dlpRegex);
                     }
                 }
             }
 
-            EventLogger.LogList("Returning all found words for Action: " + action.ToString() + ".", fWords.ToList());
+            EventLogger.LogList("Returning all found words for Action: " + action.ToString() + ".", foundWords.ToList());
 
-            return fWords;
+            return foundWords;
         }
 
         internal List<string> GetAllFoundWords()
@@ -189,16 +187,16 @@ namespace OutlookAddIn1.Dlp
             List<string> filteredSubjectWordsList = new List<string>();
             foreach (string word in subjectWordsList)
             {
-                string r = word;
+                string filteredWord = word;
                 if (word.Contains("\n"))
                 {
-                    r = word.Replace("\n", "");
+                    filteredWord = word.Replace("\n", "");
                 }
-                if (r.Contains("\r"))
+                if (filteredWord.Contains("\r"))
                 {
-                    r = r.Replace("\r", "");
+                    filteredWord = filteredWord.Replace("\r", "");
                 }
-                filteredSubjectWordsList.Add(r);
+                filteredSubjectWordsList.Add(filteredWord);
             }
             return filteredSubjectWordsList;
         }
@@ -208,16 +206,16 @@ namespace OutlookAddIn1.Dlp
             List<string> filteredBodyWordsList = new List<string>();
             foreach (string word in bodyWordsList)
             {
-                string r = word;
+                string filteredWord = word;
                 if (word.Contains("\n"))
                 {
-                    r = word.Replace("\n", "");
+                    filteredWord = word.Replace("\n", "");
                 }
-                if (r.Contains("\r"))
+                if (filteredWord.Contains("\r"))
                 {
-                    r = r.Replace("\r", "");
+                    filteredWord = filteredWord.Replace("\r", "");
                 }
-                filteredBodyWordsList.Add(r);
+                filteredBodyWordsList.Add(filteredWord);
             }
             return filteredBodyWordsList;
         }
@@ -259,8 +257,7 @@ namespace OutlookAddIn1.Dlp
         //Perform 11 test on BSN (full BSN or last seven BSN)
         private bool VerifyIfValidString(string bodyWord)
         {
-            bool valid = false;
-            return Perform11Test(bodyWord, valid);
+            return Perform11Test(bodyWord, false);
         }
 
         /// <summary>
@@ -278,14 +275,14 @@ namespace OutlookAddIn1.Dlp
             }
 
             int multiplier = bodyWordNumeric.Count;
-            int postitve = -1;
+            int lastDigitWeight = -1;
             double valueCalculation = 0;
 
             for (int i = 0; i < bodyWordNumeric.Count; i++)
             {
                 if (i == bodyWordNumeric.Count - 1)
                 {
-                    valueCalculation += bodyWordNumeric[i] * postitve;
+                    valueCalculation += bodyWordNumeric[i] * lastDigitWeight;
                 }
                 else
                 {

@@ -69,15 +69,15 @@ namespace OutlookAddIn1.Dlp
 
             // Step order matters: the actions come first, then the regexes and the texts, and only
             // then is the collected state written to the registry in one call.
-            ServerToClientRegexController clientToServerDLP = new ServerToClientRegexController();
-            clientToServerDLP.GetRegexActions();
-            clientToServerDLP.AddContentRegexes();
-            clientToServerDLP.AddDLPContentText();
+            ServerToClientRegexController serverToClientDLP = new ServerToClientRegexController();
+            serverToClientDLP.GetRegexActions();
+            serverToClientDLP.AddContentRegexes();
+            serverToClientDLP.AddDLPContentText();
 
             lock (registryLock)
             {
                 ClientToRegistryRegexController clientToRegistryDLP = new ClientToRegistryRegexController();
-                clientToRegistryDLP.CreateContentDlpEntryInRegister(clientToServerDLP);
+                clientToRegistryDLP.CreateContentDlpEntryInRegister(serverToClientDLP);
                 contentMatcher = new ContentRegexMatcher();
             }
         }
@@ -90,15 +90,15 @@ namespace OutlookAddIn1.Dlp
             Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(Config.Instance.Language ?? CultureInfo.CurrentCulture.Name);
             Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo(Config.Instance.Language ?? CultureInfo.CurrentUICulture.Name);
 
-            ServerToClientRegexController clientToServerDLP = new ServerToClientRegexController();
-            clientToServerDLP.GetRegexActions();
-            clientToServerDLP.GetDLPRecipientText();
-            clientToServerDLP.AddRecipientRegexes();
+            ServerToClientRegexController serverToClientDLP = new ServerToClientRegexController();
+            serverToClientDLP.GetRegexActions();
+            serverToClientDLP.GetDLPRecipientText();
+            serverToClientDLP.AddRecipientRegexes();
 
             lock (registryLock)
             {
                 ClientToRegistryRegexController clientToRegistryDLP = new ClientToRegistryRegexController();
-                clientToRegistryDLP.CreateRecipientDlpEntryInRegister(clientToServerDLP);
+                clientToRegistryDLP.CreateRecipientDlpEntryInRegister(serverToClientDLP);
 
                 recipientMatcher = new RecipientRegexMatcher();
             }
@@ -148,13 +148,13 @@ namespace OutlookAddIn1.Dlp
                                 string warnMessage = contentMatcher.RegexController.GetMessageForAction(DLPAction.WARN);
                                 string messageTitleWarn = contentMatcher.RegexController.GetMessageTitleForAction(DLPAction.WARN);
                                 Dictionary<string, DlpRegex> foundWordsWarn = contentMatcher.GetFoundWordsForAction(DLPAction.WARN);
-                                using (DlpWarnActionDialog dedrmPasswordDialog = new DlpWarnActionDialog(messageTitleWarn, warnMessage, foundWordsWarn))
+                                using (DlpWarnActionDialog dialog = new DlpWarnActionDialog(messageTitleWarn, warnMessage, foundWordsWarn))
                                 {
-                                    dedrmPasswordDialog.DialogShow();
+                                    dialog.DialogShow();
                                     // The highlight is removed right after the dialog closes,
                                     // whatever the user chose, so the colouring is never sent.
                                     fMailItem.MailItem.HTMLBody = contentEditor.GetOriginalHtml();
-                                    if (dedrmPasswordDialog.DialogResult == DialogResult.OK)
+                                    if (dialog.DialogResult == DialogResult.OK)
                                     {
                                         EventLogger.LogDlpDictionary(Text.DLPContentWarnContinue, regexOccurrences);
                                         // Leaves the switch and goes on to the recipient check.
@@ -177,11 +177,11 @@ namespace OutlookAddIn1.Dlp
                                 string encryptMessage = contentMatcher.RegexController.GetMessageForAction(DLPAction.ENCRYPT);
                                 string messageTitleEncrypt = contentMatcher.RegexController.GetMessageTitleForAction(DLPAction.ENCRYPT);
                                 Dictionary<string, DlpRegex> foundWordsEncrypt = contentMatcher.GetFoundWordsForAction(DLPAction.ENCRYPT);
-                                using (DlpEncryptActionDialog dedrmPasswordDialog = new DlpEncryptActionDialog(messageTitleEncrypt, encryptMessage, foundWordsEncrypt))
+                                using (DlpEncryptActionDialog dialog = new DlpEncryptActionDialog(messageTitleEncrypt, encryptMessage, foundWordsEncrypt))
                                 {
-                                    dedrmPasswordDialog.DialogShow();
+                                    dialog.DialogShow();
                                     fMailItem.MailItem.HTMLBody = contentEditor.GetOriginalHtml();
-                                    if (dedrmPasswordDialog.DialogResult == DialogResult.OK)
+                                    if (dialog.DialogResult == DialogResult.OK)
                                     {
                                         EventLogger.LogDlpDictionary(Text.DLPContentEncryptContinue, regexOccurrences);
                                         // Choosing OK adds encryption to the mail actions. The
@@ -204,9 +204,9 @@ namespace OutlookAddIn1.Dlp
                                 string blockMessage = contentMatcher.RegexController.GetMessageForAction(DLPAction.BLOCK);
                                 string messageTitleBlock = contentMatcher.RegexController.GetMessageTitleForAction(DLPAction.BLOCK);
                                 Dictionary<string, DlpRegex> foundWords = contentMatcher.GetFoundWordsForAction(DLPAction.BLOCK);
-                                using (DlpBlockActionDialog dedrmPasswordDialog = new DlpBlockActionDialog(messageTitleBlock, blockMessage, foundWords))
+                                using (DlpBlockActionDialog dialog = new DlpBlockActionDialog(messageTitleBlock, blockMessage, foundWords))
                                 {
-                                    dedrmPasswordDialog.DialogShow();
+                                    dialog.DialogShow();
                                 }
                                 fMailItem.MailItem.HTMLBody = contentEditor.GetOriginalHtml();
                                 EventLogger.LogDlpDictionary(Text.DLPContentBlockedReturn, regexOccurrences);
@@ -226,8 +226,8 @@ namespace OutlookAddIn1.Dlp
                 recipientMatcher.MatchRecipientContent(fMailItem.MailItem);
 
                 // Keys are SMTP addresses, so each recipient appears at most once.
-                Dictionary<string, RegexMatch> recipientOccurences = recipientMatcher.GetRecipientOccurences();
-                if (recipientOccurences.Count != 0)
+                Dictionary<string, RegexMatch> recipientOccurrences = recipientMatcher.GetRecipientOccurences();
+                if (recipientOccurrences.Count != 0)
                 {
                     List<DLPAction> actions = recipientMatcher.RegexController.GetRegexActionsToPerform(fMailItem.MailActionManager.MailActions.Contains(MailAction.ENCRYPT));
                     if (actions.Count > 0)
@@ -243,17 +243,17 @@ namespace OutlookAddIn1.Dlp
                             case DLPAction.WARN:
                                 string warnMessage = recipientMatcher.RegexController.GetRecipientMessageForAction(DLPAction.WARN);
                                 string messageTitleWarn = recipientMatcher.RegexController.GetRecipientMessageTitleForAction(DLPAction.WARN);
-                                using (DlpRecipientWarnActionDialog dedrmPasswordDialog = new DlpRecipientWarnActionDialog(messageTitleWarn, warnMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.WARN)))
+                                using (DlpRecipientWarnActionDialog dialog = new DlpRecipientWarnActionDialog(messageTitleWarn, warnMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.WARN)))
                                 {
-                                    dedrmPasswordDialog.DialogShow();
-                                    if (dedrmPasswordDialog.DialogResult == DialogResult.OK)
+                                    dialog.DialogShow();
+                                    if (dialog.DialogResult == DialogResult.OK)
                                     {
-                                        EventLogger.LogDlpDictionary(Text.DLPRecipientWarnContinue, recipientOccurences);
+                                        EventLogger.LogDlpDictionary(Text.DLPRecipientWarnContinue, recipientOccurrences);
                                         break;
                                     } 
                                     else
                                     {
-                                        EventLogger.LogDlpDictionary(Text.DLPRecipientWarnReturn, recipientOccurences);
+                                        EventLogger.LogDlpDictionary(Text.DLPRecipientWarnReturn, recipientOccurrences);
                                         fMailItem.BusySending = false;
                                         return true;
                                     }
@@ -262,19 +262,19 @@ namespace OutlookAddIn1.Dlp
                             case DLPAction.ENCRYPT:
                                 string encryptMessage = recipientMatcher.RegexController.GetRecipientMessageForAction(DLPAction.ENCRYPT);
                                 string messageTitleEncrypt = recipientMatcher.RegexController.GetRecipientMessageTitleForAction(DLPAction.ENCRYPT);
-                                using (DlpRecipientEncryptActionDialog dedrmPasswordDialog = new DlpRecipientEncryptActionDialog(messageTitleEncrypt, encryptMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.ENCRYPT)))
+                                using (DlpRecipientEncryptActionDialog dialog = new DlpRecipientEncryptActionDialog(messageTitleEncrypt, encryptMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.ENCRYPT)))
                                 {
-                                    dedrmPasswordDialog.DialogShow();
+                                    dialog.DialogShow();
 
-                                    if (dedrmPasswordDialog.DialogResult == DialogResult.OK)
+                                    if (dialog.DialogResult == DialogResult.OK)
                                     {
-                                        EventLogger.LogDlpDictionary(Text.DLPRecipientEncryptContinue, recipientOccurences);
+                                        EventLogger.LogDlpDictionary(Text.DLPRecipientEncryptContinue, recipientOccurrences);
                                         fMailItem.MailActionManager.AddMailAction(MailAction.ENCRYPT);
                                         break;
                                     }
                                     else
                                     {
-                                        EventLogger.LogDlpDictionary(Text.DLPRecipientEncryptReturn, recipientOccurences);
+                                        EventLogger.LogDlpDictionary(Text.DLPRecipientEncryptReturn, recipientOccurrences);
                                         fMailItem.BusySending = false;
                                         return true;
                                     }
@@ -284,15 +284,15 @@ namespace OutlookAddIn1.Dlp
                                 string blockMessage = recipientMatcher.RegexController.GetRecipientMessageForAction(DLPAction.BLOCK);
                                 // A blocked recipient always stops sending, and unlike the content
                                 // path this is not logged.
-                                using (DlpRecipientBlockActionDialog dedrmPasswordDialog = new DlpRecipientBlockActionDialog(recipientMatcher.RegexController.GetRecipientMessageTitleForAction(DLPAction.BLOCK), blockMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.BLOCK)))
+                                using (DlpRecipientBlockActionDialog dialog = new DlpRecipientBlockActionDialog(recipientMatcher.RegexController.GetRecipientMessageTitleForAction(DLPAction.BLOCK), blockMessage, recipientMatcher.GetFoundWordsForAction(DLPAction.BLOCK)))
                                 {
-                                    dedrmPasswordDialog.DialogShow();
+                                    dialog.DialogShow();
                                     fMailItem.BusySending = false;
                                     return true;
                                 }
 
                             case DLPAction.LOG:
-                                EventLogger.LogDlpDictionary(Text.DLPRecipientLog, recipientOccurences);
+                                EventLogger.LogDlpDictionary(Text.DLPRecipientLog, recipientOccurrences);
                                 break;
                         }
                     }

@@ -108,13 +108,13 @@ namespace OutlookAddIn1.Dlp
                 if (dlpKey != null)
                 {
                     string[] valueNames = dlpKey.GetValueNames();
-                    foreach (string dlpMessageTitle in valueNames)
+                    foreach (string dlpAction in valueNames)
                     {
                         // Same name-to-action rule as the messages above, so the same
                         // duplicate-key rule applies to titles.
-                        string dlpTitle = dlpKey.GetValue(dlpMessageTitle).ToString();
+                        string dlpTitle = dlpKey.GetValue(dlpAction).ToString();
 
-                        DLPAction action = GetAction(dlpMessageTitle.ToLower());
+                        DLPAction action = GetAction(dlpAction.ToLower());
                         DlpMessageTitles.Add(action, dlpTitle);
                     }
                 }
@@ -147,11 +147,11 @@ namespace OutlookAddIn1.Dlp
                 if (dlpKey != null)
                 {
                     string[] valueNames = dlpKey.GetValueNames();
-                    foreach (string dlpRecipientMessageTitle in valueNames)
+                    foreach (string dlpAction in valueNames)
                     {
-                        string dlpTitle = dlpKey.GetValue(dlpRecipientMessageTitle).ToString();
+                        string dlpTitle = dlpKey.GetValue(dlpAction).ToString();
 
-                        DLPAction action = GetAction(dlpRecipientMessageTitle.ToLower());
+                        DLPAction action = GetAction(dlpAction.ToLower());
                         DlpRecipientMessageTitles.Add(action, dlpTitle);
                     }
                 }
@@ -307,14 +307,14 @@ namespace OutlookAddIn1.Dlp
             string regexWithType = dlpKey.GetValue(regexTypeValue).ToString();
             // Splits at the first colon only, so the pattern itself may contain colons. For
             // example, "IBAN:(?:NL)\d{2}" gives the type "IBAN" and the pattern "(?:NL)\d{2}".
-            int indexOfInit = regexWithType.IndexOf(":");
-            if (indexOfInit < 0)
+            int colonIndex = regexWithType.IndexOf(":");
+            if (colonIndex < 0)
             {
                 EventLogger.LogError("Regex with name: " + regexTypeValue + ", has not been specified correctly in the registry. Make sure the regex is specified as 'RegexType:Regex'");
                 return null;
             }
-            regexType = regexWithType.Substring(0, indexOfInit);
-            string regex = regexWithType.Substring(indexOfInit + 1);
+            regexType = regexWithType.Substring(0, colonIndex);
+            string regex = regexWithType.Substring(colonIndex + 1);
             DLPAction action = GetActionForType(regexType);
             // new Regex throws ArgumentException for an invalid pattern. Nothing here catches it,
             // so it propagates to the caller of GetContentRegexesFromRegistry or
@@ -387,11 +387,11 @@ namespace OutlookAddIn1.Dlp
         private DLPAction GetRegexAction(string regexAction)
         {
             DLPAction action = DLPAction.LOG;
-            foreach (DLPAction actions in Enum.GetValues(typeof(DLPAction)))
+            foreach (DLPAction candidate in Enum.GetValues(typeof(DLPAction)))
             {
-                if (actions.ToString().ToLower().Equals(regexAction.ToLower()))
+                if (candidate.ToString().ToLower().Equals(regexAction.ToLower()))
                 {
-                    action = actions;
+                    action = candidate;
                 }
             }
             return action;
@@ -493,16 +493,16 @@ namespace OutlookAddIn1.Dlp
                     List<string> regexNames = new List<string>();
                     foreach (string regValue in dlpKey.GetValueNames())
                     {
-                        string regWithKey = dlpKey.GetValue(regValue).ToString();
-                        int indexOfInit = regWithKey.IndexOf(":");
-                        if (indexOfInit < 0)
+                        string regexWithType = dlpKey.GetValue(regValue).ToString();
+                        int colonIndex = regexWithType.IndexOf(":");
+                        if (colonIndex < 0)
                         {
                             EventLogger.LogError("The regex: " + regValue + ", does not have the correct format. Make sure the regex is specified in this format: 'RegexType:Regex'");
                             // One malformed stored value ends the whole method. No content
                             // patterns, actions, messages or titles are added on this call.
                             return;
                         }
-                        string regex = regWithKey.Substring(indexOfInit + 1);
+                        string regex = regexWithType.Substring(colonIndex + 1);
                         regexNames.Add(regex);
                     }
 
@@ -748,16 +748,16 @@ namespace OutlookAddIn1.Dlp
                     List<DlpRegex> missingRegexes = new List<DlpRegex>();
                     foreach (string regValue in dlpKey.GetValueNames())
                     {
-                        string regWithKey = dlpKey.GetValue(regValue).ToString();
-                        int indexOfInit = regWithKey.IndexOf(":");
-                        if (indexOfInit < 0)
+                        string regexWithType = dlpKey.GetValue(regValue).ToString();
+                        int colonIndex = regexWithType.IndexOf(":");
+                        if (colonIndex < 0)
                         {
                             EventLogger.LogError("The regex: " + regValue + ", does not have the correct format. Make sure the regex is specified in this format: 'RegexType:Regex'");
                             // As on the content side, one malformed stored value stops the method
                             // before actions, messages and titles are processed.
                             return;
                         }
-                        string regex = regWithKey.Substring(indexOfInit + 1);
+                        string regex = regexWithType.Substring(colonIndex + 1);
                         regexNames.Add(regex);
                     }
 

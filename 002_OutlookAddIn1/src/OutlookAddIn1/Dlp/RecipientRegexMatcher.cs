@@ -71,18 +71,18 @@ namespace OutlookAddIn1.Dlp
 
         internal Dictionary<string, DlpRegex> GetFoundWordsForAction(DLPAction action)
         {
-            Dictionary<string, DlpRegex> fWords = new Dictionary<string, DlpRegex>();
+            Dictionary<string, DlpRegex> foundWords = new Dictionary<string, DlpRegex>();
             foreach (var item in RecipientOccurrences)
             {
                 if (item.Value.dlpRegex.DlpAction == action)
                 {
-                    if (!DictionaryContains(item.Value.word, fWords))
+                    if (!DictionaryContains(item.Value.word, foundWords))
                     {
-                        fWords.Add(item.Value.word, item.Value.dlpRegex);
+                        foundWords.Add(item.Value.word, item.Value.dlpRegex);
                     }
                 }
             }
-            return fWords;
+            return foundWords;
         }
 
         internal void ClearFoundRecipientOccurrences()
