@@ -82,10 +82,10 @@ namespace OutlookAddIn1 {
         private static bool HasValidAttachments(CaldeDorMailItem fMailItem) {
             // The check is Count > 0, so a single attachment is enough despite the name.
             bool moreThanOneAttachment = fMailItem.MailItem.Attachments.Count > 0;
-            bool attachmentsNotInDefaulSkipList = !AllAttachmentsInSkipList(fMailItem.MailItem);
+            bool attachmentsNotInDefaultSkipList = !AllAttachmentsInSkipList(fMailItem.MailItem);
 
-            EventLogger.LogDebug("Determine if MailItem has CaldeDor attachments. MoreThanOneAttachment is: " + moreThanOneAttachment.ToString() + " and  attachmentsNotInDefaulSkipList is: " + attachmentsNotInDefaulSkipList.ToString(), "");
-            return moreThanOneAttachment && attachmentsNotInDefaulSkipList;
+            EventLogger.LogDebug("Determine if MailItem has CaldeDor attachments. MoreThanOneAttachment is: " + moreThanOneAttachment.ToString() + " and  attachmentsNotInDefaulSkipList is: " + attachmentsNotInDefaultSkipList.ToString(), "");
+            return moreThanOneAttachment && attachmentsNotInDefaultSkipList;
         }
 
         private static bool AllAttachmentsInSkipList(MailItem mailItem) {
@@ -131,7 +131,7 @@ namespace OutlookAddIn1 {
             }
 
             else if (UseCaldeDorForInternalDomains() || MailItemHasExternalRecipients(fMailItem.MailItem)) {
-                if (AttachmentSizeTresholdReached(fMailItem)) {
+                if (AttachmentSizeThresholdReached(fMailItem)) {
                     return true;
                 }
             }
@@ -169,13 +169,13 @@ namespace OutlookAddIn1 {
             return false;
         }
 
-        private static bool AttachmentSizeTresholdReached(CaldeDorMailItem fMailItem) {
+        private static bool AttachmentSizeThresholdReached(CaldeDorMailItem fMailItem) {
             // AttachmentSize is in megabytes; for example, 10 gives 10 * 1024 * 1024 = 10,485,760
             // bytes. The long literals keep the multiplication from overflowing int.
-            long attachmentSizeTreshold = PluginSettings.Instance.AttachmentSize * 1024L * 1024L;
+            long attachmentSizeThreshold = PluginSettings.Instance.AttachmentSize * 1024L * 1024L;
             long totalAttachmentSize = fMailItem.AttachmentManager.TotalSizeRibbonAttachments;
 
-            if (totalAttachmentSize > attachmentSizeTreshold) {
+            if (totalAttachmentSize > attachmentSizeThreshold) {
                 return true;
             }
 
@@ -191,8 +191,7 @@ namespace OutlookAddIn1 {
                     try {
                         string path = FileLocations.FC_TEMP_FOLDER + attachment.FileName;
                         attachment.SaveAsFile(path);
-                        FileInfo fileSize = new FileInfo(path);
-                        attachmentSize = fileSize.Length;
+                        attachmentSize = new FileInfo(path).Length;
                         File.Delete(path);
 
                     } catch (System.Exception e) {
@@ -204,7 +203,7 @@ namespace OutlookAddIn1 {
 
                 // The loop returns as soon as the running total, ribbon files included, goes past
                 // the threshold, so later attachments are never measured.
-                if (totalAttachmentSize > attachmentSizeTreshold) {
+                if (totalAttachmentSize > attachmentSizeThreshold) {
                     return true;
                 }
             }

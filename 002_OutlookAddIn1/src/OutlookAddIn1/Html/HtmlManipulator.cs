@@ -81,10 +81,9 @@ namespace OutlookAddIn1.Html {
                         string contentId = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
                         string imgBase64String = "";
                         using (Image image = Image.FromFile(imgPath)) {
-                            using (MemoryStream m = new MemoryStream()) {
-                                image.Save(m, image.RawFormat);
-                                byte[] imageBytes = m.ToArray();
-                                imgBase64String = Convert.ToBase64String(imageBytes);
+                            using (MemoryStream stream = new MemoryStream()) {
+                                image.Save(stream, image.RawFormat);
+                                imgBase64String = Convert.ToBase64String(stream.ToArray());
                             }
                             string mimeType = GetMimeType(image);
                             // The content id is used as a regex pattern unescaped, so special

@@ -61,32 +61,30 @@ namespace OutlookAddIn1.Mail
         public void ColorMailContent(MailItem mailItem, Dictionary<int, RegexMatch> sensitiveWords, DLPAction action)
         {
             EventLogger.LogDebug("Coloring mailContent, after Dlp content has been found.");
-            List<int> list = new List<int>();
+            List<int> positions = new List<int>();
             foreach (int key in sensitiveWords.Keys)
             {
-                list.Add(key);
+                positions.Add(key);
             }
-            list.Sort();
-            list.Reverse();
+            positions.Sort();
+            positions.Reverse();
             try
             {
                 // ToLower returns a new string, which is thrown away here; the body is not
                 // changed.
                 mailItem.HTMLBody.ToLower();
-                foreach (int num in list)
+                foreach (int start in positions)
                 {
                     // Key -1 is skipped; only matches whose rule action equals the given action
                     // are highlighted.
-                    if (num != -1 && sensitiveWords[num].dlpRegex.DlpAction == action)
+                    if (start != -1 && sensitiveWords[start].dlpRegex.DlpAction == action)
                     {
                         RegexMatch regexMatch;
-                        sensitiveWords.TryGetValue(num, out regexMatch);
-                        int start = num;
-                        int num2 = start + regexMatch.word.Length;
+                        sensitiveWords.TryGetValue(start, out regexMatch);
+                        int end = start + regexMatch.word.Length;
                         // The closing tag is inserted first, at the end of the word, so the start
                         // index stays valid for the opening tag.
-                        string htmlBody = mailItem.HTMLBody.Insert(num2, "</span>").Insert(start, "<span style=\"background-color:#FFFF00;\">");
-                        mailItem.HTMLBody = htmlBody;
+                        mailItem.HTMLBody = mailItem.HTMLBody.Insert(end, "</span>").Insert(start, "<span style=\"background-color:#FFFF00;\">");
                         mailItem.HTMLBody.ToLower();
                     }
                 }
@@ -118,8 +116,8 @@ namespace OutlookAddIn1.Mail
             if (mi.HTMLBody.Contains(PlaceholderReplacer.DIVCLASS))
             {
                 int startIndexInviteText = mi.HTMLBody.IndexOf(PlaceholderReplacer.DIVCLASS);
-                int lentghInviteText = mi.HTMLBody.IndexOf(PlaceholderReplacer.DIV, startIndexInviteText) + PlaceholderReplacer.DIV.Length - startIndexInviteText;
-                mi.HTMLBody = mi.HTMLBody.Remove(startIndexInviteText, lentghInviteText);
+                int lengthInviteText = mi.HTMLBody.IndexOf(PlaceholderReplacer.DIV, startIndexInviteText) + PlaceholderReplacer.DIV.Length - startIndexInviteText;
+                mi.HTMLBody = mi.HTMLBody.Remove(startIndexInviteText, lengthInviteText);
                 EventLogger.LogDebug("Removed InviteText from Html.");
             }
             return mi;

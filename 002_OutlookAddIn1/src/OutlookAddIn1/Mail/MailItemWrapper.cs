@@ -105,16 +105,16 @@ namespace OutlookAddIn1.Mail
                     if (key != null)
                     {
                         EventLogger.LogDebug("Looking in key " + key.Name + " if the USERSAVEDOPTION is set.");
-                        var o = key.GetValue(USERSAVEDOPTION);
-                        if (o != null)
+                        var storedValue = key.GetValue(USERSAVEDOPTION);
+                        if (storedValue != null)
                         {
-                            var s = o.ToString();
-                            if (!string.IsNullOrEmpty(s))
+                            var storedText = storedValue.ToString();
+                            if (!string.IsNullOrEmpty(storedText))
                             {
                                 // SetValue with a bool stores it as the string "True", so this
                                 // exact, case-sensitive comparison is what matches a stored
                                 // choice.
-                                if (s.Equals("True"))
+                                if (storedText.Equals("True"))
                                 {
                                     showMessage = false;
                                 } else
@@ -284,18 +284,18 @@ namespace OutlookAddIn1.Mail
         {
             ((_MailItem)MailItem).Close(OlInspectorClose.olDiscard);
             Items draftItems = ApplicationManager.Instance.Application.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderDrafts).Items;
-            MailItem mailItem = null;
+            MailItem matchingDraft = null;
             // When several drafts match, the last one in folder order is deleted; when none match,
             // nothing is deleted. Items other than mails are passed over, and a missing body or
             // subject compares as null.
             foreach (object item in draftItems) {
-                if (item is MailItem mailitem && string.Equals(mailitem.HTMLBody, MailItem.HTMLBody) && string.Equals(mailitem.Subject, MailItem.Subject)) {
-                    mailItem = mailitem;
+                if (item is MailItem draft && string.Equals(draft.HTMLBody, MailItem.HTMLBody) && string.Equals(draft.Subject, MailItem.Subject)) {
+                    matchingDraft = draft;
                 }
             }
-            if(mailItem != null)
+            if(matchingDraft != null)
             {
-                mailItem.Delete();
+                matchingDraft.Delete();
             }
         }
     }

@@ -51,9 +51,9 @@ namespace OutlookAddIn1.Mail
             UserProperty property = GetUserProperty(mailItem, propertyName.Value);
             if (property != null)
             {
-                string s = property.Value.ToString();
-                EventLogger.LogDebug("Property: " + propertyName.Value + " found, with value: " + s +", in mailItem");
-                return s;
+                string value = property.Value.ToString();
+                EventLogger.LogDebug("Property: " + propertyName.Value + " found, with value: " + value +", in mailItem");
+                return value;
             }
             return "";
         }
@@ -130,9 +130,9 @@ namespace OutlookAddIn1.Mail
                 EventLogger.LogError("Could not retrieve property: " + propertyName + ", for mailItem. A COM exception has occurred: " + Environment.NewLine + ex.Message);
                 result = null;
             }
-            catch (System.Exception ex2)
+            catch (System.Exception ex)
             {
-                EventLogger.LogError("Could not retrieve property: " + propertyName + ", for mailItem. An exception has occurred: " + Environment.NewLine + ex2.Message);
+                EventLogger.LogError("Could not retrieve property: " + propertyName + ", for mailItem. An exception has occurred: " + Environment.NewLine + ex.Message);
                 result = null;
             }
             return result;
