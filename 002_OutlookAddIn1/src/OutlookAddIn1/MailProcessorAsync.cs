@@ -134,9 +134,9 @@ namespace OutlookAddIn1
                             // The server-send path runs on its own STA thread so the interop calls
                             // inside it have a single-threaded apartment; the thread waits for the
                             // upload, so what follows it runs on this thread too.
-                            Thread sendMailTreath = new Thread(SendMailNTA);
-                            sendMailTreath.SetApartmentState(ApartmentState.STA);
-                            sendMailTreath.Start();
+                            Thread sendMailThread = new Thread(SendMailNTA);
+                            sendMailThread.SetApartmentState(ApartmentState.STA);
+                            sendMailThread.Start();
                         }
                         else
                         {
@@ -356,9 +356,9 @@ namespace OutlookAddIn1
                     EventLogger.LogDebug("Trying to re-send mailitem", "");
                     FMailItem.MailItem.Send();
                 }
-                catch (Exception ex2)
+                catch (Exception resendEx)
                 {
-                    EventLogger.LogError("Tried to re-send MailItem, but failed: " + ex2.Message + ex2.StackTrace, "");
+                    EventLogger.LogError("Tried to re-send MailItem, but failed: " + resendEx.Message + resendEx.StackTrace, "");
                     ErrorDialog errorDialog = FMailItem.ErrorDialog.Create(Text.error, Text.errorSendingFailed);
                     errorDialog.DialogShow();
                     errorDialog.Dispose();

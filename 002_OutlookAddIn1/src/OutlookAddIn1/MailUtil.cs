@@ -26,8 +26,7 @@ namespace OutlookAddIn1
                 try
                 {
                     //PR_SMTP_ADDRESS
-                    string smtpAddress = pa.GetProperty(@"http://schemas.microsoft.com/mapi/proptag/0x39FE001E").ToString();
-                    return smtpAddress;
+                    return pa.GetProperty(@"http://schemas.microsoft.com/mapi/proptag/0x39FE001E").ToString();
                 }
                 catch (System.Exception ex)
                 {
@@ -90,8 +89,7 @@ namespace OutlookAddIn1
                     {
                         EventLogger.LogDebug("Retrieved sender SMTP address: " + exchangeSender.PrimarySmtpAddress);
 
-                        string smtpAddress = exchangeSender.PrimarySmtpAddress;
-                        return smtpAddress;
+                        return exchangeSender.PrimarySmtpAddress;
                     }
                 }
 
@@ -200,8 +198,8 @@ namespace OutlookAddIn1
 
         public static string GetEmailDomain(string emailAddress)
         {
-            int indexOfAlfa = emailAddress.IndexOf("@");
-            var emailDomain = emailAddress.Remove(0, indexOfAlfa + 1);
+            int indexOfAt = emailAddress.IndexOf("@");
+            var emailDomain = emailAddress.Remove(0, indexOfAt + 1);
             EventLogger.LogDebug("Retrieved emailaddress domain: " + emailDomain);
             return emailDomain;
         }

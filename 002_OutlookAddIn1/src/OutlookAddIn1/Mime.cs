@@ -38,11 +38,10 @@ namespace OutlookAddIn1 {
                 // No URL and no proposed type are given, so the result rests on the buffer content
                 // alone.
                 FindMimeFromData (0, null, buffer, 256, null, 0, out mimetype, 0);
-                IntPtr p = mimetype;
-                string mime = Marshal.PtrToStringUni (p);
+                string mime = Marshal.PtrToStringUni (mimetype);
                 // The returned string is allocated by COM and has to be freed by the caller once
                 // it has been copied into a managed string.
-                Marshal.FreeCoTaskMem (p);
+                Marshal.FreeCoTaskMem (mimetype);
                 EventLogger.LogDebug ("Got mime for file: " + filename + ". Mime is: " + mime);
                 return mime;
             } catch (Exception e) {

@@ -37,7 +37,7 @@ namespace OutlookAddIn1 {
         /// </summary>
         private string MailItemBodyToRemove { get; set; }
         private string MailItemSubjectToRemove { get; set; }
-        private string MailItemRecipientsToRemvove { get; set; }
+        private string MailItemRecipientsToRemove { get; set; }
 
         /// <summary>
         /// Constructs and sets the NtaMailProcsessor properties.
@@ -167,10 +167,10 @@ namespace OutlookAddIn1 {
             MailItemSubjectToRemove = mailItem.Subject;
             // Addresses are joined with no separator, so the text only serves as a comparison key
             // and is matched against one built the same way.
-            MailItemRecipientsToRemvove = "";
+            MailItemRecipientsToRemove = "";
 
             foreach (Microsoft.Office.Interop.Outlook.Recipient recipient in mailItem.Recipients) {
-                MailItemRecipientsToRemvove = MailItemRecipientsToRemvove + recipient.Address;
+                MailItemRecipientsToRemove = MailItemRecipientsToRemove + recipient.Address;
             }
         }
 
@@ -213,7 +213,7 @@ namespace OutlookAddIn1 {
             }
 
             // A draft without a body or subject compares as null.
-            return string.Equals(mail.HTMLBody, this.MailItemBodyToRemove) && string.Equals(mail.Subject, this.MailItemSubjectToRemove) && recipients.Equals(this.MailItemRecipientsToRemvove);
+            return string.Equals(mail.HTMLBody, this.MailItemBodyToRemove) && string.Equals(mail.Subject, this.MailItemSubjectToRemove) && recipients.Equals(this.MailItemRecipientsToRemove);
         }
     }
 }

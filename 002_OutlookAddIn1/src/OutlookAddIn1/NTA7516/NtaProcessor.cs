@@ -67,9 +67,9 @@ namespace OutlookAddIn1.NTA7516
 
             // Uses the dictionary that ParseResponse just stored on the instance, so the two calls
             // must stay in this order.
-            return UpdateTransferRecipients(this.mailAdressesDictionary, recipients);
+            return UpdateTransferRecipients(this.mailAddressesDictionary, recipients);
         }
-        private Dictionary<string, string> mailAdressesDictionary = new Dictionary<string, string>();
+        private Dictionary<string, string> mailAddressesDictionary = new Dictionary<string, string>();
 
         /// <summary>
         /// Reads the response by splitting on commas and colons instead of full JSON parsing, so a
@@ -134,8 +134,8 @@ namespace OutlookAddIn1.NTA7516
             string innerJson = subString.Substring(subString.LastIndexOf("{"), subString.IndexOf("}") + 1 - subString.LastIndexOf("{"));
 
             // Replaces the previous dictionary, so domains from an earlier call do not carry over.
-            this.mailAdressesDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(innerJson);
-            EventLogger.LogDictionary("Dictionary of mailaddresses:", mailAdressesDictionary);
+            this.mailAddressesDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(innerJson);
+            EventLogger.LogDictionary("Dictionary of mailaddresses:", mailAddressesDictionary);
             return Result<string>.Success("Success");
         }
 
@@ -152,7 +152,6 @@ namespace OutlookAddIn1.NTA7516
                 {
                     if (MailUtil.GetEmailDomain(recipients[i].MailAddress).Equals(key))
                     {
-                        string complaincyString = NtaCompliancyDictionary[key];
                         if (NtaCompliancyDictionary[key].Equals("nta7516success"))
                         {
                             recipients[i].Nta7516Compliant = true;
