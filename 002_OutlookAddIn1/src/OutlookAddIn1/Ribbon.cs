@@ -348,14 +348,14 @@ namespace OutlookAddIn1 {
 
             Inspector inspector = null;
             MailItem mailItem = null;
-            AppointmentItem appointmentitem = null;
+            AppointmentItem appointmentItem = null;
             Outlook.Attachments attachments = null;
             try {
                 if (openFileDialog.ShowDialog () == DialogResult.OK) {
                     inspector = control.Context as Inspector; 
 
                     mailItem = inspector.CurrentItem as MailItem;
-                    appointmentitem = inspector.CurrentItem as AppointmentItem;
+                    appointmentItem = inspector.CurrentItem as AppointmentItem;
 
                     CaldeDorMailItem caldeDorMailItem = null;
                     if (mailItem != null) {
@@ -378,8 +378,8 @@ namespace OutlookAddIn1 {
                                 if (caldeDorMailItem?.MailItem != null) {
                                     attachments.Add (fileName, OlAttachmentType.olByValue, 1, file.Name);
                                     isTooBigForOutlook = false;
-                                } else if (appointmentitem != null) {
-                                    appointmentitem.Attachments.Add (fileName, null, 1, file.Name);
+                                } else if (appointmentItem != null) {
+                                    appointmentItem.Attachments.Add (fileName, null, 1, file.Name);
                                     isTooBigForOutlook = false;
                                 }
                             }
@@ -401,15 +401,15 @@ namespace OutlookAddIn1 {
                         }
 
                         if (isTooBigForOutlook) {
-                            string tempfolder = FileLocations.FC_FOLDER;
+                            string tempFolder = FileLocations.FC_FOLDER;
                             // A unique name prevents placeholders for files with the same name
                             // from colliding in the temporary folder.
                             string newFileName = caldeDorMailItem.AttachmentManager.FilenameManager.GetUniqueFilename(fileName);
-                            string path = tempfolder + newFileName;
+                            string path = tempFolder + newFileName;
 
                             //Make an empty attachment with the filename
                             try {
-                                DirectoryInfo di = new DirectoryInfo (tempfolder);
+                                DirectoryInfo di = new DirectoryInfo (tempFolder);
                                 if (!di.Exists) {
                                     di.Create ();
                                 }
@@ -428,8 +428,8 @@ namespace OutlookAddIn1 {
                             }
 
                             //Update rendered attachment size
-                            var emptyFile = new FileInfo (fileName);
-                            caldeDorMailItem.AttachmentManager.TotalSizeRibbonAttachments += emptyFile.Length;
+                            var selectedFile = new FileInfo (fileName);
+                            caldeDorMailItem.AttachmentManager.TotalSizeRibbonAttachments += selectedFile.Length;
 
                             //Use the empty file to create a regular attachment
                             attachments.Add (path, OlAttachmentType.olByValue, 1, fileName);
@@ -450,8 +450,8 @@ namespace OutlookAddIn1 {
                 if (attachments != null && Marshal.IsComObject (attachments))
                     Marshal.ReleaseComObject (attachments);
 
-                if (appointmentitem != null && Marshal.IsComObject (appointmentitem))
-                    Marshal.ReleaseComObject (appointmentitem);
+                if (appointmentItem != null && Marshal.IsComObject (appointmentItem))
+                    Marshal.ReleaseComObject (appointmentItem);
                  
                 if (mailItem != null && Marshal.IsComObject (mailItem))
                     Marshal.ReleaseComObject (mailItem);

@@ -46,9 +46,9 @@ namespace OutlookAddIn1.Restore
             AttachmentInfoList = attachmentInfoList;
         }
 
-        public MailRestoreItem(string subject, string htmlBody, List<AttachmentInfo> attachmentInfoList, bool encryptedmessage)
+        public MailRestoreItem(string subject, string htmlBody, List<AttachmentInfo> attachmentInfoList, bool encryptedMessage)
         {
-            EncryptedMessage = encryptedmessage;
+            EncryptedMessage = encryptedMessage;
             Subject = subject;
             HTMLBody = htmlBody;
             AttachmentInfoList = attachmentInfoList;

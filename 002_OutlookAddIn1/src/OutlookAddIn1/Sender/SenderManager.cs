@@ -19,7 +19,7 @@ namespace OutlookAddIn1.Sender
             string mobileNumber = "";
             using (RegistryKey userKey = Registry.CurrentUser.OpenSubKey("Software\\CaldeDor\\"))
             {
-                mobileNumber = GetValue(userKey);
+                mobileNumber = GetMobileNumber(userKey);
             }
             // The per-user store takes priority; the machine-wide store is read only when the user
             // key is missing or holds no matching value.
@@ -27,7 +27,7 @@ namespace OutlookAddIn1.Sender
             {
                 using (RegistryKey machineKey = Registry.LocalMachine.OpenSubKey("Software\\CaldeDor\\"))
                 {
-                    mobileNumber = GetValue(machineKey);
+                    mobileNumber = GetMobileNumber(machineKey);
                 }
             }
 
@@ -35,7 +35,7 @@ namespace OutlookAddIn1.Sender
             return mobileNumber;
         }
 
-        private string GetValue(RegistryKey key)
+        private string GetMobileNumber(RegistryKey key)
         {
             string mobileNumber = "";
             EventLogger.LogInfo("Checking for key: " + key?.ToString(), "");
@@ -71,7 +71,7 @@ namespace OutlookAddIn1.Sender
             return mobileNumber;
         }
 
-        internal static void SaveMobileNumberToRegistry(String text)
+        internal static void SaveMobileNumberToRegistry(String mobileNumber)
         {
             EventLogger.LogDebug("Saving sender mobile number to registry.", "");
             try
@@ -81,14 +81,14 @@ namespace OutlookAddIn1.Sender
                 {
                     if (key != null)
                     {
-                        key.SetValue("SenderMobilePhoneNumber", text);
+                        key.SetValue("SenderMobilePhoneNumber", mobileNumber);
                     }
                     else
                     {
                         // Creates the subkey when it does not yet exist.
                         using (RegistryKey createdKey = Registry.CurrentUser.CreateSubKey("Software\\CaldeDor\\"))
                         {
-                            createdKey.SetValue("SenderMobilePhoneNumber", text);
+                            createdKey.SetValue("SenderMobilePhoneNumber", mobileNumber);
                         }
                     }
                 }
