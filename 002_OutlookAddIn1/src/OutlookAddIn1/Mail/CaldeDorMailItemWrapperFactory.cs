@@ -29,7 +29,7 @@ namespace OutlookAddIn1.Mail
         /// changes only. If hashing throws, the raw joined string is returned in place of a hex
         /// digest.
         /// </summary>
-        public static string GetCurrentMailHash(CaldeDorMailItem MailItem, Microsoft.Office.Interop.Outlook.MailItem item)
+        public static string GetCurrentMailHash(CaldeDorMailItem fMailItem, Microsoft.Office.Interop.Outlook.MailItem item)
         {
             string recipients = string.Empty;
 
@@ -41,7 +41,7 @@ namespace OutlookAddIn1.Mail
             string stringToHash = string.Format(
                 "{0}{1}{2}{3}",
                 recipients,
-                MailItem.EntryID,
+                fMailItem.EntryID,
                 item.Subject,
                 item.Body).Trim();
 

@@ -82,11 +82,11 @@ namespace OutlookAddIn1.Utilities
             return Config.Instance.IgnoreVersion;
         }
 
-        public void SetIgnoreVersion(string _serverVersion)
+        public void SetIgnoreVersion(string version)
         {
             using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(@"Software\CaldeDor\Updates\"))
             {
-                registryKey.SetValue("IgnoreVersion", _serverVersion);
+                registryKey.SetValue("IgnoreVersion", version);
             }
         }
     }
